@@ -1,0 +1,92 @@
+namespace GarviNex.Launcher;
+
+public class LocalRepository : RemoteRepository
+{
+
+    public async Task<List<QUAREBEXVersion>> GetRepositoryVersions()
+    {
+        // Runs on a worker thread so the directory scan and parsing stay off the caller's thread.
+        return await Task.Run(() =>
+        {
+
+            var versions = new List<QUAREBEXVersion>();
+            // 1. Get the list of files in the repository
+            var files = GetFiles("versions");
+            // The sort compares whole strings, not numbers, so "10" sorts before "9".
+            files = files.Order().ToArray();
+
+            // 2. For each file, parse it as a version.
+            foreach (var file in files)
+            {
+                // GetFiles returns paths that start with "versions", relative to the working
+                // directory, so joining them with it gives a full path.
+                var version = QUAREBEXVersion.FromUrlString(System.IO.Path.Join(CurrentDirectory(), file));
+                // Files that do not parse as a version are skipped without an error.
+                if (version != null) versions.Add(version);
+            }
+            return versions;
+        });
+    }
+
+    public bool FileExists(string path)
+    {
+        return System.IO.File.Exists(path);
+    }
+
+    public string[] GetFiles(string path)
+    {
+        return System.IO.Directory.GetFiles(path);
+    }
+
+    public bool DirectoryExists(string path)
+    {
+        return System.IO.Directory.Exists(path);
+    }
+
+    public string CurrentDirectory()
+    {
+        return System.IO.Directory.GetCurrentDirectory();
+    }
+
+    public List<QUAREBEXVersion> ParseList(string list)
+    {
+        return new List<QUAREBEXVersion>();
+    }
+
+    public string FileReadAllText(string path)
+    {
+        return System.IO.File.ReadAllText(path);
+    }
+
+    public void FileWriteAllText(string path, string contents)
+    {
+        System.IO.File.WriteAllText(path, contents);
+    }
+
+    public void FileDelete(string path)
+    {
+        System.IO.File.Delete(path);
+    }
+
+    public Stream FileOpenWrite(string path)
+    {
+        // An existing file is not truncated, so bytes beyond the new data remain.
+        return System.IO.File.OpenWrite(path);
+    }
+
+    public void CreateDirectory(string path)
+    {
+        System.IO.Directory.CreateDirectory(path);
+    }
+
+    public void DirectoryDelete(string path, bool recursive = false)
+    {
+        System.IO.Directory.Delete(path, recursive);
+    }
+
+    public void RenameFile(string from, string to)
+    {
+        // Throws if the destination already exists.
+        System.IO.File.Move(from, to);
+    }
+}

@@ -1,0 +1,66 @@
+using Gamepad;
+using System;
+using System.Threading;
+using System.Diagnostics.CodeAnalysis;
+
+namespace AlvoTro.Device.Linux
+{
+    /// <summary>
+    /// Linux joystick read through the Gamepad library; button and axis events are forwarded as
+    /// device input events.
+    /// </summary>
+    public class HidJoystick : HidDevice, IDevice
+    {
+        public string Name { get => name; }
+        public Guid HardwareId { get => hardwareId; }
+        public string ProductId { get => productId; }
+        public string VendorId { get => vendorId; }
+        public event DeviceInputEvent? InputReceived;
+        public bool AutoDetected => true;
+        public bool IsAlive => thread.IsAlive;
+        public virtual DeviceType Type => DeviceType.Joystick;
+        public HidJoystick(string name, string productId, string vendorId, string filename) : base(name, productId, vendorId, filename)
+        {
+            InputReceived += (object o, DeviceInputEventArgs a) =>
+            {
+                return;
+            };
+        }
+
+        /// <summary>
+        /// Controller events arrive on the library's callbacks; this loop only keeps the controller
+        /// open until cancellation.
+        /// </summary>
+        protected override void runner(object obj)
+        {
+            if (obj == null || obj.GetType() != typeof(CancellationToken)) throw new Exception("Unable to manage devices without a cancellation token");
+            CancellationToken token = (CancellationToken)obj;
+
+            using (GamepadController controller = new GamepadController(deviceFilename))
+            {
+                // Register button press event handler
+                controller.ButtonChanged += (object? sender, ButtonEventArgs e) =>
+                {
+                    InputReceived?.Invoke(this, DeviceInputEventArgs.CreateButton(e.Button, e.Pressed, this));
+                };
+
+                // Register analog axis event handler
+                controller.AxisChanged += (object? sender, AxisEventArgs e) =>
+                {
+                    // Relies on the Gamepad axis numbers matching DeviceInputAxis values one for
+                    // one.
+                    DeviceInputAxis axis = (DeviceInputAxis)e.Axis;
+                    InputReceived?.Invoke(this, DeviceInputEventArgs.CreateAxis(axis, e.Value, this));
+                };
+
+                // Cancellation is noticed within about 50 ms, after which the using block closes
+                // the controller.
+                while (!token.IsCancellationRequested)
+                {
+                    // Recheck periodically
+                    Thread.Sleep(50);
+                }
+            }
+        }
+    }
+}

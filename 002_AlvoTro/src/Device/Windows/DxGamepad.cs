@@ -1,0 +1,240 @@
+using SharpDX.DirectInput;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace AlvoTro.Device.Windows
+{
+    /// <summary>
+    /// Gamepad monitored by polling on a background thread. Buttons 4 and 5 work as held modifiers
+    /// and never produce their own input events.
+    /// </summary>
+    class DxGamepad : DirectXDevice, IGamepad
+    {
+        private SharpDX.DirectInput.Joystick? gamepad;
+        public Thread? thread;
+
+        private object lockObject = new object();
+        /// <summary>
+        /// Written by the monitor thread and read by GetModifiers from other threads, without a
+        /// lock.
+        /// </summary>
+        public Dictionary<JoystickOffset, bool> activeModifiers { get; } = new Dictionary<JoystickOffset, bool>()
+        {
+            {JoystickOffset.Buttons4, false },
+            {JoystickOffset.Buttons5, false }
+        };
+        public override SharpDX.DirectInput.Device SharpDxDevice
+        {
+            get
+            {
+                return gamepad ?? throw new Exception("Missing gamepad device");
+            }
+        }
+
+        public override DeviceType Type => DeviceType.Gamepad;
+
+        public override bool IsAlive { get => thread.IsAlive; }
+
+        private CancellationTokenSource source = new CancellationTokenSource();
+
+        public DxGamepad(SharpDX.DirectInput.DirectInput input, Guid deviceGuid)
+        {
+            gamepad = new Joystick(input, deviceGuid);
+            // A buffer is needed so GetBufferedData returns the queued changes between polls. At
+            // 128 entries, presses beyond that within one 60 ms poll can be lost.
+            gamepad.Properties.BufferSize = 128;
+            gamepad.Acquire();
+
+            // This placeholder thread is never started. Monitor replaces it with a new one.
+            thread = new Thread(runner);
+        }
+
+        /// <summary>
+        /// Expects the cancellation token as the thread argument. It polls about every 60 ms until
+        /// cancellation is requested.
+        /// </summary>
+        private void runner(object? obj)
+        {
+            if (obj == null || obj.GetType() != typeof(CancellationToken))
+            {
+                throw new Exception("Unable to manage devices without a cancellation token");
+            }
+            CancellationToken token = (CancellationToken)obj;
+            while (!token.IsCancellationRequested)
+            {
+                Thread.Sleep(60);
+                try
+                {
+                    JoystickUpdate[]? updates = null;
+                    // The device is polled under the lock, so Dispose cannot release it in the
+                    // middle of a read.
+                    lock (lockObject)
+                    {
+                        gamepad?.Poll();
+                        updates = gamepad?.GetBufferedData();
+                        if (updates == null) { continue; }
+                    }
+
+                    foreach (JoystickUpdate update in updates)
+                    {
+                        if (activeModifiers.ContainsKey(update.Offset)) { 
+                            // Tracks whether the modifier is held: any non-zero value counts as
+                            // pressed.
+                            activeModifiers[update.Offset] = update.Value != 0 ? true : false;
+                            continue;
+                        }
+
+                        bool handled = false;
+                        DeviceInputEventArgs? eventArgs = null;
+                        switch (update.Offset)
+                        {
+                            case JoystickOffset.X:
+                            case JoystickOffset.Y:
+                            case JoystickOffset.Z:
+                                    eventArgs = DeviceInputEventArgs.CreateAxis(Enum.Parse<DeviceInputAxis>(update.Offset.ToString()), (short)update.Value, this);
+                                    InvokeInputEvent(eventArgs);
+                                    handled = true;
+                                    break;
+                            case JoystickOffset.RotationX:
+                            case JoystickOffset.RotationY:
+                            case JoystickOffset.RotationZ:
+                                    // The last character of RotationX/Y/Z gives the axis name.
+                                    eventArgs = DeviceInputEventArgs.CreateRotation(Enum.Parse<DeviceInputAxis>(update.Offset.ToString().Last().ToString()), (short)update.Value, this);
+                                    InvokeInputEvent(eventArgs);
+                                    handled = true;
+                                    break;
+                        }
+
+                        if (!handled)
+                        {
+                            string updateOffset = update.Offset.ToString().ToLower();
+                            if (updateOffset.Contains("button"))
+                            {
+                                // Buttons are always reported as pressed, with true, including
+                                // when they are released.
+                                eventArgs = DeviceInputEventArgs.CreateButton(Helper.DxButtonToHardwareButton(updateOffset), true, this);
+                                InvokeInputEvent(eventArgs);
+                            }
+                            else if (updateOffset == "x" || updateOffset == "y" || updateOffset == "z")
+                            {
+
+                                    eventArgs = DeviceInputEventArgs.CreateAxis(Enum.Parse<DeviceInputAxis>(update.Offset.ToString()), (short)update.Value, this);
+                                    InvokeInputEvent(eventArgs);
+                            }
+                            else if (updateOffset.Contains("sliders"))
+                            {
+                                eventArgs = DeviceInputEventArgs.CreateAxis(DeviceInputAxis.Slider, (short)update.Value, this);
+                                int button = -1;
+                                // If the slider suffix is not a number, TryParse sets the index to
+                                // 0.
+                                int.TryParse(updateOffset.Substring("sliders".Length), out button);
+                                eventArgs.Button = button;
+                                InvokeInputEvent(eventArgs);
+                            }
+                            else if (updateOffset.Contains("pointofviewcontroller"))
+                            {
+                                // POV values are in hundredths of a degree, so 9000 means 90°
+                                // (right). Diagonals produce no event. A centred hat (-1) is
+                                // reported as Up.
+                                if (update.Value == 0 || update.Value == -1)
+                                {
+                                    eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Up, true, this);
+                                }
+                                else if (update.Value == 9000)
+                                {
+                                    eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Right, true, this);
+                                }
+                                else if (update.Value == 18000)
+                                {
+                                    eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Down, true, this);
+                                }
+                                else if (update.Value == 27000)
+                                {
+                                    eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Left, true, this);
+                                }
+                                if (eventArgs != null)
+                                {
+                                    InvokeInputEvent(eventArgs);
+                                }
+                            }
+                            else
+                            {
+                                DeviceInputListener.HandleUnknownInput(this, updateOffset.ToString());
+                            }
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    // Any exception ends the monitor loop for good, and IsAlive then reports
+                    // false.
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Maps the held modifier offsets to the button numbers 4 and 5.
+        /// </summary>
+        public int[] GetModifiers()
+        {
+            List<int> mods = new List<int>();
+            foreach (var mod in activeModifiers)
+            {
+                if (mod.Value) {
+                    if(mod.Key == JoystickOffset.Buttons4)
+                    {
+                        mods.Add(4);
+                    } else if(mod.Key == JoystickOffset.Buttons5)
+                    {
+                        mods.Add(5);
+                    }
+                }
+            }
+            return mods.ToArray();
+        }
+        public override void Monitor()
+        {
+            if (gamepad == null) { return; }
+            // Each Monitor call uses a new token source and a new thread, so a cancelled device
+            // can be monitored again.
+            source = new CancellationTokenSource();
+            thread = new Thread(runner);
+            thread.Name = "Gamepad monitor";
+            thread.Start(source.Token);
+        }
+
+        public override void Cancel()
+        {
+            // Blocks until the monitor thread exits, which can take up to one poll interval.
+            source.Cancel();
+            thread.Join();
+        }
+
+        public override bool Equals(IDevice? other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+            if(other.GetType() != this.GetType())
+            {
+                return false;
+            }
+            return other.HardwareId == this.HardwareId;
+        }
+
+        public override void Dispose()
+        {
+            // Cancels the loop first, then disposes under the lock, so no poll is in progress
+            // while the device is released.
+            source.Cancel();
+            lock (lockObject)
+            {
+                gamepad?.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace AlvoTro.SCXML;
+
+/// <summary>
+/// Mouse device entry; adds nothing beyond Device.
+/// </summary>
+public class mouse : Device
+{
+    public mouse()
+    {
+    }
+}

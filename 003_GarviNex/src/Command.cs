@@ -1,0 +1,47 @@
+using System;
+using Avalonia.Metadata;
+
+namespace GarviNex
+{
+    using System;
+    using System.Windows.Input;
+    using System.Windows;
+    using Avalonia.Automation.Peers;
+
+    public class Command : ICommand
+    {
+        public event EventHandler? CanExecuteChanged;
+
+        private Action<Object?> handler = o => { };
+        private Func<Object?, bool> canExecuteHandler = A => false;
+
+        public Command(Action<Object?> handler)
+        {
+            this.handler = handler;
+            // With no check supplied, the command may always run; the false default above never
+            // survives construction.
+            this.canExecuteHandler = O => true;
+            this.CanExecuteChanged += (sender, e) => { };
+        }
+
+        public Command(Action<Object?> handler, Func<Object?, bool> canExecuteHandler)
+        {
+            this.handler = handler;
+            this.canExecuteHandler = canExecuteHandler;
+        }
+
+        public bool CanExecute(Object? parameter) =>
+            canExecuteHandler(parameter);
+
+        public void Execute(Object? sender)
+        {
+            // A null argument is ignored, so a binding that passes no parameter never runs the
+            // handler.
+            if (sender != null)
+            {
+                this.handler(sender);
+            }
+
+        }
+    }
+}
