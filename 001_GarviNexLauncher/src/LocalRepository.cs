@@ -28,65 +28,8 @@ public class LocalRepository : RemoteRepository
         });
     }
 
-    public bool FileExists(string path)
-    {
-        return System.IO.File.Exists(path);
-    }
-
-    public string[] GetFiles(string path)
-    {
-        return System.IO.Directory.GetFiles(path);
-    }
-
-    public bool DirectoryExists(string path)
-    {
-        return System.IO.Directory.Exists(path);
-    }
-
-    public string CurrentDirectory()
-    {
-        return System.IO.Directory.GetCurrentDirectory();
-    }
-
     public List<QUAREBEXVersion> ParseList(string list)
     {
         return new List<QUAREBEXVersion>();
-    }
-
-    public string FileReadAllText(string path)
-    {
-        return System.IO.File.ReadAllText(path);
-    }
-
-    public void FileWriteAllText(string path, string contents)
-    {
-        System.IO.File.WriteAllText(path, contents);
-    }
-
-    public void FileDelete(string path)
-    {
-        System.IO.File.Delete(path);
-    }
-
-    public Stream FileOpenWrite(string path)
-    {
-        // An existing file is not truncated, so bytes beyond the new data remain.
-        return System.IO.File.OpenWrite(path);
-    }
-
-    public void CreateDirectory(string path)
-    {
-        System.IO.Directory.CreateDirectory(path);
-    }
-
-    public void DirectoryDelete(string path, bool recursive = false)
-    {
-        System.IO.Directory.Delete(path, recursive);
-    }
-
-    public void RenameFile(string from, string to)
-    {
-        // Throws if the destination already exists.
-        System.IO.File.Move(from, to);
     }
 }

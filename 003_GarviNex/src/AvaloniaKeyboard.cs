@@ -20,7 +20,7 @@ public class AvaloniaKeyboard : IDevice, IKeyboard
 
     public string ProductId => "0000";
     public string VendorId => "0000";
-    public DeviceType Type => DeviceType.KEYBOARD;
+    public DeviceType Type => DeviceType.Keyboard;
     public bool AutoDetected => autoDetected;
     public bool IsAlive => true;
 

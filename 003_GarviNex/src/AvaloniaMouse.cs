@@ -16,7 +16,7 @@ public class AvaloniaMouse : IDevice
     public Guid HardwareId => Guid.Parse("e8930ff8-6e15-4a7f-9caa-b9e086d2db2f");
     public string ProductId => "0000";
     public string VendorId => "0000";
-    public DeviceType Type => DeviceType.MOUSE;
+    public DeviceType Type => DeviceType.Mouse;
     public bool AutoDetected => autoDetected;
 
 

@@ -29,7 +29,7 @@ namespace GarviNex
             AlvoTro.NotifyUser.Error(message, details);
         }
 
-        public static void Success(string message, string? linkText = null, Action? linkAction = null)
+        public static void Success(string message, string? linkText = null, System.Action? linkAction = null)
         {
             if (linkAction != null && linkText != null)
             {
@@ -176,10 +176,10 @@ namespace GarviNex
             // device type to colors
             Dictionary<InterfaceType, ISolidColorBrush[]> typeToColors = new()
             {
-                { InterfaceType.keyboard, wongColors},
-                { InterfaceType.joystick, wongColors},
-                { InterfaceType.mouse, wongColors },
-                { InterfaceType.gamepad, wongColors},
+                { InterfaceType.Keyboard, wongColors},
+                { InterfaceType.Joystick, wongColors},
+                { InterfaceType.Mouse, wongColors },
+                { InterfaceType.Gamepad, wongColors},
             };
 
             // Same 1-based mapping as the string overload, so both paths give one device instance

@@ -27,6 +27,6 @@ public interface IRepository {
     /// Asynchronous here, whereas ILauncher.GetNewestVersion returns its result directly without a
     /// Task.
     /// </summary>
-    public Task<QUAREBEXVersion> GetNewestVersion(List<string> includeChannels);
+    public Task<QUAREBEXVersion?> GetNewestVersion(List<string> includeChannels);
     public Task<string> GetVersionChangeLog(QUAREBEXVersion version);
 }

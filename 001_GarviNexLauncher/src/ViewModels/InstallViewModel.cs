@@ -48,7 +48,7 @@ public class InstallViewModel : ViewModelBase
         {
             this.LaunchButtonVisible = true;
             this.LaunchCommand = ReactiveCommand.Create(this.Launch);
-            this.LaunchCommand.Execute();
+            this.LaunchCommand.Execute().Subscribe();
         }
 
         Progress = args.Progress;

@@ -74,6 +74,7 @@ public class MainWindowViewModel : ViewModelBase
         // Handlers are attached before start() can show the confirm screen.
         _confirmUpdateViewModel.OnConfirm += this.startUpdate;
         _confirmUpdateViewModel.OnReject += this.rejectUpdate;
+        _startInstallViewModel.OnStartInstallation += this.startInstallation;
 
         this.start();
     }
@@ -151,6 +152,31 @@ public class MainWindowViewModel : ViewModelBase
         }
     }
 
+    /// <summary>
+    /// A fresh install: the newest version into the chosen folder, the same steps as an update.
+    /// </summary>
+    private async void startInstallation(object sender, StartInstallationEventArgs args)
+    {
+        _configuration.InstallFolder = args.InstallFolder;
+        _configuration.Save();
+        QUAREBEXVersion? newVersion = await _repository.GetNewestVersion(_configuration.UpdateChannels);
+        try
+        {
+            _repository.CreateDirectory(args.InstallFolder);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            // The elevated installer creates the folder.
+            if (newVersion != null)
+            {
+                this.showProgress();
+                _launcher.StartElevatedInstallation(newVersion);
+            }
+            return;
+        }
+        this.startUpdate(sender, new ConfirmUpdateEventArgs(newVersion));
+    }
+
     private void rejectUpdate(object sender, ConfirmUpdateEventArgs args)
     {
         // Args without a version are ignored, and the launcher stays open.
@@ -159,7 +185,7 @@ public class MainWindowViewModel : ViewModelBase
             // The rejected version is recorded before the tool starts and the launcher closes.
             _launcher.RejectVersion(args.Version);
             _launcher.Launch();
-            this.CommandCloseLauncher.Execute();
+            this.CommandCloseLauncher.Execute().Subscribe();
         }
     }
 
@@ -179,14 +205,17 @@ public class MainWindowViewModel : ViewModelBase
         {
             // Only a strictly newer version prompts. Equal or older versions leave the current
             // view unchanged.
-            if (currentVersion < newVersion)
+            if (currentVersion < newVersion && newVersion.Version?.ToString() != _configuration.MutedVersion)
             {
                 _confirmUpdateViewModel.Version = newVersion;
                 // The changelog is awaited before the confirm screen appears.
                 _confirmUpdateViewModel.ChangeLog = await _repository.GetVersionChangeLog(newVersion);
                 this.showConfirm();
+                return;
             }
         }
+        // Up to date, muted, or the repository can't be reached.
+        this.decline();
     }
 
     private void showInstall()

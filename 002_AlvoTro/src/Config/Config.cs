@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using AlvoTro.Device;
 using AlvoTro.Models;
 using AlvoTro.SCXML;
-using AlvoTro.Schemas;
 using AlvoTro.Utility;
 
 namespace AlvoTro.Config

@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 
 namespace AlvoTro.Config
 {
-    public delegate void ConfigSettingUpdatedEventHandler(object o, ConfigSettingUpdatedEventArgs a);
 
     /// <summary>
     /// Carries the property name and the value that was just stored.

@@ -185,7 +185,7 @@ public class DeviceInput
                         // The short value is reinterpreted as unsigned, so -1 becomes 65535 before
                         // it is compared with the thresholds.
                         ushort value = (ushort)args.Value;
-                        if (value < DeviceDetector.DETECTION_THRESHOLD_LOWER || value > DeviceDetector.DETECTION_THRESHOLD_UPPER)
+                        if (value < Keybinding.KeybindingConsts.AXIS_THRESHOLD_LOW || value > Keybinding.KeybindingConsts.AXIS_THRESHOLD_HIGH)
                         {
                             input.Axis = args.Axis;
                         }

@@ -1,4 +1,3 @@
-using AlvoTro.Helper;
 using System.Net.NetworkInformation;
 
 namespace AlvoTro.Device

@@ -207,7 +207,7 @@ public class DeviceInputListener
                 // negative values land at the high end.
                 ushort value = (ushort)args.Value;
                 // The threshold is 25% dead zone in the middle of the axis range.
-                if (value < DeviceDetector.DETECTION_THRESHOLD_LOWER || value > DeviceDetector.DETECTION_THRESHOLD_UPPER)
+                if (value < Keybinding.KeybindingConsts.AXIS_THRESHOLD_LOW || value > Keybinding.KeybindingConsts.AXIS_THRESHOLD_HIGH)
                 {
                     input.Axis = args.Axis;
                     input.Strokes = getStrokes(args);

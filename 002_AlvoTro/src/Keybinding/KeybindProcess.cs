@@ -194,7 +194,7 @@ public class KeybindProcess
 		// bindings.
 		if (_listenStart < timeNow)
 		{
-			if (args.Pressed || args.Axis != JoystickInput.None)
+			if (args.Pressed || args.Axis != DeviceInputAxis.Unknown)
 			{
 				_deviceInputEventArgs = args;
 				await Cancel();

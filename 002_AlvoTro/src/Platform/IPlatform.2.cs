@@ -45,7 +45,7 @@ namespace AlvoTro.Platform
         void Error(string message, Exception e = null, LogLevel level = LogLevel.Low);
         void Info(string message, LogLevel level = LogLevel.High);
         void Warn(string message, LogLevel level = LogLevel.Normal);
-        void Debug(string message, LogType type, LogLevel level = LogLevel.Normal);
+        void Debug(string message, LogType type = LogType.Debug, LogLevel level = LogLevel.Normal);
         void Status(string message);
 
         IRepositoryService RepositoryService { get; }
@@ -94,6 +94,14 @@ namespace AlvoTro.Platform
         UI = 1 << 2,
         Time = 1 << 3,
         Elapsed = 1 << 4,
+        // used by the app
+        UTC = 1 << 5,
+        Debug = 1 << 6,
+        Info = 1 << 7,
+        Error = 1 << 8,
+        UIOperations = 1 << 9,
+        Process = 1 << 10,
+        Constructor = 1 << 11,
         All = Startup | Data | UI,
         Full = All | Time | Elapsed
     }
@@ -103,7 +111,9 @@ namespace AlvoTro.Platform
     /// </summary>
     public enum LogLevel
     {
-        Low = 0, Normal, High
+        Low = 0, Normal, High,
+        // names the app uses: Silent is always logged, Verbose only at the most detailed level
+        Silent = -1, Release = Low, Info = Normal, Debug = High, Verbose = 3
     }
 
     public delegate void RepositoryServiceLoaded(object sender, EventArgs args);

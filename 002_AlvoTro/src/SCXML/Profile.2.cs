@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
-using AlvoTro.SCXML.Bind;
 using AlvoTro.Utility;
-using AlvoTro.Helper;
 using AlvoTro.Device;
 using System.Security.Cryptography;
 using AlvoTro.Models;

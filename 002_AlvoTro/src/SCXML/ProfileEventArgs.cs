@@ -58,4 +58,19 @@ namespace AlvoTro.SCXML {
             From = from;
         }
     }
+
+    /// <summary>
+    /// Outcome of a profile load or save, with the file it concerned.
+    /// </summary>
+    public class ProfileEventArgs : EventArgs {
+        public bool Success { get; }
+        public Operation Operation { get; }
+        public string Filename { get; }
+
+        public ProfileEventArgs(bool success, Operation operation, string filename) {
+            Success = success;
+            Operation = operation;
+            Filename = filename;
+        }
+    }
 }

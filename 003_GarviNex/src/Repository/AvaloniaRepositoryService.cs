@@ -259,7 +259,7 @@ namespace GarviNex.Repository
             // Anything else returns null without a request.
             if (!(hostedControl.Visibility == HostedControlProfileVisibility.Confirmed
                   || hostedControl.Visibility == HostedControlProfileVisibility.Preview
-                  || hostedControl.Visibility == HostedControlProfileVisibility.Frontend)
+                  || hostedControl.Visibility == HostedControlProfileVisibility.Featured)
                 || hostedControl.HostedControlProfileId == 0) return null;
             return await _client.Get<string?>($"{ENDPOINT_LINK_HOSTEDCONTROLPROFILE}/{hostedControl.HostedControlProfileId}");
         }

@@ -108,7 +108,7 @@ namespace GarviNex.ViewModels
 
             if (string.IsNullOrWhiteSpace(ActionMap) || string.IsNullOrWhiteSpace(Action)) return;
 
-            List<Rebind> rebinds = _keybindingModule.ProfileManager.GetRebinds(ActionMap, Action);
+            List<Rebind> rebinds = _keybindingModule.ProfileManager.GetRebinds(ActionMap, Action).ToList();
 
             foreach (Rebind rebind in rebinds)
             {

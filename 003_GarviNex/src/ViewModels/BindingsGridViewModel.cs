@@ -470,7 +470,7 @@ namespace GarviNex.ViewModels
                     bool visible = this.KeybindSearchOverlayData.Result.Count == 0;
                     int count = 0;
 
-                    if (this.ActionFilter != ActionFilter.None)
+                    if (this.ActionFilter != ActionFilter.Nothing)
                     {
                         // Only rebinds whose value has non-whitespace text count as bound. Note
                         // that Trim is called on Value, which throws if a value is null.
@@ -479,7 +479,7 @@ namespace GarviNex.ViewModels
                             .Count();
                     }
 
-                    if (this.ActionFilter != ActionFilter.None)
+                    if (this.ActionFilter != ActionFilter.Nothing)
                     {
                         // Bound means at least one non-blank rebind, and unbound means none. Any
                         // other combination skips the action entirely.
@@ -494,7 +494,7 @@ namespace GarviNex.ViewModels
                         }
                     }
 
-                    if (filterData.Type == KeybindSearchType.None || filterData.Type == KeybindSearchType.Action || filterData.Type == KeybindSearchType.Vehicle)
+                    if (filterData.Type == KeybindSearchType.Unknown || filterData.Type == KeybindSearchType.Action || filterData.Type == KeybindSearchType.Vehicle)
                         foreach (KeybindSearchViewModel.KeybindSearchAction searchAction in filterData.Result)
                         {
                             if (searchAction.Action == action.Name && searchAction.Group == group.Name)

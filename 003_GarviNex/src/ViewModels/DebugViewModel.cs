@@ -4,7 +4,6 @@ using Avalonia.Threading;
 using GarviNex.Views;
 using AlvoTro;
 using AlvoTro.Device;
-using AlvoTro.Devices;
 using AlvoTro.Errors;
 using AlvoTro.Keybinding;
 using AlvoTro.Platform;
@@ -145,7 +144,7 @@ namespace GarviNex.ViewModels
             {
                 button = eventArgs.Axis.ToString();
             }
-            else if (eventArgs.Type == DeviceInputEventType.Direction)
+            else if (eventArgs.Type == DeviceInputEventType.POV)
             {
                 button = eventArgs.Direction.ToString();
             }

@@ -1,4 +1,3 @@
-using AlvoTro.Devices;
 using AlvoTro.Platform;
 using ReactiveUI;
 

@@ -1,13 +1,9 @@
 using Avalonia;
 using Avalonia.Media.Imaging;
 using AlvoTro;
-using AlvoTro.CIG.Logger;
-using AlvoTro.CIG.Reader;
-using AlvoTro.CIG.Writer;
 using AlvoTro.Device;
 using AlvoTro.Platform;
 using AlvoTro.SCXML;
-using AlvoTro.Types;
 using ReactiveUI;
 using System;
 using System.Collections.ObjectModel;
@@ -276,7 +272,7 @@ namespace GarviNex.ViewModels
         public static DeviceImage? CheckDeviceConfigurationsForName(string name)
         {
             DeviceImage? deviceImage;
-            var deviceDefinitionsPath = "avares://GarviNex/Assets/fixed-devices";
+            var deviceDefinitionsPath = "avares://GarviNex.Shared/Assets/fixed-devices";
             foreach (var u in Avalonia.Platform.AssetLoader.GetAssets(new Uri(deviceDefinitionsPath), null))
             {
                 var extension = Path.GetExtension(u.ToString());

@@ -1,8 +1,5 @@
-using AlvoTro.CIG.Reader;
-using AlvoTro.CIG.Writer;
 using AlvoTro.Keybinding;
 using AlvoTro.SCXML;
-using AlvoTro.Types;
 using ReactiveUI;
 
 namespace GarviNex.ViewModels

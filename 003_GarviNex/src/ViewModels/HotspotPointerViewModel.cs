@@ -5,6 +5,7 @@ using Avalonia.VisualTree;
 using AlvoTro.Device;
 using AlvoTro.Platform;
 using System.Linq;
+using ReactiveUI;
 
 namespace GarviNex.ViewModels
 {

@@ -7,11 +7,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Styling;
-using GarviNex.Utility;
 using AlvoTro.Config;
 using AlvoTro.Device;
-using AlvoTro.Io;
-using AlvoTro.Json;
 using AlvoTro.Keybinding;
 using AlvoTro.Models;
 using AlvoTro.Platform;
@@ -695,19 +692,19 @@ namespace GarviNex.ViewModels
 				// returns InterfaceType's default value.
 				if (KeyLabel.Device.Contains("joystick"))
 				{
-					return InterfaceType.js;
+					return InterfaceType.Joystick;
 				}
 				if (KeyLabel.Device == "keyboard")
 				{
-					return InterfaceType.kb;
+					return InterfaceType.Keyboard;
 				}
 				if (KeyLabel.Device == "mouse")
 				{
-					return InterfaceType.mo;
+					return InterfaceType.Mouse;
 				}
 				if (KeyLabel.Device == "control_pad")
 				{
-					return InterfaceType.gp;
+					return InterfaceType.Gamepad;
 				}
 
 				return default;

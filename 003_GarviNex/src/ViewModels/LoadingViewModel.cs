@@ -1,5 +1,3 @@
-using GarviNex.Settings;
-using AlvoTro.Extensions;
 using AlvoTro.Platform;
 
 namespace GarviNex.ViewModels

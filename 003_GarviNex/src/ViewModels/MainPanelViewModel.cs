@@ -1,4 +1,3 @@
-using AlvoTro.Extensions;
 using AlvoTro.Platform;
 using ReactiveUI;
 

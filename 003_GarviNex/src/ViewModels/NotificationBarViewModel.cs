@@ -99,7 +99,7 @@ namespace GarviNex.ViewModels
         /// <summary>
         /// The switch in Background reads this backing value, so Type and type always agree.
         /// </summary>
-        public NotificationType type { get; set; } = NotificationType.Information;
+        public NotificationType type { get; set; } = NotificationType.Show;
 
         /// <summary>
         /// Set to creation time plus 5 seconds. For example, a message created at 10:00:00 becomes
@@ -131,7 +131,7 @@ namespace GarviNex.ViewModels
             {
                 switch (type)
                 {
-                    case NotificationType.Information:
+                    case NotificationType.Show:
                         return new SolidColorBrush(Color.FromArgb(255, 121, 158, 181));
                     case NotificationType.Error:
                         return new SolidColorBrush(Color.FromArgb(255, 181, 121, 134));
@@ -150,7 +150,7 @@ namespace GarviNex.ViewModels
         private void show(string message)
         {
             Message = message;
-            Type = NotificationType.Information;
+            Type = NotificationType.Show;
         }
 
         private void error(string message, string developerMessage = "")
@@ -286,7 +286,7 @@ namespace GarviNex.ViewModels
             var notification = new NotificationBarViewModel(MainViewModel.Instance.Platform)
             {
                 Message = message,
-                Type = NotificationType.Information,
+                Type = NotificationType.Show,
                 LinkText = linkText
             };
 

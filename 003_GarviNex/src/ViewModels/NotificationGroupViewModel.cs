@@ -46,7 +46,7 @@ namespace GarviNex.ViewModels
             Action linkAction = () => { };
             switch (args.Type)
             {
-                case NotificationType.Information:
+                case NotificationType.Show:
                     linkText = args.LinkText ?? string.Empty;
 
                     linkAction = args.LinkAction ?? (() => { });

@@ -1,4 +1,3 @@
-using GarviNex.Overlay;
 using AlvoTro.Platform;
 using ReactiveUI;
 using System.Collections.ObjectModel;

@@ -567,7 +567,7 @@ namespace GarviNex.ViewModels
 					// Hidden by default; only an overlay result that matches both action and
 					// group, or a matching button binding, makes it visible again.
 					actionVM.Visible = false;
-					if (filterData.Type == KeybindSearchType.None || filterData.Type == KeybindSearchType.Action || filterData.Type == KeybindSearchType.Vehicle)
+					if (filterData.Type == KeybindSearchType.Unknown || filterData.Type == KeybindSearchType.Action || filterData.Type == KeybindSearchType.Vehicle)
 					{
 						foreach (KeybindSearchAction actionKeybind in filterData.Result)
 						{

@@ -135,7 +135,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
     /// The setter runs only once a hosted profile is loaded, so metadata edits before then are
     /// dropped.
     /// </summary>
-    private void setMetaData(Action setter)
+    private void setMetaData(System.Action setter)
     {
         if (_hostedControlProfile != null)
         {
@@ -191,6 +191,19 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
     }
 
     private const string NAVIGATION_NAME = "Properties";
+
+    public ProfileSettingsViewModel(IPlatform platform) : base(platform, NAVIGATION_NAME)
+    {
+        profileDevicesViewModels = new();
+        detectedDevicesViewModels = new();
+        deviceCounts = new();
+        _hostedControlProfile = new();
+        copyToClipboardCommand = ReactiveCommand.Create(() => _platform.SetClipboard(ImportCommand));
+        SaveOnlineCommand = ReactiveCommand.Create(saveOnlineCommand);
+        VisibilityOptions = ["Private", "Unlisted", "Public"];
+        StarCitizenOptions = [.. AlvoTro.Config.Config.SCVersions];
+        OnlineProfiles = new AlvoTro.Navigation.SimpleNavigationItem("Online");
+    }
     
     public ObservableCollection<ProfileDevicesViewModel> ProfileDevicesViewModels
     {
@@ -234,8 +247,8 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
     /// </summary>
     public HostedControlProfileVisibility Visibility => _selectedVisibility switch
     {
-        0 => HostedControlProfileVisibility.Private,
-        1 => HostedControlProfileVisibility.Unlisted,
+        0 => HostedControlProfileVisibility.Owner,
+        1 => HostedControlProfileVisibility.LinkOnly,
         2 => HostedControlProfileVisibility.Public,
         _ => HostedControlProfileVisibility.None,
     };
@@ -394,10 +407,10 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         switch (_selectedVisibility)
         {
             case 0:
-                _hostedControlProfile.Visibility = HostedControlProfileVisibility.Private;
+                _hostedControlProfile.Visibility = HostedControlProfileVisibility.Owner;
                 break;
             case 1:
-                _hostedControlProfile.Visibility = HostedControlProfileVisibility.Unlisted;
+                _hostedControlProfile.Visibility = HostedControlProfileVisibility.LinkOnly;
                 break;
             case 2:
                 _hostedControlProfile.Visibility = HostedControlProfileVisibility.Public;
@@ -476,10 +489,10 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                     // unchanged.
                     switch (_hostedControlProfile.Visibility)
                     {
-                        case HostedControlProfileVisibility.Private:
+                        case HostedControlProfileVisibility.Owner:
                             SelectedVisibility = 0;
                             break;
-                        case HostedControlProfileVisibility.Unlisted:
+                        case HostedControlProfileVisibility.LinkOnly:
                             SelectedVisibility = 1;
                             break;
                         case HostedControlProfileVisibility.Public:
@@ -636,7 +649,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 }
             }
         
-            if (Visibility == HostedControlProfileVisibility.Unlisted)
+            if (Visibility == HostedControlProfileVisibility.LinkOnly)
             {
                 var link = await _platform.RepositoryService.GetControlProfileLinkAsync(controlProfile);
                 if (!string.IsNullOrEmpty(link))

@@ -228,13 +228,13 @@ namespace GarviNex.ViewModels
 
             switch (actionRebind.Type)
             {
-                case InterfaceType.ControlSurfaces:
+                case InterfaceType.Joystick:
                     iconResource = "Assets/joystick-icon.png";
                     break;
                 case InterfaceType.Keyboard:
                     iconResource = "Assets/keyboard-icon.png";
                     break;
-                case InterfaceType.Virpil:
+                case InterfaceType.Gamepad:
                     iconResource = "Assets/gamepad-icon.png";
                     break;
                 case InterfaceType.Mouse:
@@ -369,7 +369,7 @@ namespace GarviNex.ViewModels
                     case DeviceType.Mouse:
                         textParts[n] = _config.MouseBindingToName(inputStroke.StrokeValue);
                         break;
-                    case DeviceType.ControlSurface:
+                    case DeviceType.Joystick:
                         textParts[n] = _config.JoystickBindingToName(inputStroke.StrokeValue);
                         break;
                     default:

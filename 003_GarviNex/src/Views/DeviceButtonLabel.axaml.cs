@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using GarviNex.ViewModels;
-using GarviNex.Views.Interface;
 
 namespace GarviNex.Views;
 

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using GarviNex.ViewModels;
 using Avalonia.Media.Imaging;
-using GarviNex.Contexts;
 
 namespace GarviNex.Views;
 

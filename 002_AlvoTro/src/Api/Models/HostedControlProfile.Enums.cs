@@ -9,6 +9,11 @@ namespace AlvoTro.Api.Models
         Owner,
         LinkOnly,
         Public,
-        Featured
+        Featured,
+        // used by the app, no counterpart above
+        None,
+        Draft,
+        Confirmed,
+        Preview
     }
 }

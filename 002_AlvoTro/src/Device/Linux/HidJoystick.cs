@@ -47,9 +47,9 @@ namespace AlvoTro.Device.Linux
                 // Register analog axis event handler
                 controller.AxisChanged += (object? sender, AxisEventArgs e) =>
                 {
-                    // Relies on the Gamepad axis numbers matching DeviceInputAxis values one for
-                    // one.
-                    DeviceInputAxis axis = (DeviceInputAxis)e.Axis;
+                    // Gamepad axis numbers start with X at 0, DeviceInputAxis with Unknown at 0
+                    // and X at 1.
+                    DeviceInputAxis axis = (DeviceInputAxis)(e.Axis + 1);
                     InputReceived?.Invoke(this, DeviceInputEventArgs.CreateAxis(axis, e.Value, this));
                 };
 

@@ -411,7 +411,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
             // A profile with no game version is tagged with the version currently set in settings
             // before it is sent.
             if (string.IsNullOrEmpty(profile.SCVersion)) profile.SCVersion = _platform.Config.Settings.StarCitizenVersion;
-            HostedControlProfile hostedProfile = await _platform.RepositoryService.UploadControlProfileAsync(profile);
+            var hostedProfile = await _platform.RepositoryService.UploadControlProfileAsync(profile);
             // After a successful upload, the upload command is removed from every item with the
             // same file name, so the profile cannot be published twice.
             if (hostedProfile.HostedControlProfileId > 0) {

@@ -20,13 +20,5 @@ namespace GarviNex.Views {
         public ProfilePanel() {
             this.InitializeComponent();
         }
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.4.0")]
-        [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]
-        public void InitializeComponent(bool loadXaml = true) {
-            if (loadXaml) {
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-            }
-        }
     }
 }

@@ -1,0 +1,7 @@
+using ReactiveUI;
+
+namespace GarviNex.Launcher.ViewModels;
+
+public class ViewModelBase : ReactiveObject
+{
+}

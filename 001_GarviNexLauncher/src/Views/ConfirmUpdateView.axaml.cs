@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace GarviNex.Launcher.Views;
+
+public partial class ConfirmUpdateView : UserControl
+{
+    public ConfirmUpdateView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace GarviNex.Launcher.Views;
+
+public partial class InstallView : UserControl
+{
+    public InstallView()
+    {
+        InitializeComponent();
+    }
+}

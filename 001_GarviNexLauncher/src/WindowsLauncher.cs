@@ -1,0 +1,25 @@
+using System.Diagnostics;
+using GarviNex.Launcher.Models;
+using GarviNex.Launcher.Repository;
+
+namespace GarviNex.Launcher;
+
+public class WindowsLauncher : Launcher
+{
+    public WindowsLauncher(Configuration configuration, IRepository repository) : base(configuration, repository)
+    {
+        // The launcher is installed beside GarviNex.
+        if (string.IsNullOrWhiteSpace(configuration.InstallFolder))
+            configuration.InstallFolder = AppContext.BaseDirectory;
+    }
+
+    protected override string AppFileName => "GarviNex.Shared.exe";
+
+    /// <summary>The package's installer (.msi) run with admin rights.</summary>
+    protected override bool RunElevated(string package)
+    {
+        var process = Process.Start(new ProcessStartInfo("msiexec", "/i \"" + package + "\"") { Verb = "runas", UseShellExecute = true })!;
+        process.WaitForExit();
+        return process.ExitCode == 0;
+    }
+}
