@@ -41,11 +41,6 @@ public partial class MainWindow : Window
 		WindowState = WindowState.Maximized;
 	}
 
-	private void InitializeComponent()
-	{
-		AvaloniaXamlLoader.Load(this);
-	}
-
 	/// <summary>
 	/// Returns null outside a classic desktop lifetime, or when the main window is not a
 	/// MainWindow.

@@ -1,0 +1,64 @@
+using Xunit;
+using System.Runtime.CompilerServices;
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.ReactiveUI;
+using Avalonia.Threading;
+using GarviNex.Platform;
+using GarviNex.ViewModels;
+using GarviNex.Views;
+
+[assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarviNex.Tests;
+
+/// <summary>
+/// The app as Program builds it, on the headless platform; the user folder is a temporary one.
+/// </summary>
+public static class TestApp
+{
+    public static readonly string Home = Path.Join(Path.GetTempPath(), "garvinex-tests-" + Environment.ProcessId);
+
+    [ModuleInitializer]
+    internal static void UseTemporaryUserFolder()
+    {
+        Directory.CreateDirectory(Home);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Join(Home, "data"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Join(Home, "config"));
+    }
+
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<global::GarviNex.App>()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+        .UseReactiveUI();
+
+    static MainWindow? window;
+
+    /// <summary>
+    /// Opens the main window once, as App does, and pumps the UI thread until the platform's
+    /// start-up has made the main view model ready.
+    /// </summary>
+    public static MainWindow Start()
+    {
+        if (window == null)
+        {
+            window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+            window.Show();
+        }
+        WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
+        return window;
+    }
+
+    public static void WaitFor(Func<bool> condition, int seconds = 30)
+    {
+        var until = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.Now > until)
+                throw new TimeoutException("condition not met in time");
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+        Dispatcher.UIThread.RunJobs();
+    }
+}
