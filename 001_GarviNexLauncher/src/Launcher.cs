@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Formats.Tar;
 using System.IO.Compression;
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using GarviNex.Launcher.Models;
 using GarviNex.Launcher.Repository;
@@ -143,13 +144,16 @@ public abstract class Launcher
         return file;
     }
 
-    /// <summary>Raised on the UI thread when the app runs, so the view models' bindings follow.</summary>
+    /// <summary>
+    /// Raised on the UI thread when the launcher's window runs, so the bindings follow and the
+    /// handler may shut the window down.
+    /// </summary>
     private void update(InstallationUpdateEventArgs args)
     {
-        if (Application.Current == null)
-            OnInstallationUpdate?.Invoke(this, args);
-        else
+        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime)
             Dispatcher.UIThread.Invoke(() => OnInstallationUpdate?.Invoke(this, args));
+        else
+            OnInstallationUpdate?.Invoke(this, args);
     }
 }
 

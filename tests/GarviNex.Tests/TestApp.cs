@@ -23,9 +23,9 @@ public static class TestApp
     [ModuleInitializer]
     internal static void UseTemporaryUserFolder()
     {
-        Directory.CreateDirectory(Home);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Join(Home, "data"));
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Join(Home, "config"));
+        // GetFolderPath gives "" for a folder that does not exist.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Join(Home, "data")).FullName);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Join(Home, "config")).FullName);
     }
 
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<global::GarviNex.App>()

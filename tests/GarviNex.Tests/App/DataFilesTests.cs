@@ -1,0 +1,28 @@
+using Avalonia.Headless.XUnit;
+using GarviNex.ViewModels;
+using Xunit;
+
+namespace GarviNex.Tests.App;
+
+public class DataFilesTests
+{
+    [AvaloniaFact]
+    public void TheShippedDefaultsAndLabelsLoadAndFollowTheVersionSetting()
+    {
+        TestApp.Start();
+        var main = MainViewModel.Instance!;
+        var bindings = main.BindingWorkspace.ProfilePanel.ProfileBindings;
+        bool quantumModeIsBound() => bindings.BindingsGroupViewModels
+            .SelectMany(group => group.ActionMappingViewModels).Any(action => action.Action == "v_toggle_quantum_mode" && action.RebindControlViewModels.Count > 0);
+
+        TestApp.WaitFor(() => bindings.BindingsGroupViewModels.Count > 0);
+        Assert.Contains(bindings.BindingsGroupViewModels, group => group.GroupName == "Vehicles - Seats and General");
+        TestApp.WaitFor(quantumModeIsBound);
+
+        main.MainSettingsViewModel.SelectedVersion = "4.4.0";
+        TestApp.WaitFor(() => !quantumModeIsBound());
+
+        main.MainSettingsViewModel.SelectedVersion = "4.5.0";
+        TestApp.WaitFor(quantumModeIsBound);
+    }
+}
