@@ -10,6 +10,8 @@ using GarviNex.Views;
 
 [assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One app per test process (AvaloniaPlatform and MainViewModel are static): one application and dispatcher for all tests.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace GarviNex.Tests;
 

@@ -32,6 +32,10 @@ namespace AlvoTro.Config
         public string AutoLoadProfile { get; set; } = "";
         public string Username { get; set; } = "";
         public Guid ClientId { get; set; } = Guid.NewGuid();
+        /// <summary>
+        /// Address of the online profile repository.
+        /// </summary>
+        public string RepositoryAddress { get; set; } = "https://api.controlprofiles.example/";
 
         public bool EnableExperimentalXsdValidation { get; set; }
 

@@ -49,13 +49,13 @@ namespace GarviNex.Repository
             _platform = platform;
             _logger = logger;
             // This client serves only until ConfigLoaded replaces it.
-            _client = new AvaloniaHttpClient(_logger, new Uri("https://api.controlprofiles.example"), Guid.Empty);
+            _client = new AvaloniaHttpClient(_logger, new Uri(_platform.Config.Settings.RepositoryAddress), Guid.Empty);
             _platform.ConfigLoaded += (o, args) =>
             {
                 // Once settings are loaded the client is rebuilt so requests carry the configured
                 // ClientId. ServiceLoaded fires only after the swap, so listeners already see the
                 // new client.
-                _client = new AvaloniaHttpClient(_logger, new Uri("https://api.controlprofiles.example"), _platform.Config.Settings.ClientId);
+                _client = new AvaloniaHttpClient(_logger, new Uri(_platform.Config.Settings.RepositoryAddress), _platform.Config.Settings.ClientId);
                 ServiceLoaded?.Invoke(this, EventArgs.Empty);
             };
         }

@@ -21,20 +21,15 @@ public class LauncherCollection { }
 public class UpdateServer : IDisposable
 {
     public readonly string Folder = Directory.CreateTempSubdirectory("updates").FullName;
-    public readonly string Url;
-    private readonly Process _server;
+    public readonly string Url = RepositoryStandIn.FreeUrl();
+    private readonly RepositoryStandIn _server;
 
     public UpdateServer()
     {
         Package("release", "1.9.0");
         Package("release", "1.10.0");
         Package("beta", "2.0.0");
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-        listener.Stop();
-        _server = Process.Start("dotnet", new[] { Path.Join(AppContext.BaseDirectory, "RepositoryServer.dll"), "--urls", Url, "--versions", Folder })!;
-        LauncherTests.Until(() => { try { return new HttpClient().GetAsync(Url + "versions/release").Result.IsSuccessStatusCode; } catch { return false; } });
+        _server = new RepositoryStandIn(Url, "--versions", Folder);
     }
 
     private void Package(string channel, string version)
@@ -53,8 +48,7 @@ public class UpdateServer : IDisposable
 
     public void Dispose()
     {
-        _server.Kill();
-        _server.WaitForExit();
+        _server.Dispose();
         Directory.Delete(Folder, true);
     }
 }

@@ -1,0 +1,234 @@
+using System.Reactive.Linq;
+using AlvoTro;
+using AlvoTro.Api.Models;
+using AlvoTro.Platform;
+using AlvoTro.SCXML;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using GarviNex.Platform;
+using GarviNex.ViewModels;
+using Xunit;
+
+namespace GarviNex.Tests.App;
+
+/// <summary>
+/// The online jobs of the app against the server stand-in, through the app's repository service and
+/// view models; the game folder is a temporary one.
+/// </summary>
+public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
+{
+    const string Layout = """
+        <ActionMaps version="1" optionsVersion="2" rebindVersion="2" profileName="Test Layout"{0}>
+          <CustomisationUIHeader label="Test Layout" description="made by a test" image="">
+            <devices><keyboard instance="1"/></devices>
+          </CustomisationUIHeader>
+          <actionmap name="spaceship_movement"><action name="v_strafe_up"><rebind input="kb1_space"/></action></actionmap>
+        </ActionMaps>
+        """;
+
+    private readonly OnlineServer _server;
+    private readonly string _game = Directory.CreateTempSubdirectory("garvinex-game-").FullName;
+    private static AvaloniaPlatform platform => AvaloniaPlatform.Instance;
+    private static IRepositoryService service => platform.RepositoryService;
+    private static MainViewModel main => MainViewModel.Instance!;
+    private readonly List<NotifyUserEventArgs> _notes = new();
+
+    public OnlineTests(OnlineServer server)
+    {
+        _server = server;
+        TestApp.Start();
+        platform.Config.Settings.StarCitizenFolder = _game;
+        platform.Config.Settings.Username = "TestAuthor";
+        NotifyUser.Instance.OnNotification += note;
+    }
+
+    private void note(object sender, NotifyUserEventArgs args) => _notes.Add(args);
+
+    public void Dispose()
+    {
+        NotifyUser.Instance.OnNotification -= note;
+        platform.Config.Settings.Username = "";
+        // Back to the default profile and the first tab, as after start.
+        if (main.CurrentProfile?.IsDefaultProfile == false)
+        {
+            platform.Config.Settings.StarCitizenVersion = platform.Config.Settings.StarCitizenVersion;
+            TestApp.WaitFor(() => main.CurrentProfile?.IsDefaultProfile == true);
+        }
+        main.BindingWorkspace.ProfilePanel.TabIndex = 0;
+        MainViewModel.RequestView(this, new RequestViewChangeArgs(nameof(BindingWorkspaceViewModel)));
+        Directory.Delete(_game, true);
+    }
+
+    private string WriteLayout(string name, int onlineId = 0)
+    {
+        var path = Path.Join(Directory.CreateDirectory(Path.Join(_game, "LIVE")).FullName, name);
+        File.WriteAllText(path, string.Format(Layout, onlineId == 0 ? "" : $" quarebexId=\"{onlineId}\""));
+        return path;
+    }
+
+    private static T Await<T>(Task<T> task)
+    {
+        TestApp.WaitFor(() => task.IsCompleted);
+        return task.Result;
+    }
+
+    /// <summary>A profile of this client on the server, uploaded through the app's service.</summary>
+    private static int Published(string name, HostedControlProfileVisibility visibility = HostedControlProfileVisibility.LinkOnly) =>
+        Await(service.UploadControlProfileAsync(new HostedControlProfile
+        {
+            ProfileName = name, Description = "uploaded by a test", SCVersion = "4.5.0", Visibility = visibility,
+            XML = string.Format(Layout, ""), Author = new ProfileAuthor { Name = "TestAuthor" }
+        })).HostedControlProfileId;
+
+    [AvaloniaFact]
+    public void Devices_TheServersPacksAreListedAndLoadThisDeviceShowsOne()
+    {
+        MainViewModel.RequestView(this, new RequestViewChangeArgs(nameof(DevicePanelViewModel)));
+        var list = main.DevicePanelViewModel.DeviceListViewModel;
+        TestApp.WaitFor(() => list.Devices.Count == 2);
+        var stick = list.Devices.Single(d => d.ConfigurationName == "Example Flight Stick");
+        Assert.NotNull(stick.DeviceImage);
+
+        stick.LoadDeviceCommand.Execute(stick).Subscribe();
+
+        TestApp.WaitFor(() => main.BindingWorkspace.DeviceOverview.Name == "Example Flight Stick");
+        Assert.True(File.Exists(Path.Join(platform.Config.UserFolder, "devices", "example-stick", "example-stick.png")));
+        Assert.Equal(3, main.BindingWorkspace.DeviceOverview.DeviceOverviewHotspotViewModels.Count);
+    }
+
+    [AvaloniaFact]
+    public void BrowseOnline_ListsSearchesTriesAgainDownloadsAndLoads()
+    {
+        var window = TestApp.Start();
+        var panel = main.BindingWorkspace.ProfilePanel;
+        var page = panel.ControlProfileListPage;
+        panel.TabIndex = 1;
+        page.ShowOnlineProfiles();
+        List<string> names() => page.OnlineControlProfileListItemViewModels.Select(p => p.ProfileName).ToList();
+        TestApp.WaitFor(() => names().Contains("Flight Basics") && names().Contains("Mining Layout"));
+        Assert.DoesNotContain("Shared Tweaks", names()); // link only
+
+        // Search box and Enter, as a user does.
+        var box = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Watermark == "Search profile or author");
+        box.Focus();
+        window.KeyTextInput("mining");
+        window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        window.KeyReleaseQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        TestApp.WaitFor(() => names().SequenceEqual(["Mining Layout"]));
+
+        _server.Stop();
+        page.RefreshOnlineProfilesCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => page.OnlineProfilesMessage == "Unable to retrieve online profiles");
+        _server.Start();
+        page.RefreshOnlineProfilesCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => names().SequenceEqual(["Mining Layout"]) && page.OnlineProfilesMessage == "");
+
+        var item = page.OnlineControlProfileListItemViewModels[0];
+        item.DownloadCommand.Execute(item.DownloadId!.Value).Subscribe();
+        TestApp.WaitFor(() => item.IsDownloaded);
+        Assert.True(File.Exists(Path.Join(_game, "GarviNex", "downloads", item.ControlProfile.HostedControlProfileId.ToString(), "Mining Layout by RedPilot.xml")));
+
+        item.LoadCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => main.CurrentProfile?.ProfileName == "Mining Layout");
+        page.Search = "";
+    }
+
+    [AvaloniaFact]
+    public void Publish_UploadsALocalProfileAndOffersItsLink()
+    {
+        var page = main.BindingWorkspace.ProfilePanel.ControlProfileListPage;
+        var file = WriteLayout("publish me.xml");
+        TestApp.WaitFor(() => page.ControlProfileListItemViewModels.Any(p => p.ControlProfile.FileName == file));
+        var item = page.ControlProfileListItemViewModels.Single(p => p.ControlProfile.FileName == file);
+
+        item.UploadProfileCommand!.Execute().Subscribe();
+
+        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Profile was published"));
+        var id = Profile.Load(File.OpenRead(file))!.QUAREBEXId;
+        var online = Await(service.GetHostedControlProfileDetailsAsync(id))!;
+        Assert.Equal("Test Layout", online.ProfileName);
+        Assert.Contains("v_strafe_up", online.XML);
+        Assert.Contains(_notes, n => n.LinkText?.StartsWith("Open " + OnlineServer.Url + "profile/") == true);
+    }
+
+    [AvaloniaFact]
+    public void Info_LoadsSavesOnlineShowsTheLinkAndDeletesAfterConfirmation()
+    {
+        var id = Published("Info Layout");
+        var settings = main.BindingWorkspace.ProfilePanel.ProfileSettings;
+        main.BindingWorkspace.LoadProfileXml(WriteLayout("info.xml", id));
+        main.BindingWorkspace.ProfilePanel.TabIndex = 2;
+
+        settings.ShowInfoPage();
+        TestApp.WaitFor(() => settings.ProfileName == "Info Layout");
+        Assert.Equal("uploaded by a test", settings.ProfileDescription);
+        Assert.Equal(1, settings.SelectedVisibility); // unlisted
+        Assert.Equal("4.5.0", settings.StarCitizenVersion);
+        Assert.StartsWith(OnlineServer.Url + "profile/", settings.ProfileLink);
+
+        settings.ProfileDescription = "changed by a test";
+        settings.SaveOnlineCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => Await(service.GetHostedControlProfileDetailsAsync(id))?.Description == "changed by a test");
+        Assert.Equal(2, Await(service.GetHostedControlProfileDetailsAsync(id))!.Revision);
+
+        var deleted = settings.DeleteOnlineProfile();
+        TestApp.WaitFor(() => main.ConfirmDialog.IsVisible);
+        main.ConfirmDialog.ConfirmCommand!.Execute().Subscribe();
+        TestApp.WaitFor(() => deleted.IsCompleted);
+        Assert.Null(Await(service.GetHostedControlProfileDetailsAsync(id)));
+        Assert.False(settings.IsOnlineDeletable);
+    }
+
+    [AvaloniaFact]
+    public void AuthorName_FromTheSettingsIsWhatUploadsCarry()
+    {
+        main.MainSettingsViewModel.SaveUsername("Renamed Pilot");
+        var id = Published("Author Layout");
+
+        Assert.Equal("Renamed Pilot", Await(service.GetHostedControlProfileDetailsAsync(id))!.Author.Name);
+        Assert.Equal("Renamed Pilot", Await(service.GetProfileAuthor())!.Name);
+    }
+
+    [AvaloniaFact]
+    public void AnInvalidProfileIsRefusedBeforeUpload()
+    {
+        var before = Await(service.GetAllHostedControlProfilesAsync(new()))!.Length;
+
+        Assert.Throws<HostedControlProfileValidationException>(() => Await(service.UploadControlProfileAsync(new HostedControlProfile
+        {
+            ProfileName = "", SCVersion = "4.5.0", XML = "<ActionMaps/>", Author = new ProfileAuthor { Name = "TestAuthor" }
+        })));
+        Assert.Throws<HostedControlProfileValidationException>(() => Await(service.UploadControlProfileAsync(new HostedControlProfile
+        {
+            ProfileName = "No description", Visibility = HostedControlProfileVisibility.Public, SCVersion = "4.5.0", XML = "<ActionMaps/>",
+            Author = new ProfileAuthor { Name = "TestAuthor" }
+        })));
+
+        Assert.Equal(before, Await(service.GetAllHostedControlProfilesAsync(new()))!.Length);
+    }
+
+    [AvaloniaFact]
+    public void DeletingAnotherClientsProfileIsRefused()
+    {
+        var response = Await(service.DeleteHostedControlProfile(1)); // seeded, by another author
+
+        Assert.False(response.IsSuccess);
+        Assert.NotNull(Await(service.GetHostedControlProfileDetailsAsync(1)));
+    }
+
+    [AvaloniaFact]
+    public void SearchFiltersByNameAndGameVersion()
+    {
+        string[] search(string? name, string version = "", int? limit = null) =>
+            Await(service.GetAllHostedControlProfilesAsync(new() { ProfileName = name, SCVersion = version, Limit = limit }))!
+                .Select(p => p.ProfileName).Where(n => n is "Flight Basics" or "Mining Layout" or "Shared Tweaks").ToArray();
+
+        Assert.Equal(["Flight Basics", "Mining Layout"], search(null));
+        Assert.Equal(["Flight Basics"], search("FLIGHT"));
+        Assert.Equal(["Mining Layout"], search(null, "4.4.0"));
+        Assert.Equal(["Flight Basics"], search(null, limit: 1));
+    }
+}
