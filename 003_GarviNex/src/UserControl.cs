@@ -31,7 +31,14 @@ namespace GarviNex
             // reattached.
             AttachedToVisualTree += (sender, args) =>
             {
-                ViewModel.Mounted();
+                // A view model that arrives after the attach (a tab's content) is told below.
+                if (DataContext is T)
+                    ViewModel.Mounted();
+            };
+            DataContextChanged += (sender, args) =>
+            {
+                if (DataContext is T && this.GetVisualRoot() != null)
+                    ViewModel.Mounted();
             };
         }
 

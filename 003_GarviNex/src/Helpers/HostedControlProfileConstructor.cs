@@ -33,7 +33,8 @@ public static class HostedControlProfileConstructor
             SCVersion = vm.StarCitizenVersion,
             Visibility = vm.Visibility,
             XML = platform.FileReadAllText(vm.CurrentProfile.WritePath),
-            Author = new ProfileAuthor(),
+            // The author name of the settings; an empty one is asked from the server.
+            Author = new ProfileAuthor { Name = platform.Config.Settings.Username },
         };
     }
 }

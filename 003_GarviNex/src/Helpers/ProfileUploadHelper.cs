@@ -18,7 +18,8 @@ public static class ProfileUploadHelper
             ProfileName = localProfile.ProfileName,
             Description = localProfile.Description,
             SCVersion = localProfile.SCVersion,
-            Author = new ProfileAuthor(),
+            // The author name of the settings; an empty one is asked from the server.
+            Author = new ProfileAuthor { Name = platform.Config.Settings.Username },
         };
     }
 }

@@ -116,7 +116,8 @@ public class AvaloniaHttpClient: IHttpClient {
         }
         catch (HttpRequestException ex) {
             _logger.Error($"Request to {uri} failed", ex);
-            return default;
+            // The caller turns it into a failed response.
+            throw;
         }
     }
 

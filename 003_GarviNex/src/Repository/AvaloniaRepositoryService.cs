@@ -143,14 +143,14 @@ namespace GarviNex.Repository
          * Individual control profile details can be loaded asynchronously using GetHostedControlProfileDetailsAsync 
          *
          */
-        public async Task<HostedControlProfile[]> GetAllHostedControlProfilesAsync(HostedControlProfileQuery? query = null)
+        public async Task<HostedControlProfile[]?> GetAllHostedControlProfilesAsync(HostedControlProfileQuery? query = null)
         {
             // The query is appended in its string form. A null query leaves the path as
             // "ControlProfile/search/".
             var endPoint = "ControlProfile/search/" + query;
             var model = await _client.Get<List<HostedControlProfileHeaderDTO>>(endPoint);
-            // A null reply gives an empty array rather than null.
-            if (model == null) return Array.Empty<HostedControlProfile>();
+            // A failed request gives null, so the page can tell it from an empty result.
+            if (model == null) return null;
             var result = new List<HostedControlProfile>();
             foreach (var m in model)
             {
@@ -259,7 +259,10 @@ namespace GarviNex.Repository
             // Anything else returns null without a request.
             if (!(hostedControl.Visibility == HostedControlProfileVisibility.Confirmed
                   || hostedControl.Visibility == HostedControlProfileVisibility.Preview
-                  || hostedControl.Visibility == HostedControlProfileVisibility.Featured)
+                  || hostedControl.Visibility == HostedControlProfileVisibility.Featured
+                  || hostedControl.Visibility == HostedControlProfileVisibility.LinkOnly
+                  || hostedControl.Visibility == HostedControlProfileVisibility.Public
+                  || hostedControl.Visibility == HostedControlProfileVisibility.Draft)
                 || hostedControl.HostedControlProfileId == 0) return null;
             return await _client.Get<string?>($"{ENDPOINT_LINK_HOSTEDCONTROLPROFILE}/{hostedControl.HostedControlProfileId}");
         }

@@ -1,4 +1,5 @@
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using AlvoTro.Device;
 using AlvoTro.Models;
 using AlvoTro.Platform;
@@ -92,7 +93,7 @@ namespace GarviNex.ViewModels
         {
             Task.Run(async () =>
             {
-                _devices.Clear();
+                Dispatcher.UIThread.Invoke(() => _devices.Clear());
 
                 List<DeviceConfiguration> devices = await LoadOnlineDevices();
                 foreach (DeviceConfiguration device in devices)
@@ -116,7 +117,7 @@ namespace GarviNex.ViewModels
                     };
                     // The filter is matched on exact configuration name and applies to lists
                     // refreshed after it is set.
-                    if (!_filterOnlineDevices.Contains(dli.ConfigurationName)) { Devices.Add(dli); }
+                    if (!_filterOnlineDevices.Contains(dli.ConfigurationName)) { Dispatcher.UIThread.Invoke(() => Devices.Add(dli)); }
                 }
             });
         }

@@ -503,6 +503,8 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                     this.RaisePropertyChanged("ProfileName");
                     this.RaisePropertyChanged("ProfileDescription");
                     this.RaisePropertyChanged("ProfileRevision");
+                    StarCitizenVersion = d.SCVersion;
+                    ProfileLink = await _platform.RepositoryService.GetControlProfileLinkAsync(d);
                 }
             }
         }
@@ -634,6 +636,12 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
             var controlProfile = HostedControlProfileConstructor.Construct(_platform, this);
 
             var header = await _platform.RepositoryService.UploadControlProfileAsync(controlProfile);
+            // A refused or failed upload comes back without an id.
+            if (header.HostedControlProfileId == 0)
+            {
+                NotifyUser.Error("Cannot upload profile", header.Description);
+                return;
+            }
         
             // Created new online
             if (controlProfile.HostedControlProfileId == 0)

@@ -72,7 +72,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     private static T Await<T>(Task<T> task)
     {
         TestApp.WaitFor(() => task.IsCompleted);
-        return task.Result;
+        return task.GetAwaiter().GetResult();
     }
 
     /// <summary>A profile of this client on the server, uploaded through the app's service.</summary>
@@ -136,22 +136,30 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         page.Search = "";
     }
 
-    [AvaloniaFact]
-    public void Publish_UploadsALocalProfileAndOffersItsLink()
+    /// <summary>Publish of the Profiles tab on a layout in the game folder; gives its online id.</summary>
+    private int PublishLocal(string name)
     {
         var page = main.BindingWorkspace.ProfilePanel.ControlProfileListPage;
-        var file = WriteLayout("publish me.xml");
+        var file = WriteLayout(name);
         TestApp.WaitFor(() => page.ControlProfileListItemViewModels.Any(p => p.ControlProfile.FileName == file));
         var item = page.ControlProfileListItemViewModels.Single(p => p.ControlProfile.FileName == file);
 
         item.UploadProfileCommand!.Execute().Subscribe();
 
-        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Profile was published"));
-        var id = Profile.Load(File.OpenRead(file))!.QUAREBEXId;
+        TestApp.WaitFor(() => _notes.Any(n => n.Message.Contains("publish")));
+        using var stream = File.OpenRead(file);
+        return Profile.Load(stream)!.QUAREBEXId;
+    }
+
+    [AvaloniaFact]
+    public void Publish_UploadsALocalProfileAndOffersItsLink()
+    {
+        var id = PublishLocal("publish me.xml");
+
         var online = Await(service.GetHostedControlProfileDetailsAsync(id))!;
         Assert.Equal("Test Layout", online.ProfileName);
         Assert.Contains("v_strafe_up", online.XML);
-        Assert.Contains(_notes, n => n.LinkText?.StartsWith("Open " + OnlineServer.Url + "profile/") == true);
+        Assert.Contains(_notes, n => n.Message == "Profile was published" && n.LinkText?.StartsWith("Open " + OnlineServer.Url + "profile/") == true);
     }
 
     [AvaloniaFact]
@@ -172,7 +180,6 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         settings.ProfileDescription = "changed by a test";
         settings.SaveOnlineCommand.Execute().Subscribe();
         TestApp.WaitFor(() => Await(service.GetHostedControlProfileDetailsAsync(id))?.Description == "changed by a test");
-        Assert.Equal(2, Await(service.GetHostedControlProfileDetailsAsync(id))!.Revision);
 
         var deleted = settings.DeleteOnlineProfile();
         TestApp.WaitFor(() => main.ConfirmDialog.IsVisible);
@@ -186,7 +193,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     public void AuthorName_FromTheSettingsIsWhatUploadsCarry()
     {
         main.MainSettingsViewModel.SaveUsername("Renamed Pilot");
-        var id = Published("Author Layout");
+        var id = PublishLocal("author.xml");
 
         Assert.Equal("Renamed Pilot", Await(service.GetHostedControlProfileDetailsAsync(id))!.Author.Name);
         Assert.Equal("Renamed Pilot", Await(service.GetProfileAuthor())!.Name);

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Avalonia.Threading;
 using AlvoTro.Api.Queries;
+using AlvoTro.Api.DTO;
 using AlvoTro.Config;
 using AlvoTro.Navigation;
 using System.IO;
@@ -266,7 +267,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                     LoadProfile(viewModel);
                 });
 
-                OnlineControlProfileListItemViewModels.Add(viewModel);
+                Dispatcher.UIThread.Invoke(() => OnlineControlProfileListItemViewModels.Add(viewModel));
             }
     }
 
@@ -420,7 +421,11 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                         vm.UploadProfileCommand = null;
                     }
                 }
-                NotifyUser.Success("Profile was published");
+                var link = await _platform.RepositoryService.GetControlProfileLinkAsync(HostedControlProfileHeaderDTO.ToHostedControlProfile(hostedProfile));
+                if (link != null)
+                    NotifyUser.Success("Profile was published", "Open " + link, () => UIHelper.OpenBrowser(link));
+                else
+                    NotifyUser.Success("Profile was published");
             }
         } catch (HostedControlProfileValidationException vex) {
             NotifyUser.Show("Could not publish profile: " + vex.Message);
