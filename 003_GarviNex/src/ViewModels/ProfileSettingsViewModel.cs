@@ -503,6 +503,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                     this.RaisePropertyChanged("ProfileName");
                     this.RaisePropertyChanged("ProfileDescription");
                     this.RaisePropertyChanged("ProfileRevision");
+                    this.RaisePropertyChanged("IsOnlineDeletable");
                     StarCitizenVersion = d.SCVersion;
                     ProfileLink = await _platform.RepositoryService.GetControlProfileLinkAsync(d);
                 }

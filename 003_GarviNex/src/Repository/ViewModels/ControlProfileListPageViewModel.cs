@@ -427,6 +427,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                 else
                     NotifyUser.Success("Profile was published");
             }
+            // A refused or failed upload comes back without an id.
+            else NotifyUser.Error("Could not publish profile", hostedProfile.Description);
         } catch (HostedControlProfileValidationException vex) {
             NotifyUser.Show("Could not publish profile: " + vex.Message);
         } catch (Exception ex) {
