@@ -171,7 +171,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         main.BindingWorkspace.ProfilePanel.TabIndex = 2;
 
         settings.ShowInfoPage();
-        TestApp.WaitFor(() => settings.ProfileName == "Info Layout");
+        TestApp.WaitFor(() => settings.ProfileName == "Info Layout" && settings.ProfileLink != null);
         Assert.Equal("uploaded by a test", settings.ProfileDescription);
         Assert.Equal(1, settings.SelectedVisibility); // unlisted
         Assert.Equal("4.5.0", settings.StarCitizenVersion);
