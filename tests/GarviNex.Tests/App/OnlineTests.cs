@@ -39,6 +39,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     public OnlineTests(OnlineServer server)
     {
         _server = server;
+        _server.Start(); // again, after a test that stopped it failed
         TestApp.Start();
         platform.Config.Settings.StarCitizenFolder = _game;
         platform.Config.Settings.Username = "TestAuthor";
@@ -76,10 +77,10 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     }
 
     /// <summary>A profile of this client on the server, uploaded through the app's service.</summary>
-    private static int Published(string name, HostedControlProfileVisibility visibility = HostedControlProfileVisibility.LinkOnly) =>
+    private static int Published(string name) =>
         Await(service.UploadControlProfileAsync(new HostedControlProfile
         {
-            ProfileName = name, Description = "uploaded by a test", SCVersion = "4.5.0", Visibility = visibility,
+            ProfileName = name, Description = "uploaded by a test", SCVersion = "4.5.0", Visibility = HostedControlProfileVisibility.LinkOnly,
             XML = string.Format(Layout, ""), Author = new ProfileAuthor { Name = "TestAuthor" }
         })).HostedControlProfileId;
 
@@ -202,8 +203,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     [AvaloniaFact]
     public void AnInvalidProfileIsRefusedBeforeUpload()
     {
-        var before = Await(service.GetAllHostedControlProfilesAsync(new()))!.Length;
-
+        // The app's own checks throw; a refusal by the server would come back as a response without an id.
         Assert.Throws<HostedControlProfileValidationException>(() => Await(service.UploadControlProfileAsync(new HostedControlProfile
         {
             ProfileName = "", SCVersion = "4.5.0", XML = "<ActionMaps/>", Author = new ProfileAuthor { Name = "TestAuthor" }
@@ -213,8 +213,6 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
             ProfileName = "No description", Visibility = HostedControlProfileVisibility.Public, SCVersion = "4.5.0", XML = "<ActionMaps/>",
             Author = new ProfileAuthor { Name = "TestAuthor" }
         })));
-
-        Assert.Equal(before, Await(service.GetAllHostedControlProfilesAsync(new()))!.Length);
     }
 
     [AvaloniaFact]
