@@ -25,7 +25,7 @@ public sealed class RepositoryStandIn : IDisposable
     /// <summary>Starts the stand-in on url with its further arguments and waits until it answers.</summary>
     public RepositoryStandIn(string url, params string[] args)
     {
-        _server = Process.Start("dotnet", new[] { Path.Join(AppContext.BaseDirectory, "RepositoryServer.dll"), "--urls", url, "--Logging:LogLevel:Default=Warning" }.Concat(args))!;
+        _server = Process.Start("dotnet", new[] { Path.Join(AppContext.BaseDirectory, "RepositoryServer.dll"), "--urls", url }.Concat(args))!;
         using var client = new HttpClient();
         var until = DateTime.Now.AddSeconds(30);
         while (true)
