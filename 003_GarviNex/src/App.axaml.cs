@@ -18,10 +18,11 @@ public partial class App : Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            // The view model exists before the window: MainView has no DataContext of its own and
-            // the Debug tab reads MainViewModel.Instance while the window is built.
-            var mainViewModel = new MainViewModel(AvaloniaPlatform.Instance);
-            desktop.MainWindow = new MainWindow { DataContext = mainViewModel };
+            // The view model exists before the window's DataContext is set: MainView has no
+            // DataContext of its own and the Debug tab reads MainViewModel.Instance when the
+            // content is built. The window comes first, so the keybinding module it registers
+            // takes up a loaded profile before the view models show it.
+            desktop.MainWindow = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
             desktop.Exit += (sender, args) => AvaloniaPlatform.Instance.RaiseApplicationExit();
         }
 

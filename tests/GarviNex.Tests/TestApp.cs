@@ -1,6 +1,8 @@
 using Xunit;
 using System.Runtime.CompilerServices;
+using System.Reflection;
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
@@ -10,6 +12,8 @@ using GarviNex.Views;
 
 [assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One application and dispatcher for all tests, as the one main window TestApp keeps needs.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace GarviNex.Tests;
 
@@ -45,6 +49,11 @@ public static class TestApp
             window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
             window.Show();
         }
+        // The desktop lifetime Program runs the app in, which the headless session (a new
+        // application per test) does not set and whose setter refuses it now: through it
+        // MainWindow.GetMainWindow() finds the window, so keyboard and mouse listen to its input.
+        typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = window });
         WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
         return window;
     }

@@ -244,7 +244,8 @@ namespace AlvoTro.Device
             }
             else
             {
-                int[] modifiers = getKeyboardModifiers();
+                // A key event carries the modifiers held at its press, which may be up by now.
+                int[] modifiers = args is KeyboardInputEventArgs keyboardArgs ? keyboardArgs.Modifiers : getKeyboardModifiers();
                 inputStrokes = new InputStroke[modifiers.Length + 1];
                 for (int i = 0; i < modifiers.Length; i++)
                 {

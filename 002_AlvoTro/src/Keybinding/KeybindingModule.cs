@@ -74,9 +74,6 @@ namespace AlvoTro.Keybinding
             // calls it.
             _profileManager = new ProfileManager(platform, null);
             _platform = platform;
-            // The detector gets the profile that exists at construction and keeps it when Profile
-            // is later replaced.
-            _rebindCollisionDetector = new RebindCollisionDetector(_profile, _platform);
             Profile.ProfileLoaded += (object? sender, ProfileEventArgs args) =>
             {
                 if(args.Success)
@@ -91,6 +88,11 @@ namespace AlvoTro.Keybinding
                 }
                 ProfileLoaded?.Invoke(sender, args);
             };
+
+            // The detector gets the profile that exists at construction and keeps it when Profile
+            // is later replaced. It is made after the handler above, so on a load the manager
+            // holds the new profile before the detector reads its action maps.
+            _rebindCollisionDetector = new RebindCollisionDetector(_profile, _platform);
 
             Profile.ProfileSaved += (object? sender, ProfileEventArgs args) =>
             {

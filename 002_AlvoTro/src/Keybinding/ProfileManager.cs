@@ -79,7 +79,8 @@ public class ProfileManager
 				{
 					actionCount++;
 					string actionName = action.Name;
-					List<Rebind> rebindList = action.Rebinds.ToList();
+					// The action's own list, so rebinds set or removed later are read here too.
+					List<Rebind> rebindList = action.Rebinds;
 					rebindCount += rebindList.Count;
 					if (!actionDictionary.ContainsKey(action.Name))
 					{

@@ -176,7 +176,7 @@ namespace AlvoTro.SCXML
         /// <summary>
         /// The path where the current profile is beeing written to and read from
         /// </summary>
-        public string WritePath { get; private set; } = "new profile.xml";
+        public string WritePath { get; private set; } = "";
         /// <summary>
         /// Dictonary for matching Star Citizen device <DeviceInstance> to detected devices
         /// </summary>

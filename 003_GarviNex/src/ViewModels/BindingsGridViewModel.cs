@@ -359,6 +359,11 @@ namespace GarviNex.ViewModels
             {
                 this._bindableGroups = _platform.Config.GetBindableGroups();
             };
+            // The groups come from the labels, which load after the config.
+            this._platform.LanguageLoaded += delegate (object o, LanguageLoadedEventArgs s)
+            {
+                this._bindableGroups = _platform.Config.GetBindableGroups();
+            };
         }
 
         private void initProfile()

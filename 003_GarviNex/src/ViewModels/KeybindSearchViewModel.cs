@@ -201,6 +201,8 @@ namespace GarviNex.ViewModels
 				// Resets the cancel flag so a cancel from the previous opening does not mark this
 				// result as failed.
 				_cancelled = false;
+				// Likewise the choice of the previous opening: Enter applies the typed text.
+				_selectedType = KeybindSearchType.Unknown;
 			};
 		}
 

@@ -383,10 +383,15 @@ namespace GarviNex.ViewModels
 
                     km.ProfileRebindComplete += (o, s) =>
                     {
-                        if (canAutoSave)
+                        // Saved once the binding view models, which subscribe after this handler
+                        // and are what saveProfileXml reads, show the change.
+                        Dispatcher.UIThread.Post(() =>
                         {
-                            saveProfileXml();
-                        }
+                            if (canAutoSave)
+                            {
+                                saveProfileXml();
+                            }
+                        });
                     };
                 }
             };

@@ -241,8 +241,7 @@ namespace GarviNex.ViewModels
 		public BindingsGridViewModel BindingsGridViewModel
 		{
 			get => _bindingsGridViewModel;
-			// The notification name passed here differs from this property's own name.
-			set => this.RaiseAndSetIfChanged(ref _bindingsGridViewModel, value, "BindingsGroupViewModel");
+			set => this.RaiseAndSetIfChanged(ref _bindingsGridViewModel, value);
 		}
 
 
@@ -521,6 +520,7 @@ namespace GarviNex.ViewModels
             {
 				BindingsGroupViewModels.Add(pair.Value);
             }
+			this.RaisePropertyChanged(nameof(FilterSuggestions));
 
 			// Only the first group starts expanded, and all others collapsed.
 			if (BindingsGroupViewModels.Count> 0)

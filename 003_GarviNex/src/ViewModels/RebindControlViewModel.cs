@@ -45,7 +45,8 @@ namespace GarviNex.ViewModels
             // IsDefault changes.
             IObservable<bool> isNotDefault = this.WhenAnyValue(x => x.IsDefault, (x) => !x);
             RemoveCommand = ReactiveCommand.Create(() => { Remove(); }, isNotDefault);
-            DoubleTapCommand = ReactiveCommand.Create(() => { DoubleTap = !DoubleTap; }, isNotDefault);
+            // The rebind keeps the mode too, so views rebuilt from the profile show it.
+            DoubleTapCommand = ReactiveCommand.Create(() => { DoubleTap = !DoubleTap; actionRebind.ActivationMode = DoubleTap ? "double_tap" : ""; }, isNotDefault);
 
             // If the module is already loaded, hook it up now and skip waiting for ModuleReady.
             KeybindingModule keybindingModule = _platform.GetModule<KeybindingModule>();

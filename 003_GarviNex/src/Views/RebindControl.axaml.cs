@@ -76,9 +76,10 @@ namespace GarviNex.Views
             // Only gamepad bindings get a pointer. The Space handler is attached to the main
             // window while hovering, so Space removes the binding even when this control lacks
             // focus.
-            if (e.RoutedEvent.Name == "PointerEntered" && !string.IsNullOrEmpty(ButtonName))
+            if (e.RoutedEvent.Name == "PointerEntered")
             {
-                HotspotPointer.PointFromHotspot(this.ButtonName, this);
+                if (!string.IsNullOrEmpty(ButtonName))
+                    HotspotPointer.PointFromHotspot(this.ButtonName, this);
                 ((InputElement)MainWindow.GetMainWindow()).KeyUp += this.onKeyUp;
             }
         }
@@ -100,6 +101,8 @@ namespace GarviNex.Views
             if (args.Key == Avalonia.Input.Key.Space)
             {
                 ViewModel?.Remove();
+                // A removed binding leaves the screen without a PointerExited.
+                ((InputElement)MainWindow.GetMainWindow()).KeyUp -= this.onKeyUp;
             }
         }
     }

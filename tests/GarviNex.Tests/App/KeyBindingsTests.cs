@@ -1,0 +1,320 @@
+using AlvoTro.SCXML;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using GarviNex.ViewModels;
+using GarviNex.Views;
+using Avalonia;
+using Avalonia.VisualTree;
+using Avalonia.Platform.Storage;
+using System.Reflection;
+using Xunit;
+
+namespace GarviNex.Tests.App;
+
+/// <summary>
+/// The Key Bindings tab's jobs, on layout files the tests write; each test leaves the default profile loaded.
+/// </summary>
+public class KeyBindingsTests : IDisposable
+{
+    static MainViewModel Main => MainViewModel.Instance!;
+    static ProfileBindingsViewModel Bindings => Main.BindingWorkspace.ProfilePanel.ProfileBindings;
+
+    /// <summary>Writes a layout with the given actionmap elements and opens it as File ▸ Open profile does.</summary>
+    internal static string Open(string name, string actionMaps)
+    {
+        TestApp.Start();
+        string path = Path.Join(Directory.CreateDirectory(Path.Join(TestApp.Home, "layouts", Guid.NewGuid().ToString("N"))).FullName, name + ".xml");
+        File.WriteAllText(path, $"""
+            <ActionMaps version="1" optionsVersion="2" rebindVersion="2" profileName="{name}">
+             <CustomisationUIHeader label="{name}" description="" image="">
+              <devices><keyboard instance="1"/><mouse instance="1"/></devices>
+             </CustomisationUIHeader>
+             {actionMaps}
+            </ActionMaps>
+            """);
+        Assert.True(Main.BindingWorkspace.LoadProfileXml(path));
+        return path;
+    }
+
+    static ActionMappingViewModel Action(string name) => Bindings.BindingsGroupViewModels
+        .SelectMany(group => group.ActionMappingViewModels).First(action => action.Action == name);
+
+    static string[] Chips(string name) => Action(name).RebindControlViewModels.Select(chip => chip.ActionRebind.Input).Order().ToArray();
+
+    /// <summary>All actions with the inputs of their bindings, double taps marked.</summary>
+    static string[] AllChips() => Bindings.BindingsGroupViewModels.SelectMany(group => group.ActionMappingViewModels)
+        .Select(action => action.Action + ":" + string.Join(",", action.RebindControlViewModels.Select(chip => chip.ActionRebind.Input + (chip.DoubleTap ? "(2)" : "")).Order())).ToArray();
+
+    static string[] VisibleActions() => Bindings.BindingsGroupViewModels.Where(group => group.Visible)
+        .SelectMany(group => group.ActionMappingViewModels).Where(action => action.Visible).Select(action => action.Action).ToArray();
+
+    /// <summary>Starts a bind as a click does (a job of the UI thread), then gives the input once it listens.</summary>
+    static void BindWith<T>(Func<Task<T>> bind, System.Action input)
+    {
+        DateTime? started = null;
+        var task = Dispatcher.UIThread.InvokeAsync(() => { started = DateTime.Now; return bind(); });
+        TestApp.WaitFor(() => DateTime.Now > started?.AddMilliseconds(150));
+        input();
+        TestApp.WaitFor(() => task.IsCompleted);
+    }
+
+    static void Press(PhysicalKey key, RawInputModifiers modifiers = RawInputModifiers.None)
+    {
+        var window = TestApp.Start();
+        window.KeyPressQwerty(key, modifiers);
+        window.KeyReleaseQwerty(key, modifiers);
+    }
+
+    /// <summary>Opens the keybind search as its button does and types into its box.</summary>
+    static KeybindSearchViewModel Search(string text)
+    {
+        var window = TestApp.Start();
+        Bindings.CmdFocusSearch.Execute().Subscribe();
+        TestApp.WaitFor(() => window.FocusManager?.GetFocusedElement() is TextBox { Name: "KeybindSearchInput" });
+        window.KeyTextInput(text);
+        return Bindings.KeybindSearchViewModel;
+    }
+
+    public void Dispose()
+    {
+        Bindings.CmdNothing.Execute().Subscribe();
+        Bindings.CmdClearSearch.Execute().Subscribe();
+        Profile.LoadDefault();
+    }
+
+    [AvaloniaFact]
+    public void OpenProfileShowsItsNameAndRebindsOverTheDefaults()
+    {
+        Open("my layout", """<actionmap name="spaceship_general"><action name="v_toggle_quantum_mode"><rebind input="kb1_k"/></action></actionmap>""");
+
+        Assert.Equal("_Save my layout.xml", Main.SaveCommandText);
+        Assert.Contains("my layout.xml", Main.NavigationLineViewModel.NavItems.Select(item => item.Name));
+        Assert.Equal(new[] { "js1_hat1_right", "kb1_k" }, Chips("v_toggle_quantum_mode"));
+        Assert.Equal(new[] { "gp1_back", "kb1_r" }, Chips("v_flightready"));
+    }
+
+    [AvaloniaFact]
+    public void FilterNarrowsTheGroupsAndBothViewsShowTheSameBindings()
+    {
+        Open("filter", """<actionmap name="spaceship_general"><action name="v_toggle_landing_system"><rebind input="kb1_ "/></action></actionmap>""");
+        string[] groupView() => Bindings.BindingsGroupViewModels.Where(group => group.Visible).SelectMany(group => group.ActionMappingViewModels)
+            .Where(action => action.Visible).Select(action => action.ActionName + ":" + string.Join(",", action.RebindControlViewModels
+                .Where(chip => chip.Visible && (chip.KeyboardIcon || chip.MouseIcon)).Select(chip => chip.Text).Order())).ToArray();
+        string[] gridView() => Bindings.BindingsGridViewModel.Groups.SelectMany(group => group.Rows)
+            .Select(row => row.ActionName + ":" + string.Join(",", row.Cells.SelectMany(cell => cell.Rebinds).Select(chip => chip.Text).Order())).ToArray();
+
+        Bindings.ActionMappingFilter = "quantum";
+        Assert.Equal(new[] { "Vehicles - Seats and General" }, Bindings.BindingsGroupViewModels.Where(group => group.Visible).Select(group => group.GroupName));
+        Assert.Equal(new[] { "Quantum Travel Mode:J" }, groupView());
+
+        Bindings.CmdClearSearch.Execute().Subscribe();
+        Bindings.CmdOnlyUnbound.Execute().Subscribe();
+        Assert.Equal(new[] { "Landing Mode:" }, groupView());
+        Assert.Equal(groupView(), gridView());
+        Bindings.CmdOnlyBound.Execute().Subscribe();
+        Assert.Contains("Flight Ready:R", groupView());
+        Assert.Equal(groupView(), gridView());
+        Bindings.CmdNothing.Execute().Subscribe();
+        Assert.Equal(28, groupView().Length);
+        Assert.Equal(groupView(), gridView());
+    }
+
+    [AvaloniaFact]
+    public void BindTakesAKeyAModifierCombinationOrAMouseButtonAndEscapeCancels()
+    {
+        Open("bind", "");
+        var window = TestApp.Start();
+        var landing = Action("v_toggle_landing_system");
+
+        BindWith(landing.Bind, () => Press(PhysicalKey.K));
+        Assert.Equal(new[] { "kb1_k" }, Chips("v_toggle_landing_system"));
+
+        BindWith(landing.Bind, () =>
+        {
+            window.KeyPressQwerty(PhysicalKey.ControlLeft, RawInputModifiers.Control);
+            Press(PhysicalKey.K, RawInputModifiers.Control);
+            window.KeyReleaseQwerty(PhysicalKey.ControlLeft, RawInputModifiers.None);
+        });
+        BindWith(landing.Bind, () => Press(PhysicalKey.Escape));
+        Assert.Equal(new[] { "kb1_lctrl+k" }, Chips("v_toggle_landing_system"));
+
+        var grid = Bindings.BindingsGridViewModel;
+        var cell = grid.Groups.SelectMany(group => group.Rows).First(row => row.ActionName == "Landing Mode")
+            .Cells[grid.Header.Columns.FindIndex(column => column.Device!.Type == AlvoTro.Device.DeviceType.Mouse)];
+        BindWith(async () => { var bind = cell.Bind(); Assert.IsType<KeybindOverlayViewModel>(Main.OverlayViewModel.InnerViewModel); await bind; return 0; },
+            () => { window.MouseDown(window.Bounds.Center, MouseButton.Right); window.MouseUp(window.Bounds.Center, MouseButton.Right); });
+        Assert.False(Main.OverlayViewModel.IsVisible);
+        Assert.Equal(new[] { "kb1_lctrl+k", "mo1_mouse2" }, Chips("v_toggle_landing_system"));
+
+        Bindings.CmdNothing.Execute().Subscribe();
+        Assert.Equal(new[] { "LCtrl + k", "Mouse 2" }, grid.Groups.SelectMany(group => group.Rows).First(row => row.ActionName == "Landing Mode").Cells.Select(cell => cell.Text).Order());
+    }
+
+    [AvaloniaFact]
+    public void ABindingAnotherActionUsesShowsTheCollisionMark()
+    {
+        Open("collision", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_r"/></action></actionmap>""");
+        var flightReady = Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_r");
+        Assert.Equal("Collision between\nFlight Ready\nExit Seat", flightReady.CollisionText);
+
+        BindWith(Action("v_toggle_landing_system").Bind, () => Press(PhysicalKey.R));
+        var landing = Action("v_toggle_landing_system").RebindControlViewModels.Single();
+        Assert.True(landing.HasCollision);
+        Assert.Equal("Collision between\nFlight Ready\nExit Seat\nLanding Mode", landing.CollisionText);
+        Assert.Equal(landing.CollisionText, flightReady.CollisionText);
+    }
+
+    [AvaloniaFact]
+    public void TheBindingMenuSetsDoubleTapAndUnbindsAndSpaceOverABindingRemovesIt()
+    {
+        Open("menu", """<actionmap name="spaceship_general"><action name="v_flightready"><rebind input="kb1_k"/></action><action name="v_exit"><rebind input="kb1_u"/></action></actionmap>""");
+        var chip = Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_k");
+
+        chip.DoubleTapCommand.Execute().Subscribe();
+        Assert.Equal("Remove double tap", chip.DoubleTapCommandHeader);
+        chip.DoubleTapCommand.Execute().Subscribe();
+        Assert.Equal("Set double tap", chip.DoubleTapCommandHeader);
+
+        chip.RemoveCommand.Execute().Subscribe();
+        Assert.Equal(new[] { "gp1_back", "kb1_r" }, Chips("v_flightready"));
+
+        var window = TestApp.Start();
+        Main.NotificationGroupViewModel.Notifications.Clear(); // closed, as they would cover the bindings
+        Bindings.ActionMappingFilter = "Exit Seat";
+        window.UpdateLayout();
+        var view = window.GetVisualDescendants().OfType<RebindControl>().First(view => view.DataContext is RebindControlViewModel { ActionRebind.Input: "kb1_u" });
+        window.MouseMove(view.TranslatePoint(new Point(10, 10), window)!.Value);
+        Press(PhysicalKey.Space);
+        Assert.Equal(new[] { "gp1_y", "kb1_y" }, Chips("v_exit"));
+    }
+
+    [AvaloniaFact]
+    public void KeybindSearchFindsActionsVehiclesAndButtonsEnterAppliesEscapeCancels()
+    {
+        Open("search", "");
+
+        Search("quantum");
+        Press(PhysicalKey.Enter);
+        Assert.False(Main.OverlayViewModel.IsVisible);
+        Assert.Equal(new[] { "v_toggle_quantum_mode" }, VisibleActions());
+        Assert.Equal("quantum", Bindings.ActionMappingFilterValue);
+
+        Search("flight");
+        Press(PhysicalKey.Escape);
+        Assert.False(Main.OverlayViewModel.IsVisible);
+        Assert.Equal(new[] { "v_toggle_quantum_mode" }, VisibleActions());
+
+        var search = Search("arrow");
+        search.SelectVehicle(search.SuggestedVehicles.Single());
+        Assert.Equal(new[] { "v_flightready", "v_strafe_forward", "v_strafe_back", "v_attack1_group1", "v_attack1_group2" }, VisibleActions());
+
+        foreach (var (text, device, action) in new[] { ("Left Shift", 0, "v_afterburner"), ("Middle Mouse", 1, "v_weapon_cycle_fire_mode"),
+            ("Joystick Button 3", 2, "v_afterburner"), ("Gamepad Back", 3, "v_flightready") })
+        {
+            search = Search(text);
+            var buttons = search.SuggestedButtons;
+            search.SelectButton(new[] { buttons.KeyboardButtons, buttons.MouseButtons, buttons.JoystickButtons, buttons.GamepadButtons }[device].Single());
+            Assert.Equal(new[] { action }, VisibleActions());
+        }
+
+        Search("quantum");
+        Press(PhysicalKey.Enter);
+        Assert.Equal(new[] { "v_toggle_quantum_mode" }, VisibleActions());
+    }
+
+    [AvaloniaFact]
+    public void SaveWritesTheLayoutBackAndItReadsBackTheSame()
+    {
+        string path = Open("save", """<actionmap name="spaceship_general"><action name="v_toggle_quantum_mode"><rebind input="kb1_k"/></action></actionmap>""");
+        BindWith(Action("v_exit").Bind, () => Press(PhysicalKey.U));
+        Action("v_exit").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_u").DoubleTapCommand.Execute().Subscribe();
+        var shown = AllChips();
+
+        Main.SaveProfileXmlCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => File.ReadAllText(path).Contains("kb1_u"));
+        Assert.True(Main.BindingWorkspace.LoadProfileXml(path));
+        Assert.Equal(shown, AllChips());
+    }
+
+    [AvaloniaFact]
+    public void SaveAsWritesANewXmlAndIgnoresANameWithoutXml()
+    {
+        string path = Open("original", """<actionmap name="spaceship_general"><action name="v_toggle_quantum_mode"><rebind input="kb1_k"/></action></actionmap>""");
+        Action("v_toggle_quantum_mode").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_k").DoubleTapCommand.Execute().Subscribe();
+        var shown = AllChips();
+        string copy = Path.Join(Path.GetDirectoryName(path), "copy");
+
+        SaveDialog.Answer(copy, () => Main.SaveProfileXmlAsCommand.Execute().Subscribe());
+        Assert.False(File.Exists(copy));
+        Assert.Equal(path, Main.CurrentProfile.WritePath);
+
+        SaveDialog.Answer(copy + ".xml", () => Main.SaveProfileXmlAsCommand.Execute().Subscribe());
+        TestApp.WaitFor(() => File.Exists(copy + ".xml"));
+        Assert.Equal("_Save copy.xml", Main.SaveCommandText);
+        Assert.True(Main.BindingWorkspace.LoadProfileXml(copy + ".xml"));
+        Assert.Equal(shown, AllChips());
+    }
+
+    [AvaloniaFact]
+    public void AutoSavingWritesEachChangeAtOnce()
+    {
+        string path = Open("auto", "");
+        var settings = MainSettingsViewModel.Instance;
+        settings.AutoSaveProfile = true;
+        try
+        {
+            BindWith(Action("v_exit").Bind, () => Press(PhysicalKey.U));
+            TestApp.WaitFor(() => File.ReadAllText(path).Contains("kb1_u"), 2);
+            Action("v_exit").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_u").RemoveCommand.Execute().Subscribe();
+            TestApp.WaitFor(() => !File.ReadAllText(path).Contains("kb1_u"), 2);
+        }
+        finally
+        {
+            settings.AutoSaveProfile = false;
+        }
+    }
+}
+
+/// <summary>
+/// The main window's save dialog, answering with the path a test gives (headless windows have
+/// none, and Avalonia's storage types cannot be implemented in code).
+/// </summary>
+public class SaveDialog : DispatchProxy
+{
+    string answer = "";
+
+    public static void Answer(string path, System.Action save)
+    {
+        var window = TestApp.Start();
+        var field = typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var original = field.GetValue(window);
+        field.SetValue(window, Create<IStorageProvider>(path));
+        try
+        {
+            save();
+            TestApp.WaitFor(() => true);
+        }
+        finally
+        {
+            field.SetValue(window, original);
+        }
+    }
+
+    static T Create<T>(string path) where T : class
+    {
+        T proxy = Create<T, SaveDialog>();
+        ((SaveDialog)(object)proxy).answer = path;
+        return proxy;
+    }
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args) => method?.Name switch
+    {
+        "SaveFilePickerAsync" => Task.FromResult<IStorageFile?>(Create<IStorageFile>(answer)),
+        "get_Path" => new Uri(answer),
+        "get_Name" => Path.GetFileName(answer),
+        _ => throw new NotSupportedException(method?.Name),
+    };
+}
