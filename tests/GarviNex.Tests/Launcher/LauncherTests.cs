@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Linq;
+using System.Reflection;
 using GarviNex.Launcher;
 using GarviNex.Launcher.Models;
 using GarviNex.Launcher.ViewModels;
@@ -63,6 +64,10 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
     private readonly string _root = Directory.CreateTempSubdirectory("launcher").FullName;
     private readonly string? _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     private readonly UpdateServer _server;
+    // The app tests give the shared Avalonia application a desktop lifetime; the launcher would
+    // shut that down, so it runs here without one, as it does outside its window.
+    private static readonly FieldInfo lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    private readonly object? _lifetime = Avalonia.Application.Current == null ? null : lifetime.GetValue(Avalonia.Application.Current);
     private string install => Path.Join(_root, "install");
     private string confFile => Path.Join(_root, "data", "GarviNex", "launcher.conf");
 
@@ -70,11 +75,13 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
     {
         _server = server;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Join(_root, "data"));
+        if (Avalonia.Application.Current != null) lifetime.SetValue(Avalonia.Application.Current, null);
     }
 
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
+        if (Avalonia.Application.Current != null) lifetime.SetValue(Avalonia.Application.Current, _lifetime);
         Directory.Delete(_root, true);
     }
 
