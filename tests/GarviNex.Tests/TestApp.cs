@@ -1,6 +1,9 @@
 using Xunit;
 using System.Runtime.CompilerServices;
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Platform;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
@@ -10,6 +13,8 @@ using GarviNex.Views;
 
 [assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One app (and main window) for all tests, as the platform and the profile are one per process.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace GarviNex.Tests;
 
@@ -28,9 +33,28 @@ public static class TestApp
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Join(Home, "config")).FullName);
     }
 
-    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<global::GarviNex.App>()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<DesktopApp>()
+        .UseSkia()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+        .With<IStorageProviderFactory>(new App.StandIn.Pickers())
         .UseReactiveUI();
+
+    /// <summary>
+    /// The app under a desktop lifetime, as under Program (keyboard input, hotspot pointer and Quit
+    /// use its main window); Start makes the window.
+    /// </summary>
+    class DesktopApp : global::GarviNex.App
+    {
+        public override void RegisterServices()
+        {
+            ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            base.RegisterServices();
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+        }
+    }
 
     static MainWindow? window;
 
@@ -43,6 +67,7 @@ public static class TestApp
         if (window == null)
         {
             window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+            ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow = window;
             window.Show();
         }
         WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");

@@ -57,8 +57,6 @@ namespace GarviNex.ViewModels
 
             IconButton = IconButtonViewModel.Create("double-left-icon.png", this.ToggleVisibilityCommand, platform);
             this.hotspotPointerViewModel = new HotspotPointerViewModel(platform);
-
-            this.iconButton = new IconButtonViewModel(platform);
         }
 
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ToggleVisibilityCommand
@@ -201,8 +199,8 @@ namespace GarviNex.ViewModels
 
         public int DeviceImageHeight
         {
-            // Height follows the image's aspect only through Ratio; with no bitmap loaded it is 0.
-            get => (int)(this.deviceImageWidth * Ratio);
+            // The picture's height scaled by Ratio, so it keeps its aspect; with no bitmap loaded it is 0.
+            get => (int)((this.imageSource?.Height ?? 0) * Ratio);
         }
 
         public float Ratio
@@ -212,7 +210,7 @@ namespace GarviNex.ViewModels
                 if (imageSource == null) return 0;
                 // Returns 0 when no bitmap is loaded, so callers get a zero height rather than a
                 // division by zero.
-                return this.DeviceImageWidth / imageSource.Width;
+                return (float)this.DeviceImageWidth / imageSource.Width;
             }
         }
 
@@ -278,10 +276,8 @@ namespace GarviNex.ViewModels
                 var extension = Path.GetExtension(u.ToString());
                 if (extension == ".xml")
                 {
+                    // The file's relative image name is resolved beside it by DeviceImage.ImagePath.
                     deviceImage = DeviceImage.FromStream(UIHelper.GetStream(u), u);
-                    // The file's relative image name is made into an asset URI under the same
-                    // folder so it can be loaded later.
-                    deviceImage.Image = deviceDefinitionsPath.ToString() + "/" + deviceImage.Image;
 
                     if (deviceImage != null)
                     {
@@ -312,7 +308,7 @@ namespace GarviNex.ViewModels
             get => iconButton;
             private set
             {
-                this.RaiseAndSetIfChanged(ref iconButton, value, nameof(iconButton));
+                this.RaiseAndSetIfChanged(ref iconButton, value, nameof(IconButton));
             }
         }
     }

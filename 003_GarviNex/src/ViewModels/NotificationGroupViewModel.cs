@@ -82,10 +82,8 @@ namespace GarviNex.ViewModels
 
             CancellationToken cancellationToken = (CancellationToken)obj;
 
-            // The loop ends as soon as Notifications is empty. The thread starts in the
-            // constructor, so if the list is empty at that moment it exits at once. It does not
-            // start again when notifications arrive later.
-            while (!cancellationToken.IsCancellationRequested && Notifications.Count > 0)
+            // The loop runs until the main window closes, so notifications added later expire too.
+            while (!cancellationToken.IsCancellationRequested)
             {
 
 
@@ -108,7 +106,8 @@ namespace GarviNex.ViewModels
                 // an ObservableCollection while enumerating it would throw.
                 List<NotificationBarViewModel> list = new List<NotificationBarViewModel>();
 
-                foreach (NotificationBarViewModel nvm in Notifications)
+                // A copy, as the UI thread may add notifications meanwhile.
+                foreach (NotificationBarViewModel nvm in Notifications.ToArray())
                 {
                     if (nvm.Timeout != DateTime.MaxValue && nvm.Timeout < DateTime.Now)
                     {

@@ -327,11 +327,12 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
             alreadyInstanceViewmodel.DeviceInstance.Instance = oldId.ToString();
         }
         
-        // Keyboards sort before joysticks. A device of any other type has no key here and the
-        // indexer throws.
+        // Keyboards sort before joysticks, then mice and gamepads.
         Dictionary<string, int> order = new Dictionary<string, int>();
         order["joystick"] =  1;
         order["keyboard"] =  0;
+        order["mouse"] =  2;
+        order["gamepad"] =  3;
         // The sort compares strings, so instance 10 sorts before instance 2.
         var orderedItems = ProfileDevicesViewModels.OrderBy(d => $"{order[d.DeviceInstance.Type]} {d.DeviceInstance.Instance}");
 
@@ -769,11 +770,11 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         }
     }
 
-    public void Activated()
+    public override void Activated()
     {
     }
 
-    public void Leave()
+    public override void Leave()
     {
     }
 }

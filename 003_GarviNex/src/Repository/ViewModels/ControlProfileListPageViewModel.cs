@@ -451,12 +451,12 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
         }
     }
 
-    public void Activated()
+    public override void Activated()
     {
         CurrentPage = ControlProfilePage.Local;
     }
 
-    public void Leave()
+    public override void Leave()
     {
         
     }
