@@ -1,4 +1,5 @@
 using Xunit;
+using Xunit.Abstractions;
 using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
@@ -13,8 +14,7 @@ using GarviNex.Views;
 
 [assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-// One app (and main window) for all tests, as the platform and the profile are one per process.
-[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
+[assembly: TestCollectionOrderer("GarviNex.Tests.AppTestsFirst", "GarviNex.Tests")]
 
 namespace GarviNex.Tests;
 
@@ -64,12 +64,11 @@ public static class TestApp
     /// </summary>
     public static MainWindow Start()
     {
-        if (window == null)
-        {
-            window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
-            ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow = window;
+        window ??= new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+        // Each test has an app (and desktop lifetime) of its own; the one main window serves them all.
+        ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow ??= window;
+        if (!window.IsVisible)
             window.Show();
-        }
         WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
         return window;
     }
@@ -86,4 +85,14 @@ public static class TestApp
         }
         Dispatcher.UIThread.RunJobs();
     }
+}
+
+/// <summary>
+/// Runs the app's tests first: the library tests replace the default profile and the launcher
+/// tests use the UI dispatcher outside an app, both of which the one main window rests on.
+/// </summary>
+public class AppTestsFirst : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+        testCollections.OrderBy(collection => !collection.DisplayName.Contains(".App."));
 }

@@ -259,6 +259,8 @@ namespace GarviNex.ViewModels
                 {
                     DeviceImage? deviceImage = CheckDeviceConfigurationsForName(device.Product);
                     this.SetfromDeviceImage(deviceImage);
+                    // A matching picture opens the overview panel, as a device file opened does.
+                    if (deviceImage != null && MainViewModel.Instance != null) MainViewModel.Instance.BindingWorkspace.ShowDeviceOverview = true;
                 }
             }
         }

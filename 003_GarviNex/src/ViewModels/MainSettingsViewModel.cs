@@ -292,9 +292,11 @@ public class MainSettingsViewModel : NavigationViewModelBase
             NotifyUser.Error("Please close the application and start it again.");
             return;
         }
-        var launcherPath = Path.Join(Path.GetDirectoryName(curentFolder) ?? "", "GarviNex Launcher.exe");
+        // The launcher has no .exe ending outside Windows.
+        var launcherPath = Path.Join(Path.GetDirectoryName(curentFolder) ?? "", OperatingSystem.IsWindows() ? "GarviNex Launcher.exe" : "GarviNex Launcher");
 #if DEBUG
-        launcherPath = @"c:\Program Files\GarviNex\GarviNex Launcher.exe";
+        if (OperatingSystem.IsWindows())
+            launcherPath = @"c:\Program Files\GarviNex\GarviNex Launcher.exe";
 #endif
         if (File.Exists(launcherPath))
         {

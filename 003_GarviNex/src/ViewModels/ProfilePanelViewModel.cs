@@ -39,12 +39,13 @@ namespace GarviNex.ViewModels
             // them before this setter can run.
             set
             {
+                var switched = value != _currentProfile;
                 this.RaiseAndSetIfChanged(ref _currentProfile, value);
                 ProfileBindings.CurrentProfile = value;
                 ProfileSettings.CurrentProfile = value;
-                // Switching profiles resets to the first tab, which also rebuilds the breadcrumb
-                // trail.
-                TabIndex = 0;
+                // Switching profiles resets to the first tab (a change of the same profile keeps
+                // the tab), which also rebuilds the breadcrumb trail.
+                TabIndex = switched ? 0 : TabIndex;
             }
         }
 

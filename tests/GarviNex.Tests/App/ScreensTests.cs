@@ -11,8 +11,9 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
+using Avalonia.Interactivity;
 using Avalonia.Media.Imaging;
-using Avalonia.Platform;
 using Avalonia.VisualTree;
 using GarviNex.Platform;
 using GarviNex.ViewModels;
@@ -69,12 +70,17 @@ public class ScreensTests
         return found!;
     }
 
+    /// <summary>A mouse event on the control itself (pointer hit tests need a fresh frame of the one window in each test's app).</summary>
+    static PointerEventArgs Mouse(RoutedEvent routedEvent, Visual on) => routedEvent == InputElement.PointerPressedEvent
+        ? new PointerPressedEventArgs(on, new Avalonia.Input.Pointer(0, PointerType.Mouse, true), TestApp.Start(), Centre(on), 0, new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None)
+        : new PointerEventArgs(routedEvent, on, new Avalonia.Input.Pointer(0, PointerType.Mouse, true), TestApp.Start(), Centre(on), 0, PointerPointProperties.None, KeyModifiers.None);
+
     static Point Centre(Visual visual) => visual.TranslatePoint(new Point(visual.Bounds.Width / 2, visual.Bounds.Height / 2), TestApp.Start())!.Value;
 
     [AvaloniaFact]
     public void DeviceOverviewOpensADevicePictureWithHotspotsPointerAndToggle()
     {
-        var window = TestApp.Start();
+        TestApp.Start();
         var overview = Main.BindingWorkspace.DeviceOverview;
         string folder = Directory.CreateDirectory(Path.Join(TestApp.Home, "device")).FullName;
         using (var picture = new RenderTargetBitmap(new PixelSize(800, 600)))
@@ -96,19 +102,17 @@ public class ScreensTests
         Assert.Equal(new[] { "Button 1", "Button 2" }, overview.DeviceOverviewHotspotViewModels.Select(h => h.Name));
         var hotspot = Find<DeviceOverviewHotspot>(h => h.ViewModel.Name == "Button 1");
         var pointer = Find<HotspotPointer>().ViewModel;
-        window.MouseMove(Centre(hotspot.GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Ellipse>().Single()));
-        TestApp.WaitFor(() => pointer.Visible);
+        hotspot.RaiseEvent(Mouse(InputElement.PointerEnteredEvent, hotspot));
+        Assert.True(pointer.Visible);
         Assert.Equal(Centre(Find<DeviceButtonLabel>(l => l.ViewModel.Name == "Button 1")).X, pointer.EndPoint.X, 1);
-        window.MouseMove(new Point(0, 0));
+        hotspot.RaiseEvent(Mouse(InputElement.PointerExitedEvent, hotspot));
         Assert.False(pointer.Visible);
 
         var toggle = Find<IconButton>();
-        window.MouseDown(Centre(toggle), MouseButton.Left);
-        window.MouseUp(Centre(toggle), MouseButton.Left);
+        toggle.RaiseEvent(Mouse(InputElement.PointerPressedEvent, toggle));
         Assert.False(overview.Visible);
         Assert.Equal("double-right-icon.png", overview.IconButton.Icon);
-        window.MouseDown(Centre(toggle), MouseButton.Left);
-        window.MouseUp(Centre(toggle), MouseButton.Left);
+        toggle.RaiseEvent(Mouse(InputElement.PointerPressedEvent, toggle));
         Assert.True(overview.Visible);
     }
 
@@ -116,6 +120,7 @@ public class ScreensTests
     public void DeviceOverviewShowsTheShippedPictureOfADetectedJoystick()
     {
         TestApp.Start();
+        Main.BindingWorkspace.ShowDeviceOverview = false;
         var joystick = StandIn.Joystick("T.16000M", Guid.Parse("B10A044F-0000-0000-0000-504944564944"));
         DeviceDetector.RegisterDevice(joystick);
         try
@@ -123,7 +128,7 @@ public class ScreensTests
             Main.BindingWorkspace.LoadProfileXml(WriteLayout(Path.Join(TestApp.Home, "sticks", "sticks.xml"), "sticks", TwoSticks));
             TestApp.WaitFor(() => Main.BindingWorkspace.DeviceOverview.Name == "T.16000M");
             Assert.Equal(5, Main.BindingWorkspace.DeviceOverview.DeviceOverviewHotspotViewModels.Count);
-            Assert.NotNull(Main.BindingWorkspace.DeviceOverview.Source);
+            Assert.True(Main.BindingWorkspace.DeviceOverview.Source != null && Main.BindingWorkspace.ShowDeviceOverview);
         }
         finally
         {
@@ -139,20 +144,24 @@ public class ScreensTests
         var window = TestApp.Start();
         var settings = Main.BindingWorkspace.ProfilePanel.ProfileSettings;
         string path = WriteLayout(Path.Join(Mappings(GameFolder()), "pads", "devices.xml"), "devices", TwoSticks);
+        Main.BindingWorkspace.ProfilePanel.TabIndex = 2;
+        Find<ProfileSettings>();
         Main.BindingWorkspace.LoadProfileXml(path);
         TestApp.WaitFor(() => Main.CurrentProfile.WritePath == path);
         Main.BindingWorkspace.ProfilePanel.TabIndex = 2;
         try
         {
             var name = Find<TextBox>(box => box.Text == "devices");
+            var copy = Find<Button>(button => button.Content as string == "Copy to clipboard");
             name.Focus();
             name.Text = "renamed";
-            Find<Button>(button => button.Content as string == "Copy to clipboard").Focus();
-            Assert.Equal("renamed", Main.CurrentProfile.ProfileName);
+            copy.Focus();
+            Assert.Equal(("renamed", 2), (Main.CurrentProfile.ProfileName, Main.BindingWorkspace.ProfilePanel.TabIndex));
 
             Assert.Equal("pp_rebindKeys \"pads/devices.xml\"", settings.ImportCommand);
-            await settings.CopyToClipboardCommand!.Execute();
-            Assert.Equal(settings.ImportCommand, await window.Clipboard!.GetTextAsync());
+            copy.Command!.Execute(null);
+            TestApp.WaitFor(() => true);
+            Assert.Equal(settings.ImportCommand, await window.Clipboard!.TryGetTextAsync());
 
             ProfileDevicesViewModel Row(string product) => settings.ProfileDevicesViewModels.Single(row => row.DeviceInstance.Product == product);
             settings.ProfileDevicesViewModels.First(row => row.DeviceInstance.Product == "T.16000M").NextInstanceId.Execute().Subscribe();
@@ -193,6 +202,8 @@ public class ScreensTests
             string added = WriteLayout(Path.Join(Mappings(game), "new", "new.xml"), "new layout", Keyboard);
             TestApp.WaitFor(() => page.ControlProfileListItemViewModels.Any(item => item.ProfileName == "new layout"), 3);
             var item = page.ControlProfileListItemViewModels.Single(item => item.ProfileName == "new layout");
+            TestApp.WaitFor(() => true);
+            Assert.Equal(2, TestApp.Start().GetVisualDescendants().OfType<GarviNex.Repository.Views.ControlProfileListItemView>().Count());
             Assert.Matches("^[0-9]+ seconds? ago$", item.LastChanged);
             Assert.Equal("1", item.ControlProfile.Version);
             Assert.Equal(Path.Join("new", "new.xml"), item.FileName);
@@ -336,12 +347,13 @@ public class ScreensTests
         var window = TestApp.Start();
         var lifetime = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
         var other = new Window();
-        other.Show();
+        bool closed = false;
+        other.Closed += (_, _) => closed = true;
         lifetime.MainWindow = other;
         try
         {
             Main.QuitCommand.Execute().Subscribe();
-            Assert.False(other.IsVisible);
+            Assert.True(closed);
         }
         finally
         {

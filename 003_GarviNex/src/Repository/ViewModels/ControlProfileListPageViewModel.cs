@@ -193,6 +193,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                 }
                 if (oldProfiles == null || filesChanged) {
                     oldProfiles = fileNames;
+                    // The lists are bound to the view, so they are rebuilt on the UI thread.
+                    Dispatcher.UIThread.Invoke(() => {
                     LocalControlProfiles.Clear();
                     DownloadedProfiles.Clear();
                     ControlProfileListItemViewModels.Clear();
@@ -231,6 +233,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                             }
                         }
                     }
+                    });
                 }
             }
         } while (!cancellationToken.IsCancellationRequested);
