@@ -32,8 +32,12 @@ public class ScreensTests
     static ConfigSetting Settings => AvaloniaPlatform.Instance.Config.Settings;
 
     /// <summary>A game install with an empty Mappings folder; returns the install folder.</summary>
-    public static string GameFolder() => Directory.CreateDirectory(Path.Join(TestApp.Home, "games", Guid.NewGuid().ToString("N"),
-        "LIVE", "USER", "Client", "0", "Controls", "Mappings")).Parent!.Parent!.Parent!.Parent!.Parent!.Parent!.FullName;
+    public static string GameFolder()
+    {
+        string game = Path.Join(TestApp.Home, "games", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Mappings(game));
+        return game;
+    }
 
     public static string Mappings(string game) => Path.Join(game, "LIVE", "USER", "Client", "0", "Controls", "Mappings");
 
