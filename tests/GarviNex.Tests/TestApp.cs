@@ -1,8 +1,10 @@
 using Xunit;
+using Xunit.Abstractions;
 using System.Runtime.CompilerServices;
-using System.Reflection;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Platform;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
@@ -12,6 +14,7 @@ using GarviNex.Views;
 
 [assembly: AvaloniaTestApplication(typeof(GarviNex.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("GarviNex.Tests.AppTestsFirst", "GarviNex.Tests")]
 // One app per test process (AvaloniaPlatform and MainViewModel are static): one application and dispatcher for all tests.
 [assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
@@ -32,9 +35,28 @@ public static class TestApp
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Join(Home, "config")).FullName);
     }
 
-    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<global::GarviNex.App>()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<DesktopApp>()
+        .UseSkia()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+        .With<IStorageProviderFactory>(new App.StandIn.Pickers())
         .UseReactiveUI();
+
+    /// <summary>
+    /// The app under a desktop lifetime, as under Program (keyboard input, hotspot pointer and Quit
+    /// use its main window); Start makes the window.
+    /// </summary>
+    class DesktopApp : global::GarviNex.App
+    {
+        public override void RegisterServices()
+        {
+            ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            base.RegisterServices();
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+        }
+    }
 
     static MainWindow? window;
 
@@ -44,16 +66,11 @@ public static class TestApp
     /// </summary>
     public static MainWindow Start()
     {
-        if (window == null)
-        {
-            window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+        window ??= new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+        // The one app's desktop lifetime holds the one main window.
+        ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow ??= window;
+        if (!window.IsVisible)
             window.Show();
-        }
-        // The desktop lifetime Program runs the app in, which the headless session (a new
-        // application per test) does not set and whose setter refuses it now: through it
-        // MainWindow.GetMainWindow() finds the window, so keyboard and mouse listen to its input.
-        typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = window });
         WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
         return window;
     }
@@ -70,4 +87,14 @@ public static class TestApp
         }
         Dispatcher.UIThread.RunJobs();
     }
+}
+
+/// <summary>
+/// Runs the app's tests first: the library tests replace the default profile and the launcher
+/// tests use the UI dispatcher outside an app, both of which the one main window rests on.
+/// </summary>
+public class AppTestsFirst : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+        testCollections.OrderBy(collection => !collection.DisplayName.Contains(".App."));
 }

@@ -194,6 +194,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                 }
                 if (oldProfiles == null || filesChanged) {
                     oldProfiles = fileNames;
+                    // The lists are bound to the view, so they are rebuilt on the UI thread.
+                    Dispatcher.UIThread.Invoke(() => {
                     LocalControlProfiles.Clear();
                     DownloadedProfiles.Clear();
                     ControlProfileListItemViewModels.Clear();
@@ -232,6 +234,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                             }
                         }
                     }
+                    });
                 }
             }
         } while (!cancellationToken.IsCancellationRequested);
@@ -458,12 +461,12 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
         }
     }
 
-    public void Activated()
+    public override void Activated()
     {
         CurrentPage = ControlProfilePage.Local;
     }
 
-    public void Leave()
+    public override void Leave()
     {
         
     }
