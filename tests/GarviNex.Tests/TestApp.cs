@@ -47,15 +47,26 @@ public static class TestApp
         if (window == null)
         {
             window = new MainWindow { DataContext = new MainViewModel(AvaloniaPlatform.Instance) };
+            // The keyboard and mouse find the window to listen to while the platform starts.
+            DesktopLifetime(true);
             window.Show();
+            WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
+            DesktopLifetime(false);
         }
-        // The desktop lifetime Program runs the app in, which the headless session (a new
-        // application per test) does not set and whose setter refuses it now: through it
-        // MainWindow.GetMainWindow() finds the window, so keyboard and mouse listen to its input.
-        typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = window });
         WaitFor(() => MainViewModel.Instance?.Ready == true && AvaloniaPlatform.Instance.SystemMessage == "Ready");
         return window;
+    }
+
+    /// <summary>
+    /// Puts the app into the desktop lifetime Program runs it in, or out again: through it
+    /// MainWindow.GetMainWindow() finds the window. The headless session sets none and refuses one
+    /// once started. A test that puts it in takes it out again, as code that sees a desktop
+    /// lifetime waits for the UI thread, which runs no jobs outside [AvaloniaFact] tests.
+    /// </summary>
+    public static void DesktopLifetime(bool on)
+    {
+        typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(Application.Current, on ? new ClassicDesktopStyleApplicationLifetime { MainWindow = window } : null);
     }
 
     public static void WaitFor(Func<bool> condition, int seconds = 30)

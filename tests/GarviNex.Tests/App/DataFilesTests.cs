@@ -11,6 +11,9 @@ public class DataFilesTests
     {
         TestApp.Start();
         var main = MainViewModel.Instance!;
+        // The shipped defaults again, had library tests read others since the app started.
+        main.BindingWorkspace.LoadProfile();
+        AlvoTro.SCXML.Profile.LoadDefault();
         var bindings = main.BindingWorkspace.ProfilePanel.ProfileBindings;
         bool quantumModeIsBound() => bindings.BindingsGroupViewModels
             .SelectMany(group => group.ActionMappingViewModels).Any(action => action.Action == "v_toggle_quantum_mode" && action.RebindControlViewModels.Count > 0);

@@ -14,7 +14,9 @@ public class KeyBindingsRulesTests : IDisposable
 {
     static KeybindingModule Module => AvaloniaPlatform.Instance.GetModule<KeybindingModule>();
 
-    public void Dispose() => Profile.LoadDefault();
+    public KeyBindingsRulesTests() => KeyBindingsTests.Begin();
+
+    public void Dispose() => KeyBindingsTests.End();
 
     [AvaloniaFact]
     public void TwoActionsOfOneActionMapOnOneInputCollideButNotWithAnActionOfAnotherState()
@@ -44,7 +46,6 @@ public class KeyBindingsRulesTests : IDisposable
     [AvaloniaFact]
     public void AProfileWithoutAWritePathIsNotSaved()
     {
-        TestApp.Start();
         var main = MainViewModel.Instance!;
         File.Delete("new profile.xml");
         Profile.LoadDefault();

@@ -78,11 +78,25 @@ public class KeyBindingsTests : IDisposable
         return Bindings.KeybindSearchViewModel;
     }
 
-    public void Dispose()
+    public KeyBindingsTests() => Begin();
+
+    public void Dispose() => End();
+
+    /// <summary>The app in its desktop lifetime, with the defaults of the version set (library tests read others).</summary>
+    internal static void Begin()
+    {
+        TestApp.Start();
+        TestApp.DesktopLifetime(true);
+        Main.BindingWorkspace.LoadProfile();
+    }
+
+    internal static void End()
     {
         Bindings.CmdNothing.Execute().Subscribe();
         Bindings.CmdClearSearch.Execute().Subscribe();
         Profile.LoadDefault();
+        TestApp.Start().MouseMove(new Point(1, 1)); // off the bindings, which need the lifetime when hovered
+        TestApp.DesktopLifetime(false);
     }
 
     [AvaloniaFact]
