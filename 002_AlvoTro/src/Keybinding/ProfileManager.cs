@@ -115,7 +115,10 @@ public class ProfileManager
 					rebind = Rebind.Construct("kb1_" + bindableAction.DefaultKeyboard);
 					break;
 				case InterfaceType.Mouse:
-					rebind = Rebind.Construct("kb1_" + bindableAction.DefaultKeyboard);
+					// The mouse defaults sit in the keyboard column (mouse1, maxis_x); they go back on
+					// the mouse, not over the keyboard's binding.
+					if (bindableAction.DefaultKeyboard?.StartsWith("mouse") == true || bindableAction.DefaultKeyboard?.StartsWith("maxis") == true)
+						rebind = Rebind.Construct("mo1_" + bindableAction.DefaultKeyboard);
 					break;
 				case InterfaceType.Joystick:
 					rebind = Rebind.Construct("js1_" + bindableAction.DefaultJoystick);

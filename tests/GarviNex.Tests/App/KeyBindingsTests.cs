@@ -68,11 +68,12 @@ public class KeyBindingsTests : IDisposable
         window.KeyReleaseQwerty(key, modifiers);
     }
 
-    /// <summary>Opens the keybind search as its button does and types into its box.</summary>
+    /// <summary>Opens the keybind search with its shortcut, nothing having the focus, and types into its box.</summary>
     static KeybindSearchViewModel Search(string text)
     {
         var window = TestApp.Start();
-        Bindings.CmdFocusSearch.Execute().Subscribe();
+        window.FocusManager?.ClearFocus();
+        Press(PhysicalKey.F, RawInputModifiers.Control);
         TestApp.WaitFor(() => window.FocusManager?.GetFocusedElement() is TextBox { Name: "KeybindSearchInput" });
         window.KeyTextInput(text);
         return Bindings.KeybindSearchViewModel;
@@ -184,7 +185,10 @@ public class KeyBindingsTests : IDisposable
     [AvaloniaFact]
     public void TheBindingMenuSetsDoubleTapAndUnbindsAndSpaceOverABindingRemovesIt()
     {
-        Open("menu", """<actionmap name="spaceship_general"><action name="v_flightready"><rebind input="kb1_k"/></action><action name="v_exit"><rebind input="kb1_u"/></action></actionmap>""");
+        Open("menu", """
+            <actionmap name="spaceship_general"><action name="v_flightready"><rebind input="kb1_k"/><rebind input="mo1_mouse2"/></action>
+            <action name="v_exit"><rebind input="kb1_u"/></action></actionmap>
+            """);
         var chip = Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_k");
 
         chip.DoubleTapCommand.Execute().Subscribe();
@@ -192,6 +196,8 @@ public class KeyBindingsTests : IDisposable
         chip.DoubleTapCommand.Execute().Subscribe();
         Assert.Equal("Set double tap", chip.DoubleTapCommandHeader);
 
+        Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "mo1_mouse2").RemoveCommand.Execute().Subscribe();
+        Assert.Equal(new[] { "gp1_back", "kb1_k" }, Chips("v_flightready"));
         chip.RemoveCommand.Execute().Subscribe();
         Assert.Equal(new[] { "gp1_back", "kb1_r" }, Chips("v_flightready"));
 
