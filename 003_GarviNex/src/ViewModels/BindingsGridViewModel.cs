@@ -27,7 +27,8 @@ namespace GarviNex.ViewModels
         public class GridHeader
         {
             public string Text { get; set; } = "";
-            public List<GridHeaderColumn> Columns { get; set; } = new List<GridHeaderColumn>();
+            // Observed, so the view's header follows the device columns of each profile.
+            public ObservableCollection<GridHeaderColumn> Columns { get; set; } = new ObservableCollection<GridHeaderColumn>();
         }
         public class GridHeaderColumn
         {

@@ -95,10 +95,10 @@ namespace GarviNex.ViewModels
 
 
                 // Only the bindings and settings tabs get a profile file name crumb ahead of the
-                // tab crumb.
+                // tab crumb, when the profile has a file.
                 bool isInitalTab = _navTabs[_tabIndex] == profileSettingsViewModel || _navTabs[_tabIndex] == profileBindingsViewModel ? true : false;
 
-                if (MainViewModel.Instance?.CurrentProfile != null && isInitalTab) 
+                if (MainViewModel.Instance?.CurrentProfile != null && MainViewModel.Instance.CurrentProfile.HasWritePath() && isInitalTab) 
                 { 
                 
                     // The crumb shows just the file name of WritePath; clicking it returns to tab

@@ -135,6 +135,14 @@ public class KeyBindingsTests : IDisposable
         Bindings.CmdNothing.Execute().Subscribe();
         Assert.Equal(28, groupView().Length);
         Assert.Equal(groupView(), gridView());
+
+        Bindings.CmdViewGrid.Execute().Subscribe();
+        var window = TestApp.Start();
+        window.UpdateLayout();
+        var header = window.GetVisualDescendants().OfType<BindingGridView>().Single().GetVisualDescendants().OfType<RebindControl>()
+            .Select(view => ((RebindControlViewModel)view.DataContext!).Text);
+        Assert.Equal(Bindings.BindingsGridViewModel.Header.Columns.Select(column => column.RebindControlViewModel!.Text), header);
+        Bindings.CmdViewGroups.Execute().Subscribe();
     }
 
     [AvaloniaFact]
@@ -158,7 +166,7 @@ public class KeyBindingsTests : IDisposable
 
         var grid = Bindings.BindingsGridViewModel;
         var cell = grid.Groups.SelectMany(group => group.Rows).First(row => row.ActionName == "Landing Mode")
-            .Cells[grid.Header.Columns.FindIndex(column => column.Device!.Type == AlvoTro.Device.DeviceType.Mouse)];
+            .Cells[grid.Header.Columns.ToList().FindIndex(column => column.Device!.Type == AlvoTro.Device.DeviceType.Mouse)];
         BindWith(async () => { var bind = cell.Bind(); Assert.IsType<KeybindOverlayViewModel>(Main.OverlayViewModel.InnerViewModel); await bind; return 0; },
             () => { window.MouseDown(window.Bounds.Center, MouseButton.Right); window.MouseUp(window.Bounds.Center, MouseButton.Right); });
         Assert.False(Main.OverlayViewModel.IsVisible);
