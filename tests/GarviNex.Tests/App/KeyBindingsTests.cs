@@ -68,21 +68,34 @@ public class KeyBindingsTests : IDisposable
         window.KeyReleaseQwerty(key, modifiers);
     }
 
-    /// <summary>Opens the keybind search as its button does and types into its box.</summary>
+    /// <summary>Opens the keybind search with its shortcut, nothing having the focus, and types into its box.</summary>
     static KeybindSearchViewModel Search(string text)
     {
         var window = TestApp.Start();
-        Bindings.CmdFocusSearch.Execute().Subscribe();
+        window.FocusManager?.ClearFocus();
+        Press(PhysicalKey.F, RawInputModifiers.Control);
         TestApp.WaitFor(() => window.FocusManager?.GetFocusedElement() is TextBox { Name: "KeybindSearchInput" });
         window.KeyTextInput(text);
         return Bindings.KeybindSearchViewModel;
     }
 
-    public void Dispose()
+    public KeyBindingsTests() => Begin();
+
+    public void Dispose() => End();
+
+    /// <summary>The app with the defaults of the version set (library tests read others).</summary>
+    internal static void Begin()
+    {
+        TestApp.Start();
+        Main.BindingWorkspace.LoadProfile();
+    }
+
+    internal static void End()
     {
         Bindings.CmdNothing.Execute().Subscribe();
         Bindings.CmdClearSearch.Execute().Subscribe();
         Profile.LoadDefault();
+        TestApp.Start().MouseMove(new Point(1, 1)); // off the bindings
     }
 
     [AvaloniaFact]
@@ -120,6 +133,14 @@ public class KeyBindingsTests : IDisposable
         Bindings.CmdNothing.Execute().Subscribe();
         Assert.Equal(28, groupView().Length);
         Assert.Equal(groupView(), gridView());
+
+        Bindings.CmdViewGrid.Execute().Subscribe();
+        var window = TestApp.Start();
+        window.UpdateLayout();
+        var header = window.GetVisualDescendants().OfType<BindingGridView>().Single().GetVisualDescendants().OfType<RebindControl>()
+            .Select(view => ((RebindControlViewModel)view.DataContext!).Text);
+        Assert.Equal(Bindings.BindingsGridViewModel.Header.Columns.Select(column => column.RebindControlViewModel!.Text), header);
+        Bindings.CmdViewGroups.Execute().Subscribe();
     }
 
     [AvaloniaFact]
@@ -143,7 +164,7 @@ public class KeyBindingsTests : IDisposable
 
         var grid = Bindings.BindingsGridViewModel;
         var cell = grid.Groups.SelectMany(group => group.Rows).First(row => row.ActionName == "Landing Mode")
-            .Cells[grid.Header.Columns.FindIndex(column => column.Device!.Type == AlvoTro.Device.DeviceType.Mouse)];
+            .Cells[grid.Header.Columns.ToList().FindIndex(column => column.Device!.Type == AlvoTro.Device.DeviceType.Mouse)];
         BindWith(async () => { var bind = cell.Bind(); Assert.IsType<KeybindOverlayViewModel>(Main.OverlayViewModel.InnerViewModel); await bind; return 0; },
             () => { window.MouseDown(window.Bounds.Center, MouseButton.Right); window.MouseUp(window.Bounds.Center, MouseButton.Right); });
         Assert.False(Main.OverlayViewModel.IsVisible);
@@ -170,7 +191,10 @@ public class KeyBindingsTests : IDisposable
     [AvaloniaFact]
     public void TheBindingMenuSetsDoubleTapAndUnbindsAndSpaceOverABindingRemovesIt()
     {
-        Open("menu", """<actionmap name="spaceship_general"><action name="v_flightready"><rebind input="kb1_k"/></action><action name="v_exit"><rebind input="kb1_u"/></action></actionmap>""");
+        Open("menu", """
+            <actionmap name="spaceship_general"><action name="v_flightready"><rebind input="kb1_k"/><rebind input="mo1_mouse2"/></action>
+            <action name="v_exit"><rebind input="kb1_u"/></action></actionmap>
+            """);
         var chip = Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_k");
 
         chip.DoubleTapCommand.Execute().Subscribe();
@@ -178,6 +202,8 @@ public class KeyBindingsTests : IDisposable
         chip.DoubleTapCommand.Execute().Subscribe();
         Assert.Equal("Set double tap", chip.DoubleTapCommandHeader);
 
+        Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "mo1_mouse2").RemoveCommand.Execute().Subscribe();
+        Assert.Equal(new[] { "gp1_back", "kb1_k" }, Chips("v_flightready"));
         chip.RemoveCommand.Execute().Subscribe();
         Assert.Equal(new[] { "gp1_back", "kb1_r" }, Chips("v_flightready"));
 
