@@ -100,8 +100,9 @@ public class ProfileManager
 	}
 
 	/// <summary>
-	/// When a rebind is removed, the config default for that device kind is put back. Mouse falls
-	/// back to the keyboard default with the kb1_ prefix. Other kinds get nothing.
+	/// When a rebind is removed, the config default for that device kind is put back. A mouse
+	/// default (mouse1, maxis_x) sits in the keyboard column and goes back with the mo1_ prefix.
+	/// Other kinds get nothing.
 	/// </summary>
 	private void profileRebindCompleteEventHandler(object? sender, ProfileRebindEventArgs args)
 	{

@@ -114,6 +114,21 @@ public class AvaloniaPlatform : IPlatform
                     DeviceManager.RegisterDevice(device);
                 }
             });
+            // Found and lost devices (joysticks, gamepads) join and leave the registry that binding listens to.
+            DeviceDetector.DeviceDetected += (sender, args) => onUI(() =>
+            {
+                try
+                {
+                    if (args.IsPresent)
+                        DeviceManager.RegisterDevice(args.Device);
+                    else
+                        DeviceManager.UnregisterDevice(args.Device);
+                }
+                catch (DeviceInstanceRegisterException e)
+                {
+                    Error("Cannot register " + args.Device.Name, e);
+                }
+            });
             DeviceDetector.Start();
 
             Status("Starting modules");

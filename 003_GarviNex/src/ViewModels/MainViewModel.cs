@@ -395,6 +395,16 @@ namespace GarviNex.ViewModels
                     };
                 }
             };
+
+            // A double tap changes the profile too, and is saved as the bindings are.
+            RebindControlViewModel.DoubleTapped += (o, s) =>
+            {
+                CurrentProfile.IsChanged = true;
+                if (canAutoSave)
+                {
+                    saveProfileXml();
+                }
+            };
         }
 
         public void Initialize()

@@ -659,9 +659,9 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 }
             }
         
+            var link = ProfileLink = await _platform.RepositoryService.GetControlProfileLinkAsync(controlProfile);
             if (Visibility == HostedControlProfileVisibility.LinkOnly)
             {
-                var link = await _platform.RepositoryService.GetControlProfileLinkAsync(controlProfile);
                 if (!string.IsNullOrEmpty(link))
                 {
                     NotifyUser.Success("Successfully shared profile", "Open " + link, () =>
@@ -713,6 +713,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
             {
                 _currentProfile.QUAREBEXId = 0;
                 _hostedControlProfile.HostedControlProfileId = 0;
+                ProfileLink = null!;
                 this.RaisePropertyChanged("IsOnlineDeletable");
                 MainViewModel.Instance.SaveCurrentProfile();
             }
@@ -726,6 +727,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                     {
                         _currentProfile.QUAREBEXId = 0;
                         _hostedControlProfile.HostedControlProfileId = 0;
+                        ProfileLink = null!;
                         this.RaisePropertyChanged("IsOnlineDeletable");
                         return;
                     }

@@ -41,6 +41,15 @@ public class KeyBindingsRulesTests : IDisposable
         var keyboard = Module.ProfileManager.GetRebinds("spaceship_general", "v_flightready").Single(rebind => rebind.Type == InterfaceType.Keyboard);
         Assert.Equal("kb1_r", keyboard.Input);
         Assert.True(keyboard.IsDefaultKeybind);
+
+        // Each default of the shipped defaults (the mouse's too) comes back as it was.
+        foreach (var map in Profile.CreateFromDefault().GetActionMaps())
+            foreach (var action in map.Actions)
+                foreach (var rebind in action.Rebinds)
+                {
+                    Profile.Instance.RemoveRebind(map.Name, action.Name, rebind);
+                    Assert.Contains(rebind.Input, Module.ProfileManager.GetRebinds(map.Name, action.Name).Select(restored => restored.Input));
+                }
     }
 
     [AvaloniaFact]

@@ -1,3 +1,4 @@
+using AlvoTro.Device;
 using AlvoTro.SCXML;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -175,6 +176,27 @@ public class KeyBindingsTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void AButtonOfADetectedJoystickIsBoundAndSaved()
+    {
+        string path = Open("joystick", "");
+        var stick = StandIn.Joystick("Bind Stick", Guid.NewGuid());
+        DeviceDetector.RegisterDevice(stick);
+        try
+        {
+            string button = $"js{stick.Instance}_button4";
+            BindWith(Action("v_toggle_landing_system").Bind, () => ((StandIn)(object)stick).Press(3));
+            Assert.Equal(new[] { button, "kb1_n" }, Chips("v_toggle_landing_system"));
+
+            Main.SaveProfileXmlCommand.Execute().Subscribe();
+            TestApp.WaitFor(() => File.ReadAllText(path).Contains(button));
+        }
+        finally
+        {
+            StandIn.Unplug(stick);
+        }
+    }
+
+    [AvaloniaFact]
     public void ABindingAnotherActionUsesShowsTheCollisionMark()
     {
         Open("collision", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_r"/></action></actionmap>""");
@@ -287,15 +309,17 @@ public class KeyBindingsTests : IDisposable
     [AvaloniaFact]
     public void AutoSavingWritesEachChangeAtOnce()
     {
-        string path = Open("auto", "");
+        string path = Open("auto", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_u"/></action></actionmap>""");
         var settings = MainSettingsViewModel.Instance;
         settings.AutoSaveProfile = true;
         try
         {
-            BindWith(Action("v_exit").Bind, () => Press(PhysicalKey.U));
-            TestApp.WaitFor(() => File.ReadAllText(path).Contains("kb1_u"), 2);
-            Action("v_exit").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_u").RemoveCommand.Execute().Subscribe();
-            TestApp.WaitFor(() => !File.ReadAllText(path).Contains("kb1_u"), 2);
+            Action("v_exit").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_u").DoubleTapCommand.Execute().Subscribe();
+            TestApp.WaitFor(() => File.ReadAllText(path).Contains("activationMode=\"double_tap\" input=\"kb1_u\""), 2);
+            BindWith(Action("v_flightready").Bind, () => Press(PhysicalKey.K));
+            TestApp.WaitFor(() => File.ReadAllText(path).Contains("kb1_k"), 2);
+            Action("v_flightready").RebindControlViewModels.First(chip => chip.ActionRebind.Input == "kb1_k").RemoveCommand.Execute().Subscribe();
+            TestApp.WaitFor(() => !File.ReadAllText(path).Contains("kb1_k"), 2);
         }
         finally
         {

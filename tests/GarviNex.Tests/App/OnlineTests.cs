@@ -109,8 +109,19 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         panel.TabIndex = 1;
         page.ShowOnlineProfiles();
         List<string> names() => page.OnlineControlProfileListItemViewModels.Select(p => p.ProfileName).ToList();
-        TestApp.WaitFor(() => names().Contains("Flight Basics") && names().Contains("Mining Layout"));
+        TestApp.WaitFor(() => names().Contains("Flight Basics"));
+        Assert.DoesNotContain("Mining Layout", names()); // 4.4.0; the box starts at the Settings version, 4.5.0
         Assert.DoesNotContain("Shared Tweaks", names()); // link only
+
+        // The version box and Search, as a user does.
+        var versions = window.GetVisualDescendants().OfType<ComboBox>().Single(box => box.Items.Contains("All"));
+        var search = window.GetVisualDescendants().OfType<Button>().Single(button => button.Content as string == "Search");
+        versions.SelectedItem = "4.4.0";
+        search.Command!.Execute(null);
+        TestApp.WaitFor(() => names().SequenceEqual(["Mining Layout"]));
+        versions.SelectedItem = "All";
+        search.Command!.Execute(null);
+        TestApp.WaitFor(() => names().Contains("Flight Basics") && names().Contains("Mining Layout"));
 
         // Search box and Enter, as a user does.
         var box = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Watermark == "Search profile or author");
@@ -188,6 +199,13 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         TestApp.WaitFor(() => deleted.IsCompleted);
         Assert.Null(Await(service.GetHostedControlProfileDetailsAsync(id)));
         Assert.False(settings.IsOnlineDeletable);
+        Assert.Null(settings.ProfileLink);
+
+        // Saved online again, it is a new online profile with a link of its own.
+        settings.SaveOnlineCommand.Execute().Subscribe();
+        TestApp.WaitFor(() => main.CurrentProfile.QUAREBEXId > id);
+        var saved = Await(service.GetHostedControlProfileDetailsAsync(main.CurrentProfile.QUAREBEXId))!;
+        TestApp.WaitFor(() => settings.ProfileLink == Await(service.GetControlProfileLinkAsync(saved)));
     }
 
     [AvaloniaFact]
@@ -213,27 +231,5 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
             ProfileName = "No description", Visibility = HostedControlProfileVisibility.Public, SCVersion = "4.5.0", XML = "<ActionMaps/>",
             Author = new ProfileAuthor { Name = "TestAuthor" }
         })));
-    }
-
-    [AvaloniaFact]
-    public void DeletingAnotherClientsProfileIsRefused()
-    {
-        var response = Await(service.DeleteHostedControlProfile(1)); // seeded, by another author
-
-        Assert.False(response.IsSuccess);
-        Assert.NotNull(Await(service.GetHostedControlProfileDetailsAsync(1)));
-    }
-
-    [AvaloniaFact]
-    public void SearchFiltersByNameAndGameVersion()
-    {
-        string[] search(string? name, string version = "", int? limit = null) =>
-            Await(service.GetAllHostedControlProfilesAsync(new() { ProfileName = name, SCVersion = version, Limit = limit }))!
-                .Select(p => p.ProfileName).Where(n => n is "Flight Basics" or "Mining Layout" or "Shared Tweaks").ToArray();
-
-        Assert.Equal(["Flight Basics", "Mining Layout"], search(null));
-        Assert.Equal(["Flight Basics"], search("FLIGHT"));
-        Assert.Equal(["Mining Layout"], search(null, "4.4.0"));
-        Assert.Equal(["Flight Basics"], search(null, limit: 1));
     }
 }

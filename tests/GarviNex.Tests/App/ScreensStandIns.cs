@@ -18,6 +18,7 @@ public class StandIn : DispatchProxy
     Guid id;
     int instance;
     public bool Alive = true;
+    DeviceInputEvent? input;
 
     public class Pickers : IStorageProviderFactory
     {
@@ -35,6 +36,21 @@ public class StandIn : DispatchProxy
     /// <summary>A joystick named <paramref name="product"/>, detected until Alive is false.</summary>
     public static IDevice Joystick(string product, Guid id) => Make<IDevice>(product, id);
 
+    /// <summary>
+    /// Unplugs a joystick for good: no longer alive nor among the detector's hand-registered devices
+    /// (from which it would be found again at each poll).
+    /// </summary>
+    public static void Unplug(IDevice joystick)
+    {
+        ((StandIn)(object)joystick).Alive = false;
+        var detector = typeof(DeviceDetector).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null);
+        ((List<IDevice>)detector!.GetType().GetField("manualDevices", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(detector)!).Remove(joystick);
+        TestApp.WaitFor(() => !DeviceDetector.GetDetectedDevices().Contains(joystick));
+    }
+
+    /// <summary>Presses the joystick's button <paramref name="button"/> (counted from 0).</summary>
+    public void Press(int button) => input?.Invoke(this, DeviceInputEventArgs.CreateButton(button, true, (IDevice)(object)this));
+
     protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
     {
         "OpenFolderPickerAsync" => Task.FromResult<IReadOnlyList<IStorageFolder>>(Next == null ? [] : [Make<IStorageFolder>(Next)]),
@@ -48,6 +64,8 @@ public class StandIn : DispatchProxy
         "get_Instance" => instance,
         "set_Instance" => instance = (int)args![0]!,
         "get_IsAlive" => Alive,
+        "add_InputReceived" => input += (DeviceInputEvent)args![0]!,
+        "remove_InputReceived" => input -= (DeviceInputEvent)args![0]!,
         "get_AutoDetected" or "get_CanBookmark" => false,
         "get_CanOpen" or "get_CanSave" or "get_CanPickFolder" => true,
         "Equals" => args![0] is IDevice other && other.HardwareId == id,

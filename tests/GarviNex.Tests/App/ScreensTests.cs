@@ -136,8 +136,7 @@ public class ScreensTests
         }
         finally
         {
-            ((StandIn)(object)joystick).Alive = false;
-            TestApp.WaitFor(() => !DeviceDetector.GetDetectedDevices().Contains(joystick));
+            StandIn.Unplug(joystick);
             Profile.LoadDefault();
         }
     }

@@ -77,7 +77,14 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
         set => this.RaiseAndSetIfChanged(ref _onlineProfilesMessage, value);
     }
 
-    public String FilterStarCitizenVersionSelected => _config.Settings.StarCitizenVersion;
+    /// <summary>
+    /// The Settings version until the user chooses one; "All" searches every version.
+    /// </summary>
+    public String FilterStarCitizenVersionSelected
+    {
+        get => _filterStarCitizenVersionSelected ?? _config.Settings.StarCitizenVersion;
+        set => this.RaiseAndSetIfChanged(ref _filterStarCitizenVersionSelected, value);
+    }
     public List<String> FilterStarCitizenVersionOptions => ["All",  .. Config.SCVersions];
 
     private ObservableCollection<ControlProfileListItemViewModel> _controlProfileListItemViewModels = new ObservableCollection<ControlProfileListItemViewModel>(); 
@@ -88,6 +95,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
     
     // Remote file search
     private string _onlineProfilesMessage = ""; // status message to view
+    private string? _filterStarCitizenVersionSelected;
 
     // filter
     private string _search = "";
@@ -257,6 +265,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
     {
         HostedControlProfileQuery query = new HostedControlProfileQuery();
         query.ProfileName = _search;
+        if (FilterStarCitizenVersionSelected != "All")
+            query.SCVersion = FilterStarCitizenVersionSelected;
         HostedControlProfile[] hostedControlProfiles = await getRemoteProfilesAsync(query);
         foreach (HostedControlProfile p in hostedControlProfiles)
             {
