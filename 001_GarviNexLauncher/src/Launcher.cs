@@ -43,7 +43,7 @@ public abstract class Launcher
         if (!_repository.FileExists(appPath))
             return null;
         // Installed by something else than this launcher: the app's own version.
-        var version = string.IsNullOrEmpty(Configuration.InstalledVersion) ? Helper.GetAssemblyVersion(appPath) : Configuration.InstalledVersion;
+        var version = string.IsNullOrEmpty(Configuration.InstalledVersion) ? Helper.GetAssemblyVersion(Path.Join(Configuration.InstallFolder, "GarviNex.Shared.dll")) : Configuration.InstalledVersion;
         return new QUAREBEXVersion(new Uri(Path.Join(Configuration.InstallFolder, "GarviNex-" + version)));
     }
 

@@ -177,6 +177,16 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
     }
 
     [Fact]
+    public void NoInstalledVersion_TheAppsDllGivesItAndTheSameVersionIsNotOffered()
+    {
+        Installed("");
+        File.Copy(typeof(GarviNex.LauncherConfigReader).Assembly.Location, Path.Join(install, "GarviNex.Shared.dll"));
+        File.WriteAllText(Path.Join(Directory.CreateDirectory(Path.Join(_server.Folder, "one")).FullName, "GarviNex-1.0.0.tar.gz"), "");
+        Conf("UPDATECHANNELS=one\n");
+        Assert.Null(ScreenAfterStart());
+    }
+
+    [Fact]
     public void CancelDuringInstall_ShowsCancelledAndLaunchStartsTheInstalledApp()
     {
         Installed("1.9.0");
