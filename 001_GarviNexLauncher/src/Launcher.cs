@@ -54,7 +54,7 @@ public abstract class Launcher
 
     public void StartElevatedInstallation(QUAREBEXVersion version)
     {
-        _installation = install(version, true);
+        _installation = Task.Run(() => install(version, true));
     }
 
     /// <summary>Stops a running install and waits for it; raises no event.</summary>

@@ -214,6 +214,30 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         Assert.Contains("INSTALLEDVERSION=1.9.0", File.ReadAllText(confFile));
     }
 
+    /// <summary>The Linux launcher with an elevated step that notes whether it ran on the UI thread.</summary>
+    class ElevatedStandIn() : LinuxLauncher(new Configuration(new RemoteRepository()), new RemoteRepository())
+    {
+        public bool? OnUiThread;
+
+        protected override bool RunElevated(string package)
+        {
+            OnUiThread = Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
+            return true;
+        }
+    }
+
+    [Avalonia.Headless.XUnit.AvaloniaFact]
+    public void ElevatedInstall_StartedOnTheUiThreadRunsOffIt()
+    {
+        Installed("1.9.0");
+        var launcher = new ElevatedStandIn();
+        var done = false;
+        launcher.OnInstallationUpdate += (_, e) => done = e.IsComplete;
+        launcher.StartElevatedInstallation(QUAREBEXVersion.FromUrlString(_server.Url + "versions/release/GarviNex-1.10.0.tar.gz")!);
+        TestApp.WaitFor(() => done);
+        Assert.False(launcher.OnUiThread);
+    }
+
     [Fact]
     public void Versions_CompareByNumberAndNamesWithoutVersionAreSkipped()
     {
