@@ -15,10 +15,10 @@ public class WindowsLauncher : Launcher
 
     protected override string AppFileName => "GarviNex.Shared.exe";
 
-    /// <summary>The package's installer (.msi) run with admin rights.</summary>
+    /// <summary>An elevated cmd (after the UAC prompt) unpacks the .zip or .tar.gz with Windows' tar.</summary>
     protected override bool RunElevated(string package)
     {
-        var process = Process.Start(new ProcessStartInfo("msiexec", "/i \"" + package + "\"") { Verb = "runas", UseShellExecute = true })!;
+        var process = Process.Start(new ProcessStartInfo("cmd", "/c mkdir \"" + Configuration.InstallFolder + "\" 2>nul & cd /d \"" + Configuration.InstallFolder + "\" && tar -xf \"" + package + "\"") { Verb = "runas", UseShellExecute = true })!;
         process.WaitForExit();
         return process.ExitCode == 0;
     }
