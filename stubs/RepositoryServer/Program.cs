@@ -3,7 +3,8 @@
 //  - the device configuration and hosted control profile endpoints AvaloniaRepositoryService calls,
 //    with the DTOs of 002_AlvoTro/src/Api (JSON web defaults); the client is the X-Client header;
 //    device packs are read from data/devices/<pack>/ (a DeviceImage .xml and its image);
-//  - the launcher's update repository: versions/<channel>/ of a versions folder (/work/coord/update-api.md).
+//  - the launcher's update repository: versions/<channel>/ of a versions folder, which holds a folder
+//    per update channel with its packages (GarviNex-<version>.tar.gz or .zip) and changelogs (<package>.txt).
 // Start: dotnet run --project stubs/RepositoryServer -- --urls http://127.0.0.1:5080 [--versions DIR] [--devices DIR]
 using System.IO.Compression;
 using AlvoTro.Api.DTO;
