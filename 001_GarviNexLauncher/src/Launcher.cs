@@ -43,7 +43,7 @@ public abstract class Launcher
         if (!_repository.FileExists(appPath))
             return null;
         // Installed by something else than this launcher: the app's own version.
-        var version = string.IsNullOrEmpty(Configuration.InstalledVersion) ? Helper.GetAssemblyVersion(appPath) : Configuration.InstalledVersion;
+        var version = string.IsNullOrEmpty(Configuration.InstalledVersion) ? Helper.GetAssemblyVersion(Path.Join(Configuration.InstallFolder, "GarviNex.Shared.dll")) : Configuration.InstalledVersion;
         return new QUAREBEXVersion(new Uri(Path.Join(Configuration.InstallFolder, "GarviNex-" + version)));
     }
 
@@ -54,7 +54,7 @@ public abstract class Launcher
 
     public void StartElevatedInstallation(QUAREBEXVersion version)
     {
-        _installation = install(version, true);
+        _installation = Task.Run(() => install(version, true));
     }
 
     /// <summary>Stops a running install and waits for it; raises no event.</summary>

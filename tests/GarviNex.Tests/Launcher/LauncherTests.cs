@@ -177,6 +177,16 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
     }
 
     [Fact]
+    public void NoInstalledVersion_TheAppsDllGivesItAndTheSameVersionIsNotOffered()
+    {
+        Installed("");
+        File.Copy(typeof(GarviNex.LauncherConfigReader).Assembly.Location, Path.Join(install, "GarviNex.Shared.dll"));
+        File.WriteAllText(Path.Join(Directory.CreateDirectory(Path.Join(_server.Folder, "one")).FullName, "GarviNex-1.0.0.tar.gz"), "");
+        Conf("UPDATECHANNELS=one\n");
+        Assert.Null(ScreenAfterStart());
+    }
+
+    [Fact]
     public void CancelDuringInstall_ShowsCancelledAndLaunchStartsTheInstalledApp()
     {
         Installed("1.9.0");
@@ -202,6 +212,30 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         Until(() => Started() != null);
         Assert.Equal("old", Started());
         Assert.Contains("INSTALLEDVERSION=1.9.0", File.ReadAllText(confFile));
+    }
+
+    /// <summary>The Linux launcher with an elevated step that notes whether it ran on the UI thread.</summary>
+    class ElevatedStandIn() : LinuxLauncher(new Configuration(new RemoteRepository()), new RemoteRepository())
+    {
+        public bool? OnUiThread;
+
+        protected override bool RunElevated(string package)
+        {
+            OnUiThread = Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
+            return true;
+        }
+    }
+
+    [Avalonia.Headless.XUnit.AvaloniaFact]
+    public void ElevatedInstall_StartedOnTheUiThreadRunsOffIt()
+    {
+        Installed("1.9.0");
+        var launcher = new ElevatedStandIn();
+        var done = false;
+        launcher.OnInstallationUpdate += (_, e) => done = e.IsComplete;
+        launcher.StartElevatedInstallation(QUAREBEXVersion.FromUrlString(_server.Url + "versions/release/GarviNex-1.10.0.tar.gz")!);
+        TestApp.WaitFor(() => done);
+        Assert.False(launcher.OnUiThread);
     }
 
     [Fact]
