@@ -79,6 +79,10 @@ public class DeviceDetector
 	/// </summary>
 	private Dictionary<Guid, int> cachedDeviceInstanceIds = new();
 	/// <summary>
+	/// Guards detected and manualDevices, which the detector thread and callers share
+	/// </summary>
+	private readonly object devicesLock = new();
+	/// <summary>
 	/// Determines if the detector has started
 	/// </summary>
 	private bool started;
@@ -139,7 +143,7 @@ public class DeviceDetector
 		}
 		// Disposes detected devices only after the loop ends; manual devices are in detected too
 		// and are disposed as well.
-		foreach (var device in detected)
+		foreach (var device in GetDetectedDevices())
 		{
 			device.Dispose();
 		}
@@ -156,17 +160,20 @@ public class DeviceDetector
 		foreach (var device in currentDevices)
 		{
 			// Relies on IDevice equality, since every poll builds new device objects.
-			if (!detected.Contains(device))
+			if (!GetDetectedDevices().Contains(device))
 			{
 				addDevice(device);
 			}
 		}
-		foreach (var device in detected)
+		lock (devicesLock)
 		{
-			// Do not remove manual devices or remove the device at all if it is still alive
-			if (!currentDevices.Contains(device) && !manualDevices.Contains(device) || !device.IsAlive)
+			foreach (var device in detected)
 			{
-				removeDevices.Add(device);
+				// Do not remove manual devices or remove the device at all if it is still alive
+				if (!currentDevices.Contains(device) && !manualDevices.Contains(device) || !device.IsAlive)
+				{
+					removeDevices.Add(device);
+				}
 			}
 		}
 
@@ -181,10 +188,14 @@ public class DeviceDetector
 	/// <param name="device">The device to be added</param>
 	private void addDevice(IDevice device)
 	{
-		// Instances count from 1 per type; with two joysticks present the next one gets 3. After a
-		// removal numbers can repeat, as the count drops.
-		device.Instance = (1 + DeviceCount(device.Type));
-		detected.Add(device);
+		lock (devicesLock)
+		{
+			// Instances count from 1 per type; a new device takes the lowest number that no present
+			// device of its type holds, so a number freed by a removal is used again.
+			device.Instance = 1;
+			while (detected.Any(other => other.Type == device.Type && other.Instance == device.Instance)) device.Instance++;
+			detected.Add(device);
+		}
 		// Monitoring starts before listeners are told, so handlers may get input straight away.
 		device.Monitor();
 		DeviceDetected?.Invoke(null, new DeviceDetectedEventArgs(device, true));
@@ -195,7 +206,12 @@ public class DeviceDetector
 	/// <param name="device"></param>
 	private void removeDevice(IDevice device)
 	{
-		detected.Remove(device);
+		lock (devicesLock)
+		{
+			detected.Remove(device);
+			// A manual device is gone for good once it is no longer alive.
+			manualDevices.Remove(device);
+		}
 		device.Dispose();
 		// Raised after Dispose, so handlers receive a disposed device.
 		DeviceDetected?.Invoke(null, new(device, false));
@@ -210,7 +226,7 @@ public class DeviceDetector
 	public static void AddInputHandler(DeviceInputEvent handler)
 	{
 		// Only devices detected now get the handler; devices added later do not.
-		foreach (var device in instance.detected)
+		foreach (var device in GetDetectedDevices())
 		{
 			device.InputReceived += handler;
 		}
@@ -221,7 +237,7 @@ public class DeviceDetector
 	/// <param name="handler"></param>
 	public static void RemoveInputHandler(DeviceInputEvent handler)
 	{
-		foreach (var device in instance.detected)
+		foreach (var device in GetDetectedDevices())
 		{
 			device.InputReceived -= handler;
 		}
@@ -233,11 +249,14 @@ public class DeviceDetector
 	public static void RegisterDevice(IDevice device)
 	{
 		// Added to detected as well as manual, so it is numbered and monitored like a found
-		// device.
-		if (!instance.detected.Contains(device))
+		// device. Both lists change under the lock, so a poll cannot drop it in between.
+		lock (instance.devicesLock)
 		{
-			instance.addDevice(device);
-			instance.manualDevices.Add(device);
+			if (!instance.detected.Contains(device))
+			{
+				instance.addDevice(device);
+				instance.manualDevices.Add(device);
+			}
 		}
 	}
 	/// <summary>
@@ -277,9 +296,12 @@ public class DeviceDetector
 	/// <returns>A read-only list of detected devices</returns>
 	public static IDevice[] GetDetectedDevices()
 	{
-		IDevice[] devices = new IDevice[instance.detected.Count];
-		instance.detected.CopyTo(devices);
-		return devices;
+		lock (instance.devicesLock)
+		{
+			IDevice[] devices = new IDevice[instance.detected.Count];
+			instance.detected.CopyTo(devices);
+			return devices;
+		}
 	}
 	/// <summary>
 	/// Gets all detected devices and manual devices as a read-only list
@@ -288,10 +310,13 @@ public class DeviceDetector
 	public static IDevice[] GetAllDevices()
 	{
 		// A manual device sits in both lists, so it appears twice in the result.
-		IDevice[] devices = new IDevice[instance.detected.Count + instance.manualDevices.Count];
-		instance.detected.CopyTo(devices);
-		instance.manualDevices.CopyTo(devices, instance.detected.Count);
-		return devices;
+		lock (instance.devicesLock)
+		{
+			IDevice[] devices = new IDevice[instance.detected.Count + instance.manualDevices.Count];
+			instance.detected.CopyTo(devices);
+			instance.manualDevices.CopyTo(devices, instance.detected.Count);
+			return devices;
+		}
 	}
 
 	/// <summary>
@@ -307,8 +332,11 @@ public class DeviceDetector
 	public static IDevice GetDeviceInstance(DeviceType type, int instanceNumber)
 	{
 		List<IDevice> allDevices = new();
-		allDevices.AddRange(instance.detected);
-		allDevices.AddRange(instance.manualDevices);
+		lock (instance.devicesLock)
+		{
+			allDevices.AddRange(instance.detected);
+			allDevices.AddRange(instance.manualDevices);
+		}
 		
 		foreach (IDevice device in allDevices)
 		{
@@ -329,7 +357,7 @@ public class DeviceDetector
 	public static List<SCXML.DeviceInstance> GetDetectedDeviceInstances()
 	{
 		List<SCXML.DeviceInstance> devices = new();
-		foreach (IDevice device in instance.detected)
+		foreach (IDevice device in GetDetectedDevices())
 		{
 			SCXML.DeviceInstance dev = SCXML.DeviceInstance.FromDevice(device);
 			dev.Detected = true;
@@ -351,7 +379,10 @@ public class DeviceDetector
 		devices.AddRange(getDevicesByType(DeviceType.Keyboard));
 		devices.AddRange(getDevicesByType(DeviceType.Gamepad));
 		// Manual devices are added so the removal pass treats them as still present.
-		devices.AddRange(manualDevices);
+		lock (devicesLock)
+		{
+			devices.AddRange(manualDevices);
+		}
 		return devices;
 	}
 	/// <summary>
@@ -386,11 +417,11 @@ public class DeviceDetector
 	{
 		List<IDevice> devices = new List<IDevice>();
 		SharpDX.DirectInput.DirectInput directInput = new DirectInput();
-		// The full DirectInput device list is read once for each DirectX type mapped from type, so
-		// a device can be listed more than once when several types map in.
+		// The DirectInput device list is read once for each DirectX type mapped from type, keeping
+		// only the devices of that DirectX type.
 		foreach (SharpDX.DirectInput.DeviceType dxType in Windows.DirectXDevice.DeviceTypeToDxDeviceType(type))
 		{
-			foreach (SharpDX.DirectInput.DeviceInstance dev in directInput.GetDevices())
+			foreach (SharpDX.DirectInput.DeviceInstance dev in directInput.GetDevices().Where(found => found.Type == dxType))
 			{
 				Windows.DirectXDevice device = null;
 				switch (dev.Type)
@@ -531,7 +562,7 @@ public class DeviceDetector
 	public static int DeviceCount(DeviceType type)
 	{
 		int count = 0;
-		foreach (var device in instance.detected)
+		foreach (var device in GetDetectedDevices())
 		{
 			if (device.Type == type)
 			{
