@@ -46,7 +46,9 @@ public class DeviceManager
 
         device.InputReceived += inputReceivedReceivedEventHandler;
 
-        return _registeredDevices.Add(device);
+        bool added = _registeredDevices.Add(device);
+        if (added) DeviceRegistered?.Invoke(this, device);
+        return added;
     }
 
     /**
@@ -82,7 +84,9 @@ public class DeviceManager
     public bool UnregisterDevice(IDevice device)
     {
         device.InputReceived -= inputReceivedReceivedEventHandler;
-        return _registeredDevices.Remove(device);
+        bool removed = _registeredDevices.Remove(device);
+        if (removed) DeviceUnregistered?.Invoke(this, device);
+        return removed;
     }
 
 
