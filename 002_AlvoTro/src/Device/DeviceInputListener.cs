@@ -50,31 +50,31 @@ public class DeviceInputListener
         }
 
         _cancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
-        // This deadline is 5000 seconds, unlike the 5000 ms used by the timeout thread.
-        DateTime timeout = DateTime.Now + TimeSpan.FromSeconds(5000);
+        // The same 5000 ms deadline as the timeout thread.
+        DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(5000);
         bool exceeded = false;
         _deviceInput = null;
         DeviceDetector.AddInputHandler(inputHandler2);
-        while (!exceeded && _deviceInput == null && _cancellationTokenSource.IsCancellationRequested)
+        while (!exceeded && _deviceInput == null && !_cancellationTokenSource.IsCancellationRequested)
         {
             await Task.Delay(50);
-            exceeded = timeout > DateTime.Now;
+            exceeded = timeout < DateTime.Now;
         }
+        DeviceDetector.RemoveInputHandler(inputHandler2);
         // Either we need to exit now:
         if (exceeded)
         {
-            DeviceDetector.RemoveInputHandler(inputHandler2);
             return null;
         }
 
-        return null;
+        return _deviceInput;
     }
 
     private void inputHandler2(object? sender, DeviceInputEventArgs args)
     {
         lock (_lock)
         {
-            DeviceInput.FromDeviceInputEventArgs(args);
+            _deviceInput ??= DeviceInput.FromDeviceInputEventArgs(args);
 
         }
     }
