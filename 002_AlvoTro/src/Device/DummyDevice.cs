@@ -42,8 +42,9 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
     private object monitorLock = 1;
 
     /// <summary>
-    /// Replays the scripted inputs in a loop until Stop clears monitoring. Cancellation is checked
-    /// only between loops, and any exception ends the thread.
+    /// Replays the scripted inputs in a loop while monitoring, from the thread's start until Stop;
+    /// Start resumes it. Cancellation ends the thread after the current pass, and any exception
+    /// ends it at once.
     /// </summary>
     private void runner(object? obj)
     {
@@ -53,6 +54,7 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
         }
 
         var token = (CancellationToken)obj;
+        Start();
 
         while (!token.IsCancellationRequested)
         {
@@ -60,8 +62,7 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
 
             try
             {
-                Start();
-                while (monitoring)
+                while (monitoring && !token.IsCancellationRequested)
                 {
                     lock (lockObject)
                     {
