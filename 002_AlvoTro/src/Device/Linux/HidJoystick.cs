@@ -36,7 +36,12 @@ namespace AlvoTro.Device.Linux
             if (obj == null || obj.GetType() != typeof(CancellationToken)) throw new Exception("Unable to manage devices without a cancellation token");
             CancellationToken token = (CancellationToken)obj;
 
-            using (GamepadController controller = new GamepadController(deviceFilename))
+            GamepadController controller;
+            // A missing, unplugged or unreadable device file ends the thread; IsAlive then turns
+            // false and the detector drops the device.
+            try { controller = new GamepadController(deviceFilename); }
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException) { return; }
+            using (controller)
             {
                 // Register button press event handler
                 controller.ButtonChanged += (object? sender, ButtonEventArgs e) =>
