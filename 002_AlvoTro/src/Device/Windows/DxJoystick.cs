@@ -94,9 +94,9 @@ namespace AlvoTro.Device.Windows
                             string updateOffset = update.Offset.ToString().ToLower();
                             if (updateOffset.Contains("button"))
                             {
-                                // Buttons are always reported as pressed, with true, including
-                                // when they are released.
-                                eventArgs = DeviceInputEventArgs.CreateButton(Helper.DxButtonToHardwareButton(updateOffset), true, this);
+                                // A button's value is non-zero while it is held and zero once it
+                                // is released.
+                                eventArgs = DeviceInputEventArgs.CreateButton(Helper.DxButtonToHardwareButton(updateOffset), update.Value != 0, this);
                                 InvokeInputEvent(eventArgs);
                             }
                             else if (updateOffset == "x" || updateOffset == "y" || updateOffset == "z")
@@ -118,8 +118,12 @@ namespace AlvoTro.Device.Windows
                             {
                                 // POV values are in hundredths of a degree, so 27000 means 270°
                                 // (left). Diagonals produce no event. A centred hat (-1) is
-                                // reported as Up.
-                                if (update.Value == 0 || update.Value == -1)
+                                // reported as a release, with no direction.
+                                if (update.Value == -1)
+                                {
+                                    eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Unknown, false, this);
+                                }
+                                else if (update.Value == 0)
                                 {
                                     eventArgs = DeviceInputEventArgs.CreatePOV(DeviceInputPOVDirection.Up, true, this);
 
@@ -180,7 +184,8 @@ namespace AlvoTro.Device.Windows
         {
             // Blocks until the monitor thread exits, which can take up to one poll interval.
             source.Cancel();
-            thread.Join();
+            // A device never monitored still holds its unstarted placeholder thread.
+            if (thread.IsAlive) thread.Join();
         }
 
         public override bool Equals(IDevice? other)
