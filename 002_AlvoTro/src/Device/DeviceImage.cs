@@ -112,8 +112,7 @@ public class DeviceImage
 	public static DeviceImage FromFile(string filename)
 	{
 		XmlSerializer serializer = new XmlSerializer(typeof(DeviceImage));
-		// The reader is never disposed, so the file stays open until it is collected.
-		XmlReader reader = XmlReader.Create(filename);
+		using XmlReader reader = XmlReader.Create(filename);
 		DeviceImage devImage = (DeviceImage)serializer.Deserialize(reader);
 		if (devImage != null)
 		{

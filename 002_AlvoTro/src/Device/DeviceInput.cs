@@ -7,10 +7,9 @@ namespace AlvoTro.Device;
 public class DeviceInput
 {
     /// <summary>
-    /// Reads return the joined stroke text from Name, while writes go to the backing field, so a
-    /// value set here is not what a later read returns.
+    /// Reads return the value set here, or the joined stroke text from Name while none is set.
     /// </summary>
-    public string VPCButton { get => Name; set => name = value; }
+    public string VPCButton { get => string.IsNullOrEmpty(name) ? Name : name; set => name = value; }
     public string SCButton { get; set; } = "";
     public int[] Modifiers { get; set; } = [];
     public InputStroke[] Strokes { get; set; } = [];
