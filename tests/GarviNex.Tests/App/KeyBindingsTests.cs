@@ -197,6 +197,74 @@ public class KeyBindingsTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void AJoystickPluggedInAfterAnotherLeftTakesTheFreedInstance()
+    {
+        var first = StandIn.Joystick("First Stick", Guid.NewGuid());
+        var second = StandIn.Joystick("Second Stick", Guid.NewGuid());
+        var third = StandIn.Joystick("Third Stick", Guid.NewGuid());
+        DeviceDetector.RegisterDevice(first);
+        DeviceDetector.RegisterDevice(second);
+        int freed = first.Instance;
+        StandIn.Unplug(first);
+        DeviceDetector.RegisterDevice(third);
+        StandIn.Unplug(second);
+        StandIn.Unplug(third);
+        Assert.Equal(freed, third.Instance);
+        Assert.NotEqual(second.Instance, third.Instance);
+    }
+
+    [AvaloniaFact]
+    public void JoysticksRegisteredWhileAnotherThreadGoesThroughTheDevicesAreAllDetected()
+    {
+        var sticks = Enumerable.Range(0, 200).Select(i => StandIn.Joystick("Stick " + i, Guid.NewGuid())).ToList();
+        DeviceInputEvent handler = (_, _) => { };
+        Exception? failure = null;
+        bool done = false;
+        var reader = new Thread(() =>
+        {
+            try
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    DeviceDetector.AddInputHandler(handler);
+                    DeviceDetector.RemoveInputHandler(handler);
+                }
+            }
+            catch (Exception e) { failure = e; }
+        });
+        reader.Start();
+        sticks.ForEach(DeviceDetector.RegisterDevice);
+        Volatile.Write(ref done, true);
+        reader.Join();
+        bool allDetected = sticks.All(DeviceDetector.GetDetectedDevices().Contains);
+        sticks.ForEach(stick => ((StandIn)(object)stick).Alive = false);
+        sticks.ForEach(StandIn.Unplug);
+        Assert.Null(failure);
+        Assert.True(allDetected);
+    }
+
+    [AvaloniaFact]
+    public async Task ListenAsyncWaitsForTheNextInputOfADetectedJoystickAndReturnsIt()
+    {
+        var stick = StandIn.Joystick("Listen Stick", Guid.NewGuid());
+        DeviceDetector.RegisterDevice(stick);
+        int handlers = ((StandIn)(object)stick).Handlers;
+        try
+        {
+            var listen = new DeviceInputListener().ListenAsync();
+            await Task.Delay(300);
+            Assert.False(listen.IsCompleted);
+            ((StandIn)(object)stick).Press(3);
+            Assert.Equal($"js{stick.Instance}_button4", (await listen)?.Setting);
+            Assert.Equal(handlers, ((StandIn)(object)stick).Handlers);
+        }
+        finally
+        {
+            StandIn.Unplug(stick);
+        }
+    }
+
+    [AvaloniaFact]
     public void ABindingAnotherActionUsesShowsTheCollisionMark()
     {
         Open("collision", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_r"/></action></actionmap>""");

@@ -37,16 +37,17 @@ public class StandIn : DispatchProxy
     public static IDevice Joystick(string product, Guid id) => Make<IDevice>(product, id);
 
     /// <summary>
-    /// Unplugs a joystick for good: no longer alive nor among the detector's hand-registered devices
-    /// (from which it would be found again at each poll).
+    /// Unplugs a joystick for good: no longer alive, so the detector's next poll drops it, from its
+    /// hand-registered devices too.
     /// </summary>
     public static void Unplug(IDevice joystick)
     {
         ((StandIn)(object)joystick).Alive = false;
-        var detector = typeof(DeviceDetector).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null);
-        ((List<IDevice>)detector!.GetType().GetField("manualDevices", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(detector)!).Remove(joystick);
-        TestApp.WaitFor(() => !DeviceDetector.GetDetectedDevices().Contains(joystick));
+        TestApp.WaitFor(() => !DeviceDetector.GetAllDevices().Contains(joystick));
     }
+
+    /// <summary>How many handlers listen to the joystick's input.</summary>
+    public int Handlers => input?.GetInvocationList().Length ?? 0;
 
     /// <summary>Presses the joystick's button <paramref name="button"/> (counted from 0).</summary>
     public void Press(int button) => input?.Invoke(this, DeviceInputEventArgs.CreateButton(button, true, (IDevice)(object)this));

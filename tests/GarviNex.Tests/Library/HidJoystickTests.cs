@@ -36,4 +36,47 @@ public class HidJoystickTests
         Assert.Equal((DeviceInputEventType.Button, 3, true), (press.Type, press.Button, press.Pressed));
         Assert.Equal("js1_button4", DeviceInput.FromDeviceInputEventArgs(press)!.Setting);
     }
+
+    [Fact]
+    public void MonitorOfAMissingJoystickFile_EndsTheDevicesThreadOnly()
+    {
+        var joystick = new HidJoystick("Gone stick", "0001", "0002", Path.Join(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+        joystick.Monitor();
+        Assert.True(SpinWait.SpinUntil(() => !joystick.IsAlive, 5000));
+    }
+
+    [Fact]
+    public void DeviceManagerTellsOfDevicesRegisteredAndUnregistered()
+    {
+        var manager = new DeviceManager();
+        var joystick = new HidJoystick("Test stick", "0001", "0002", "/dev/input/js9") { Instance = 1 };
+        var told = new List<string>();
+        manager.DeviceRegistered += (_, device) => told.Add("+" + device.Name);
+        manager.DeviceUnregistered += (_, device) => told.Add("-" + device.Name);
+
+        manager.RegisterDevice(joystick);
+        manager.UnregisterDevice(joystick);
+        Assert.Equal(new[] { "+Test stick", "-Test stick" }, told);
+    }
+
+    [Fact]
+    public void DummyDeviceReplaysUntilStopResumesOnStartAndCancelEndsIt()
+    {
+        var dummy = new DummyDevice { Type = DeviceType.Joystick };
+        dummy.AddPreprogrammedInputEventArgs(DeviceInputEventArgs.CreateButton(1, true, dummy));
+        int count = 0;
+        dummy.InputReceived += (_, _) => Interlocked.Increment(ref count);
+
+        dummy.Monitor();
+        Assert.True(SpinWait.SpinUntil(() => count > 0, 5000));
+        dummy.Stop();
+        Thread.Sleep(100);
+        int stopped = count;
+        Thread.Sleep(300);
+        Assert.Equal(stopped, count);
+        dummy.Start();
+        Assert.True(SpinWait.SpinUntil(() => count > stopped, 5000));
+        Assert.True(Task.Run(dummy.Cancel).Wait(5000));
+        Assert.False(dummy.IsAlive);
+    }
 }
