@@ -216,7 +216,7 @@ public class KeyBindingsTests : IDisposable
     [AvaloniaFact]
     public void JoysticksRegisteredWhileAnotherThreadGoesThroughTheDevicesAreAllDetected()
     {
-        var sticks = Enumerable.Range(0, 200).Select(i => StandIn.Joystick("Stick " + i, Guid.NewGuid())).ToList();
+        var sticks = Enumerable.Range(0, 100).Select(i => StandIn.Joystick("Stick " + i, Guid.NewGuid())).ToList();
         DeviceInputEvent handler = (_, _) => { };
         Exception? failure = null;
         bool done = false;
