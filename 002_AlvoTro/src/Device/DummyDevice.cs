@@ -86,7 +86,8 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
     public void Cancel()
     {
         source.Cancel();
-        thread.Join();
+        // A device never monitored holds a thread that was never started.
+        if (thread.IsAlive) thread.Join();
     }
 
     public void Start()
