@@ -79,4 +79,12 @@ public class HidJoystickTests
         Assert.True(Task.Run(dummy.Cancel).Wait(5000));
         Assert.False(dummy.IsAlive);
     }
+
+    [Fact]
+    public void CancelOfADeviceNeverMonitored_ReturnsAtOnce()
+    {
+        foreach (string type in new[] { "DxGamepad", "DxJoystick" })
+            ((IDevice)Activator.CreateInstance(typeof(IDevice).Assembly.GetType("AlvoTro.Device.Windows." + type)!, new SharpDX.DirectInput.DirectInput(), Guid.NewGuid())!).Cancel();
+        new DummyDevice().Cancel();
+    }
 }
