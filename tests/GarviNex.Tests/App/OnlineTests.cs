@@ -112,6 +112,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         TestApp.WaitFor(() => names().Contains("Flight Basics"));
         Assert.DoesNotContain("Mining Layout", names()); // 4.4.0; the box starts at the Settings version, 4.5.0
         Assert.DoesNotContain("Shared Tweaks", names()); // link only
+        Assert.All(page.OnlineControlProfileListItemViewModels, p => Assert.True(p.ControlProfile.CreatedDate > DateTime.MinValue && p.ControlProfile.UpdateDate > DateTime.MinValue));
 
         // The version box and Search, as a user does.
         var versions = window.GetVisualDescendants().OfType<ComboBox>().Single(box => box.Items.Contains("All"));
@@ -122,6 +123,11 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         versions.SelectedItem = "All";
         search.Command!.Execute(null);
         TestApp.WaitFor(() => names().Contains("Flight Basics") && names().Contains("Mining Layout"));
+        page.Search = "Flight #2"; // no profile has this name
+        search.Command!.Execute(null);
+        TestApp.WaitFor(() => page.OnlineProfilesMessage != "Loading profiles...");
+        Assert.Equal("There no online profiles", page.OnlineProfilesMessage);
+        page.Search = "";
 
         // Search box and Enter, as a user does.
         var box = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Watermark == "Search profile or author");

@@ -11,12 +11,8 @@ namespace AlvoTro.Api.DTO
     {
         public string ProfileName { get; set; } = "";
         public ProfileAuthor Author { get;set;} = ProfileAuthor.None;
-        /// <summary>
-        /// UpdateDate and CreatedDate are public fields, not properties, unlike every other member
-        /// here.
-        /// </summary>
-        public DateTime UpdateDate;
-        public DateTime CreatedDate;
+        public DateTime UpdateDate { get; set; }
+        public DateTime CreatedDate { get; set; }
         public string SCVersion { get; set; } = "";
         public int Downloads { get; set; } = 0;
         public string XML { get;set; } = "";

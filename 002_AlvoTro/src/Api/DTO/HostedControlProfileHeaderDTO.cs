@@ -13,8 +13,8 @@ namespace AlvoTro.Api.DTO
         public string Description { get; set; } = "";
         public string SCVersion { get; set; } = "";
         public string Version { get; set; } = "";
-        public System.DateTime UpdateDate;
-        public System.DateTime CreatedDate;
+        public System.DateTime UpdateDate { get; set; }
+        public System.DateTime CreatedDate { get; set; }
         public HostedControlProfileVisibility Visibility { get; set; }
         /// <summary>
         /// May be null after deserialization. ToHostedControlProfile substitutes

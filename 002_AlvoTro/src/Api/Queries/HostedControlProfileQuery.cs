@@ -12,10 +12,10 @@ public class HostedControlProfileQuery
 
     /// <summary>
     /// Author is not included. Null values give empty parameters, e.g.
-    /// "?profileName=&amp;limit=&amp;scVersion=4.5.0".
+    /// "?profileName=&amp;limit=&amp;scVersion=4.5.0"; the values are URL-encoded.
     /// </summary>
     public override string ToString()
     {
-        return $"?profileName={ProfileName}&limit={Limit}&scVersion={SCVersion}";
+        return $"?profileName={Uri.EscapeDataString(ProfileName ?? "")}&limit={Limit}&scVersion={Uri.EscapeDataString(SCVersion)}";
     }
 }
