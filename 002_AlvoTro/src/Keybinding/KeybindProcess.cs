@@ -171,6 +171,7 @@ public class KeybindProcess
 			if (args.Button == 74)
 			{
 				await Cancel();
+				return;
 			}
 		}
 		// Actions whose input type is "button" ignore axis events.

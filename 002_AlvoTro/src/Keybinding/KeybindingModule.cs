@@ -52,15 +52,21 @@ namespace AlvoTro.Keybinding
             // ProfileLoaded.
             set 
             {
+                _profile.ProfileRebindComplete -= forwardProfileRebindComplete;
+                _profile.ProfileChanged -= forwardProfileChanged;
                 _profile = value;
                 _profileManager.SetProfile(_profile);
-                // Handlers are added on every set and never removed from earlier profiles, so a
-                // profile assigned twice forwards each event twice.
-                _profile.ProfileRebindComplete += (sender, args) => { ProfileRebindComplete?.Invoke(sender, args); };
-                _profile.ProfileChanged += (sender, args) => { ProfileChanged?.Invoke(sender, args); };
+                // The forwarding handlers move from the previous profile to this one, so each event
+                // is forwarded once, and only from the current profile.
+                _profile.ProfileRebindComplete += forwardProfileRebindComplete;
+                _profile.ProfileChanged += forwardProfileChanged;
                 ProfileLoaded?.Invoke(this, new ProfileEventArgs(true, Operation.Loaded, _profile.WritePath));
             }
         }
+
+        private void forwardProfileRebindComplete(object sender, ProfileRebindEventArgs args) => ProfileRebindComplete?.Invoke(sender, args);
+
+        private void forwardProfileChanged(object sender, ProfileChangedEventArgs args) => ProfileChanged?.Invoke(sender, args);
 
         public event ProfileChangedEventHandler? ProfileChanged;
         public event ProfileEventHandler ProfileLoaded;
@@ -81,9 +87,10 @@ namespace AlvoTro.Keybinding
                     if (sender is Profile profile)
                     {
                         // Assigning Profile raises ProfileLoaded itself, so a successful load
-                        // raises it again just below.
+                        // does not raise it again below.
                         Profile = profile;
                         _profileManager.SetProfile(profile);
+                        return;
                     }
                 }
                 ProfileLoaded?.Invoke(sender, args);

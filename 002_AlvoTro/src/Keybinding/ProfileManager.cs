@@ -102,7 +102,7 @@ public class ProfileManager
 	/// <summary>
 	/// When a rebind is removed, the config default for that device kind is put back. A mouse
 	/// default (mouse1, maxis_x) sits in the keyboard column and goes back with the mo1_ prefix.
-	/// Other kinds get nothing.
+	/// Other kinds, and a joystick, gamepad or mouse without a default, get nothing.
 	/// </summary>
 	private void profileRebindCompleteEventHandler(object? sender, ProfileRebindEventArgs args)
 	{
@@ -122,10 +122,12 @@ public class ProfileManager
 						rebind = Rebind.Construct("mo1_" + bindableAction.DefaultKeyboard);
 					break;
 				case InterfaceType.Joystick:
-					rebind = Rebind.Construct("js1_" + bindableAction.DefaultJoystick);
+					if (!string.IsNullOrEmpty(bindableAction.DefaultJoystick))
+						rebind = Rebind.Construct("js1_" + bindableAction.DefaultJoystick);
 					break;
 				case InterfaceType.Gamepad:
-					rebind = Rebind.Construct("gp1_" + bindableAction.DefaultGamepad);
+					if (!string.IsNullOrEmpty(bindableAction.DefaultGamepad))
+						rebind = Rebind.Construct("gp1_" + bindableAction.DefaultGamepad);
 					break;
 			}
 

@@ -119,25 +119,21 @@ public class RebindCollisionDetector
 		var actionMapName = args.ActionMap;
 		var actionName = args.Action;
 		var rebind = args.Rebind;
-		// The state and its rebinds are not used; the add or remove already walks every state, so
-		// it runs once per state entry with the same arguments.
-		foreach (var (state, stateRebinds) in _stateRebindDictionary)
+		// The add or remove walks every state itself, so it runs once per rebind.
+		if (_bindableActionDictionary.ContainsKey(actionMapName) && _bindableActionDictionary[actionMapName].ContainsKey(actionName))
 		{
-			if (_bindableActionDictionary.ContainsKey(actionMapName) && _bindableActionDictionary[actionMapName].ContainsKey(actionName))
+			if (args.Removed)
 			{
-				if (args.Removed)
+				removeStateRebindBindableAction(rebind, actionMapName, actionName);
+			}
+			else
+			{
+				addStateRebindBindableAction(rebind, actionMapName, actionName);
+				// A rebind that moved from another input also drops the action from the old
+				// input, which may raise CollisionResolved there.
+				if (args.From != null)
 				{
-					removeStateRebindBindableAction(rebind, actionMapName, actionName);
-				}
-				else
-				{
-					addStateRebindBindableAction(rebind, actionMapName, actionName);
-					// A rebind that moved from another input also drops the action from the old
-					// input, which may raise CollisionResolved there.
-					if (args.From != null)
-					{
-						removeStateRebindBindableAction(args.From, actionMapName, actionName);
-					}
+					removeStateRebindBindableAction(args.From, actionMapName, actionName);
 				}
 			}
 		}
@@ -174,8 +170,8 @@ public class RebindCollisionDetector
 					if (!collisions.Contains(collision))
 					{
 						// When the action being rebound is known, only states it belongs to are
-						// searched; an unknown action searches every state.
-						if (currentAction == null || currentAction.States.Contains(state))
+						// searched; an unknown action or one with no states searches every state.
+						if (currentAction == null || currentAction.States.Contains(state) || currentAction.States.Count() == 0)
 						{
 							collisions.Add(collision);
 						}
@@ -370,8 +366,8 @@ public class RebindCollisionDetector
 		var action = _bindableActionDictionary[actionMapName][actionName];
 		foreach (var (state, stateRebinds) in _stateRebindDictionary)
 		{
-			// Check if the action is in the state
-			if (action.States.Contains(state))
+			// Check if the action is in the state; one with no states is in every state, as on a load
+			if (action.States.Contains(state) || action.States.Count() == 0)
 			{
 				if (!stateRebinds.ContainsKey(rebind.Input))
 				{

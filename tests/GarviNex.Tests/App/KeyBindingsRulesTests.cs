@@ -29,6 +29,54 @@ public class KeyBindingsRulesTests : IDisposable
         var collisions = Module.RebindCollisionDetector.GetCollisions(Rebind.Construct("kb1_u"), "spaceship_general", "v_flightready");
 
         Assert.Equal(new[] { "v_exit", "v_flightready" }, collisions.Select(action => action.Name).Order());
+
+        // A third action on the input is one collision, reported once.
+        int detected = 0;
+        void count(object sender, RebindCollisionEventArgs args) => detected++;
+        Module.RebindCollisionDetector.CollisionDetected += count;
+        Profile.Instance.SetRebind("spaceship_general", "v_toggle_landing_system", Rebind.Construct("kb1_u"));
+        Module.RebindCollisionDetector.CollisionDetected -= count;
+        Assert.Equal(1, detected);
+    }
+
+    [AvaloniaFact]
+    public void AnActionWithoutStatesCollidesInEveryState()
+    {
+        var exit = AvaloniaPlatform.Instance.Config.GetBindableActionFromName("v_exit", "spaceship_general");
+        var states = exit.States;
+        exit.States = [];
+        try
+        {
+            Module.RebindCollisionDetector.Initialize();
+            KeyBindingsTests.Open("no states", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_r"/></action></actionmap>""");
+            string[] collisions(string input, string action) =>
+                Module.RebindCollisionDetector.GetCollisions(Rebind.Construct(input), "spaceship_general", action).Select(a => a.Name).Order().ToArray();
+            Assert.Equal(new[] { "v_exit", "v_flightready" }, collisions("kb1_r", "v_exit"));
+
+            Profile.Instance.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_n"));
+            Assert.Equal(new[] { "v_exit", "v_toggle_landing_system" }, collisions("kb1_n", "v_toggle_landing_system"));
+        }
+        finally
+        {
+            exit.States = states;
+            Module.RebindCollisionDetector.Initialize();
+        }
+    }
+
+    [AvaloniaFact]
+    public void TheModuleForwardsEachRebindOfTheCurrentProfileOnce()
+    {
+        KeyBindingsTests.Open("earlier", "");
+        var earlier = Profile.Instance;
+        KeyBindingsTests.Open("current", "");
+        Module.Profile = Profile.Instance; // set again, as a load does
+        int forwarded = 0;
+        void count(object sender, ProfileRebindEventArgs args) => forwarded++;
+        Module.ProfileRebindComplete += count;
+        Profile.Instance.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_u"));
+        earlier.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_u"));
+        Module.ProfileRebindComplete -= count;
+        Assert.Equal(1, forwarded);
     }
 
     [AvaloniaFact]

@@ -184,6 +184,8 @@ public class KeyBindingsTests : IDisposable
         try
         {
             string button = $"js{stick.Instance}_button4";
+            BindWith(Action("v_toggle_landing_system").Bind, () => ((StandIn)(object)stick).Press(74)); // button 74 ends the listen
+            Assert.Equal(new[] { "kb1_n" }, Chips("v_toggle_landing_system"));
             BindWith(Action("v_toggle_landing_system").Bind, () => ((StandIn)(object)stick).Press(3));
             Assert.Equal(new[] { button, "kb1_n" }, Chips("v_toggle_landing_system"));
 
