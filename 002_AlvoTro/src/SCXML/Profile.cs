@@ -207,7 +207,7 @@ namespace AlvoTro.SCXML
             if (!Platform.FileExists(path))
                 throw new FileNotFoundException(path);
 
-            using (Stream stream = File.Open(path, System.IO.FileMode.Open))
+            using (Stream stream = File.Open(path, System.IO.FileMode.Open, FileAccess.Read))
             {
                 Platform.Debug("Reading profile from stream: " + path, LogType.Data, LogLevel.Normal);
                 
@@ -1336,10 +1336,8 @@ namespace AlvoTro.SCXML
                             if (!string.IsNullOrWhiteSpace(rebind.ActivationMode))
                             {
                                 XmlAttribute actAttribute = doc.CreateAttribute("activationMode");
-                                // Any activation mode that is not blank is written as
-                                // "double_tap". The rebind's own ActivationMode value is not
-                                // copied to the file.
-                                actAttribute.InnerText = "double_tap";
+                                // Any activation mode that is not blank is written as it is.
+                                actAttribute.InnerText = rebind.ActivationMode;
                                 bindNode.Attributes.Append(actAttribute);
                             }
 

@@ -73,13 +73,16 @@ public class ProfileTests : IDisposable
         string saved = Path.Combine(dir, "saved.xml");
         profile.SetWritePath(saved);
 
-        profile.SetRebind("spaceship_weapons", "v_attack1", Rebind.Construct("js1_button3"), false);
+        var held = Rebind.Construct("js1_button3");
+        held.ActivationMode = "hold";
+        profile.SetRebind("spaceship_weapons", "v_attack1", held, false);
         profile.SaveProfileXml("renamed", profile.GetDeviceInstances(),
             profile.GetActionMaps().ToDictionary(am => am.Name, am => am.Actions));
 
         Profile.Read(saved);
         Assert.Equal("renamed", Profile.Instance.ProfileName);
         Assert.Equal(["kb1_space", "js1_button3"], Bindings(Profile.Instance)["spaceship_weapons/v_attack1"]);
+        Assert.Equal("hold", Profile.Instance.GetActionMaps().SelectMany(am => am.Actions).First(ac => ac.Name == "v_attack1").Rebinds[1].ActivationMode);
         var joystick = Profile.Instance.GetDeviceInstances().Single(d => d.Type == "joystick");
         Assert.Equal(("1", "T.16000M", new Guid("B10A044F-0000-0000-0000-504944564944")), (joystick.Instance, joystick.Product, joystick.HardwareId));
     }
