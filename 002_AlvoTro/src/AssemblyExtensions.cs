@@ -29,13 +29,12 @@ namespace AlvoTro
             var offset = BitConverter.ToInt32(buffer, c_PeHeaderOffset);
             DateTime linkTimeUtcTime = DateTime.MinValue;
 
-            // Every pass overwrites the result, so only the last offset (i = 19) decides the
-            // returned value.
+            // Every pass reads the same field, so the result is the link time.
             for (int i = -20; i < 20; i++)
             {
                 // The timestamp is seconds since the Unix epoch, stored 8 bytes past the PE
                 // signature.
-                var secondsSince1970 = BitConverter.ToInt32(buffer, offset + c_LinkerTimestampOffset + i);
+                var secondsSince1970 = BitConverter.ToInt32(buffer, offset + c_LinkerTimestampOffset);
                 var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
                 var linkTimeUtc = epoch.AddSeconds(secondsSince1970);

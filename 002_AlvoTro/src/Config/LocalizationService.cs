@@ -164,7 +164,7 @@ namespace AlvoTro.Config
         {
             XmlSerializer xs = new XmlSerializer(typeof(LocalizationService));
             XmlReaderSettings xrs = new XmlReaderSettings() { CloseInput = true };
-            XmlReader reader = XmlReader.Create(input);
+            using XmlReader reader = XmlReader.Create(input, xrs);
 
             try
             {
@@ -179,7 +179,7 @@ namespace AlvoTro.Config
 
         public static LocalizationService LoadFile(string path)
         {
-            return Load(new FileStream(path, FileMode.Open));
+            return Load(new FileStream(path, FileMode.Open, FileAccess.Read));
         }
 
         /// <summary>

@@ -28,4 +28,15 @@ public class DataFilesTests
         main.MainSettingsViewModel.SelectedVersion = "4.5.0";
         TestApp.WaitFor(quantumModeIsBound);
     }
+
+    [Fact]
+    public void ALabelFileLoadsAndIsNotKeptOpen()
+    {
+        string path = Path.Join(Directory.CreateTempSubdirectory("garvinex-labels-").FullName, "labels.xml");
+        File.WriteAllText(path, """<Labels><BindableGroups><Group Name="player"><Action Name="jump">Jump</Action></Group></BindableGroups></Labels>""");
+
+        Assert.Equal("Jump", AlvoTro.Config.LocalizationService.LoadFile(path).ActionTitle("jump"));
+        File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        Directory.Delete(Path.GetDirectoryName(path)!, true);
+    }
 }

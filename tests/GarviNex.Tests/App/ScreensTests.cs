@@ -305,6 +305,10 @@ public class ScreensTests
             Assert.Matches(@"^\d+\.\d+", about.VersionNumber);
             var built = new DateTime(2024, 5, 6, 7, 8, 9);
             Assert.Equal(built.ToShortDateString() + " " + built.ToShortTimeString(), about.BuildTime);
+            // The library's link time of an assembly is its header's stamp, in seconds since 1970.
+            var assembly = typeof(AboutViewModel).Assembly;
+            using (var pe = new System.Reflection.PortableExecutable.PEReader(File.OpenRead(assembly.Location)))
+                Assert.Equal(pe.PEHeaders.CoffHeader.TimeDateStamp, (int)(AlvoTro.AssemblyExtensions.GetLinkerTime(assembly, TimeZoneInfo.Utc) - DateTime.UnixEpoch).TotalSeconds);
 
             var opened = StandIn.Opened(() =>
             {
