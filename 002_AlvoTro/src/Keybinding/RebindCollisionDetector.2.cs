@@ -49,8 +49,8 @@ public class RebindCollisionDetector
 
 	/// <summary>
 	/// Subscribes to the static Profile.ProfileLoaded event, so every instance stays subscribed for
-	/// the life of the process and each loaded profile gets this instance's rebind handler added
-	/// again.
+	/// the life of the process; the rebind handler moves from the previous profile to each loaded
+	/// one.
 	/// </summary>
 	public RebindCollisionDetector(Profile profile, IPlatform platform)
 	{
@@ -66,6 +66,7 @@ public class RebindCollisionDetector
 				var profile = sender as Profile;
 				if (profile != null)
 				{
+					_profile.ProfileRebindComplete -= profileRebindCompleteEventHandler;
 					_profile = profile;
 					_profile.ProfileRebindComplete += profileRebindCompleteEventHandler;
 					loadActionMaps();

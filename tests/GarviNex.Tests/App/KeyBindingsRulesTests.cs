@@ -64,7 +64,7 @@ public class KeyBindingsRulesTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void TheModuleForwardsEachRebindOfTheCurrentProfileOnce()
+    public void OnlyRebindsOfTheCurrentProfileAreForwardedOnceAndCheckedForCollisions()
     {
         KeyBindingsTests.Open("earlier", "");
         var earlier = Profile.Instance;
@@ -74,9 +74,10 @@ public class KeyBindingsRulesTests : IDisposable
         void count(object sender, ProfileRebindEventArgs args) => forwarded++;
         Module.ProfileRebindComplete += count;
         Profile.Instance.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_u"));
-        earlier.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_u"));
+        earlier.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_r"));
         Module.ProfileRebindComplete -= count;
         Assert.Equal(1, forwarded);
+        Assert.Empty(Module.RebindCollisionDetector.GetCollisions(Rebind.Construct("kb1_r"), "spaceship_general", "v_flightready"));
     }
 
     [AvaloniaFact]
