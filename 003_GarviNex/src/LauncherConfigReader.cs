@@ -31,10 +31,11 @@ namespace GarviNex
                 {
                     var kvp = line.Split(['=']);
 
-                    // A line that ends in '\r' keeps it on the value, since only '\n' is split on.
+                    // A line that ends in '\r' (as RemoveMutedVersion writes them) has it trimmed off
+                    // the value, since only '\n' is split on.
                     if (kvp.Length > 1 && kvp[0] == KEY_MUTEVERSION)
                     {
-                        return kvp[1];
+                        return kvp[1].TrimEnd('\r');
                     }
                 }
             }
@@ -45,7 +46,7 @@ namespace GarviNex
 
         /// <summary>
         /// Rewrites the file, keeping MUTEUPDATE with an empty value and writing every line with
-        /// \r\n endings.
+        /// \r\n endings. Other lines, blank ones and values holding '=' included, stay as they are.
         /// </summary>
         public void RemoveMutedVersion()
         {
@@ -59,13 +60,13 @@ namespace GarviNex
             string newData = "";
             foreach (var line in lines)
             {
-                var keyvalue = line.Split("=");
+                var keyvalue = line.Split("=", 2);
                 if (keyvalue[0] == KEY_MUTEVERSION)
                 {
-                    keyvalue[1] = "";
+                    keyvalue = [KEY_MUTEVERSION, ""];
                 }
 
-                newData += keyvalue[0] + "=" + keyvalue[1] + "\r\n";
+                newData += string.Join("=", keyvalue) + "\r\n";
             }
             File.WriteAllText(filePath, newData);
         }

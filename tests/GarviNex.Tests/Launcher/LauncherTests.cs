@@ -262,5 +262,11 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         var configuration = new Configuration(new RemoteRepository());
         Assert.Equal("", configuration.MutedVersion);
         Assert.Equal(install, configuration.InstallFolder);
+
+        // Written by hand: CRLF endings, a blank line, a value holding '='.
+        File.WriteAllText(confFile, $"MUTEUPDATE=1.10.0\r\n\r\nREPOSITORY={_server.Url}?a=b\r\n");
+        Assert.Equal("1.10.0", reader.GetMutedUpdate());
+        reader.RemoveMutedVersion();
+        Assert.Equal($"MUTEUPDATE=\r\n\r\nREPOSITORY={_server.Url}?a=b\r\n", File.ReadAllText(confFile));
     }
 }
