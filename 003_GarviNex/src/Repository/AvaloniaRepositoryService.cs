@@ -88,10 +88,12 @@ namespace GarviNex.Repository
                 var files = _platform.DirectoryGetFiles(Path.Combine(dcFolder, dir));
                 foreach (var file in files)
                 {
-                    // Only .xml files in each pack folder are read.
+                    // Only .xml files in each pack folder are read. Each becomes a configuration
+                    // named after its first product.
                     if (file.EndsWith(".xml"))
                     {
-                        DeviceImage.FromFile(Path.Combine(dcFolder, dir, file));
+                        var image = DeviceImage.FromFile(Path.Combine(dcFolder, dir, file));
+                        result.Add(DeviceConfigurationHeaderDTO.ToDeviceConfiguration(new DeviceConfigurationHeaderDTO { ConfigurationName = image.FirstProduct, Products = image.Products }));
                     }
                 }
             }

@@ -98,6 +98,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         TestApp.WaitFor(() => main.BindingWorkspace.DeviceOverview.Name == "Example Flight Stick");
         Assert.True(File.Exists(Path.Join(platform.Config.UserFolder, "devices", "example-stick", "example-stick.png")));
         Assert.Equal(3, main.BindingWorkspace.DeviceOverview.DeviceOverviewHotspotViewModels.Count);
+        Assert.Contains(Await(service.GetLocalDeviceConfigurationListAsync()), d => d.ConfigurationName == "Example Flight Stick");
     }
 
     [AvaloniaFact]
@@ -130,6 +131,12 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
         window.KeyReleaseQwerty(PhysicalKey.Enter, RawInputModifiers.None);
         TestApp.WaitFor(() => names().SequenceEqual(["Mining Layout"]));
+        // Two searches in quick succession list the result once.
+        page.SearchCommand();
+        page.SearchCommand();
+        var settled = DateTime.Now.AddSeconds(2);
+        TestApp.WaitFor(() => DateTime.Now > settled);
+        Assert.Equal(["Mining Layout"], names());
 
         _server.Stop();
         page.RefreshOnlineProfilesCommand.Execute().Subscribe();

@@ -208,6 +208,8 @@ public class ScreensTests
             TestApp.WaitFor(() => true);
             Assert.Equal(2, TestApp.Start().GetVisualDescendants().OfType<GarviNex.Repository.Views.ControlProfileListItemView>().Count());
             Assert.Matches("^[0-9]+ seconds? ago$", item.LastChanged);
+            // A profile never updated counts from its created date.
+            Assert.Equal("2 days ago", new GarviNex.Repository.ViewModels.ControlProfileListItemViewModel(AvaloniaPlatform.Instance) { ControlProfile = new() { CreatedDate = DateTime.Now.AddDays(-2.5) } }.LastChanged);
             Assert.Equal("1", item.ControlProfile.Version);
             Assert.Equal(Path.Join("new", "new.xml"), item.FileName);
 

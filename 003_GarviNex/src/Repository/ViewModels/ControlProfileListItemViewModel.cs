@@ -25,6 +25,9 @@ namespace GarviNex.Repository.ViewModels
                 this.RaisePropertyChanged(nameof(ProfileName));
                 this.RaisePropertyChanged(nameof(Description));
                 this.RaisePropertyChanged(nameof(FileName));
+                this.RaisePropertyChanged(nameof(ShortDesc));
+                this.RaisePropertyChanged(nameof(UpdateDate));
+                this.RaisePropertyChanged(nameof(LastChanged));
 
             }
         }
@@ -80,7 +83,9 @@ namespace GarviNex.Repository.ViewModels
             {
                 int durationCount = 0;
                 string durationMeasure = "";
-                var durationSpan = DateTime.Now - (ControlProfile as ControlProfileBase).UpdateDate;
+                // A profile never updated counts from its created date, as in UpdateDate.
+                var durationSpan = DateTime.Now - ((ControlProfile as ControlProfileBase).UpdateDate != DateTime.MinValue
+                    ? (ControlProfile as ControlProfileBase).UpdateDate : ControlProfile.CreatedDate);
 
                 // Months count as 30 days and years as 365, so 45 days shows "1 month ago" and 10
                 // days shows "1 week ago".

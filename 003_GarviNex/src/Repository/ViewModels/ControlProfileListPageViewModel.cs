@@ -99,6 +99,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
 
     // filter
     private string _search = "";
+    // counts the searches, so a fetch adds its results only while its search is the last one
+    private int _onlineSearch = 0;
 
     // navigation tree
     public SimpleNavigationItem OnlineProfiles { get; set; } = new SimpleNavigationItem("Browse online");
@@ -158,8 +160,9 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
 
    
     /// <summary>
-    /// The list is cleared before the fetch starts, so results from an earlier search never mix
-    /// with the new ones. The fetch runs off the calling thread.
+    /// The list is cleared before the fetch starts, and an earlier fetch still running adds nothing
+    /// after it, so results from an earlier search never mix with the new ones. The fetch runs off
+    /// the calling thread.
     /// </summary>
     private void refreshOnlineProfiles()
     {
@@ -169,7 +172,8 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
         {
             OnlineProfilesMessage = "Loading profiles...";
         });
-        _ = Task.Run(InitOnlineControlProfiles);
+        var search = ++_onlineSearch;
+        _ = Task.Run(() => InitOnlineControlProfiles(search));
     }
 
     /// <summary>
@@ -261,7 +265,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
         return fileNames.ToArray();
     }
 
-    public async Task InitOnlineControlProfiles()
+    public async Task InitOnlineControlProfiles(int search)
     {
         HostedControlProfileQuery query = new HostedControlProfileQuery();
         query.ProfileName = _search;
@@ -280,7 +284,7 @@ public class ControlProfileListPageViewModel : NavigationViewModelBase
                     LoadProfile(viewModel);
                 });
 
-                Dispatcher.UIThread.Invoke(() => OnlineControlProfileListItemViewModels.Add(viewModel));
+                Dispatcher.UIThread.Invoke(() => { if (search == _onlineSearch) OnlineControlProfileListItemViewModels.Add(viewModel); });
             }
     }
 
