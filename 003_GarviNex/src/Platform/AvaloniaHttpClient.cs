@@ -9,7 +9,7 @@ namespace GarviNex.Platform;
 
 /// <summary>
 /// Every request builds a fresh HttpClient from CreateHttpClient, so the identifying headers are
-/// set per request rather than shared.
+/// set per request rather than shared; it is disposed when the request ends.
 /// </summary>
 public class AvaloniaHttpClient: IHttpClient {
     private ILogger _logger;
@@ -65,7 +65,7 @@ public class AvaloniaHttpClient: IHttpClient {
     }
 
     public async Task<T?> Get<T>(Uri uri) {
-        var client = CreateHttpClient();
+        using var client = CreateHttpClient();
         try {
             using var response = await client.GetAsync(uri);
             response.EnsureSuccessStatusCode();
@@ -99,7 +99,7 @@ public class AvaloniaHttpClient: IHttpClient {
     }
 
     public async Task<T?> Delete<T>(Uri uri) {
-        var client = CreateHttpClient();
+        using var client = CreateHttpClient();
         try {
             // Unlike Get, only HttpRequestException is caught here; JSON and other errors reach
             // the caller.
@@ -128,7 +128,7 @@ public class AvaloniaHttpClient: IHttpClient {
     }
 
     public async Task<string?> Download(Uri uri) {
-        var client = CreateHttpClient();
+        using var client = CreateHttpClient();
         try {
             using var response = await client.GetAsync(uri);
             response.EnsureSuccessStatusCode();
@@ -155,7 +155,7 @@ public class AvaloniaHttpClient: IHttpClient {
     }
     
     public async Task<TRet?> PostAsync<T, TRet>(Uri uri, T dto) where T : BaseDTO where TRet : BaseDTO {
-        var client = CreateHttpClient();
+        using var client = CreateHttpClient();
         try {
             using var response = await client.PostAsJsonAsync(uri.ToString(), dto);
             response.EnsureSuccessStatusCode();
