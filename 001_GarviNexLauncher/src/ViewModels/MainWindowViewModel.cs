@@ -203,8 +203,8 @@ public class MainWindowViewModel : ViewModelBase
         QUAREBEXVersion? newVersion = await _repository.GetNewestVersion(_configuration.UpdateChannels);
         if (newVersion != null)
         {
-            // Only a strictly newer version prompts. Equal or older versions leave the current
-            // view unchanged.
+            // Only a strictly newer version prompts. Equal or older versions show no screen and
+            // start the installed app below.
             if (currentVersion < newVersion && newVersion.Version?.ToString() != _configuration.MutedVersion)
             {
                 _confirmUpdateViewModel.Version = newVersion;

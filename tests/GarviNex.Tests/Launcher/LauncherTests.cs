@@ -176,6 +176,23 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         Assert.Null(ScreenAfterStart());
     }
 
+    /// <summary>A desktop lifetime whose members do nothing, so decline() goes on to start the app.</summary>
+    public class LifetimeStandIn : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => null;
+    }
+
+    [Avalonia.Headless.XUnit.AvaloniaFact]
+    public void UpToDate_StartsTheInstalledApp()
+    {
+        Installed("1.10.0");
+        lifetime.SetValue(Avalonia.Application.Current, DispatchProxy.Create<Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime, LifetimeStandIn>());
+        var vm = new MainWindowViewModel();
+        TestApp.WaitFor(() => Started() != null);
+        Assert.Equal("old", Started());
+        Assert.Null(vm.CurrentViewModel);
+    }
+
     [Fact]
     public void NoInstalledVersion_TheAppsDllGivesItAndTheSameVersionIsNotOffered()
     {
