@@ -110,6 +110,8 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         panel.TabIndex = 1;
         page.ShowOnlineProfiles();
         List<string> names() => page.OnlineControlProfileListItemViewModels.Select(p => p.ProfileName).ToList();
+        var offUiThread = false;
+        page.OnlineControlProfileListItemViewModels.CollectionChanged += (_, _) => offUiThread |= !Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
         TestApp.WaitFor(() => names().Contains("Flight Basics"));
         Assert.DoesNotContain("Mining Layout", names()); // 4.4.0; the box starts at the Settings version, 4.5.0
         Assert.DoesNotContain("Shared Tweaks", names()); // link only
@@ -137,6 +139,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         var settled = DateTime.Now.AddSeconds(2);
         TestApp.WaitFor(() => DateTime.Now > settled);
         Assert.Equal(["Mining Layout"], names());
+        Assert.False(offUiThread);
 
         _server.Stop();
         page.RefreshOnlineProfilesCommand.Execute().Subscribe();

@@ -197,6 +197,8 @@ public class ScreensTests
         string old = WriteLayout(Path.Join(Mappings(game), "old.xml"), "old layout", Keyboard);
         page.ShowOnlineProfiles();
         Main.BindingWorkspace.ProfilePanel.TabIndex = 1;
+        var offUiThread = false;
+        page.ControlProfileListItemViewModels.CollectionChanged += (_, _) => offUiThread |= !Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
         Main.MainSettingsViewModel.StarCitizenFolder = Mappings(game);
         try
         {
@@ -212,6 +214,7 @@ public class ScreensTests
             Assert.Equal("2 days ago", new GarviNex.Repository.ViewModels.ControlProfileListItemViewModel(AvaloniaPlatform.Instance) { ControlProfile = new() { CreatedDate = DateTime.Now.AddDays(-2.5) } }.LastChanged);
             Assert.Equal("1", item.ControlProfile.Version);
             Assert.Equal(Path.Join("new", "new.xml"), item.FileName);
+            Assert.False(offUiThread);
 
             item.LoadCommand!.Execute().Subscribe();
             TestApp.WaitFor(() => Main.CurrentProfile.WritePath == added);
