@@ -79,9 +79,11 @@ namespace GarviNex.Repository
         public async Task<List<DeviceConfiguration>> GetLocalDeviceConfigurationListAsync()
         {
             var result = new List<DeviceConfiguration>();
-            // With no user folder there is nothing to scan, so the result is empty.
+            // With no user folder, or no pack downloaded yet, there is nothing to scan, so the result
+            // is empty.
             if (_platform.Config.UserFolder == null) return result;
             var dcFolder = Path.Combine(_platform.Config.UserFolder, "devices");
+            if (!_platform.DirectoryExists(dcFolder)) return result;
             var dcs = _platform.DirectoryGetDirectories(dcFolder);
             foreach (var dir in dcs)
             {

@@ -87,6 +87,9 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     [AvaloniaFact]
     public void Devices_TheServersPacksAreListedAndLoadThisDeviceShowsOne()
     {
+        // No pack downloaded yet: no local pack.
+        if (Directory.Exists(Path.Join(platform.Config.UserFolder, "devices"))) Directory.Delete(Path.Join(platform.Config.UserFolder, "devices"), true);
+        Assert.Empty(Await(service.GetLocalDeviceConfigurationListAsync()));
         MainViewModel.RequestView(this, new RequestViewChangeArgs(nameof(DevicePanelViewModel)));
         var list = main.DevicePanelViewModel.DeviceListViewModel;
         TestApp.WaitFor(() => list.Devices.Count == 2);
