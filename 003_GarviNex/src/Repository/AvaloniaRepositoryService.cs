@@ -79,19 +79,23 @@ namespace GarviNex.Repository
         public async Task<List<DeviceConfiguration>> GetLocalDeviceConfigurationListAsync()
         {
             var result = new List<DeviceConfiguration>();
-            // With no user folder there is nothing to scan, so the result is empty.
+            // With no user folder, or no pack downloaded yet, there is nothing to scan, so the result
+            // is empty.
             if (_platform.Config.UserFolder == null) return result;
             var dcFolder = Path.Combine(_platform.Config.UserFolder, "devices");
+            if (!_platform.DirectoryExists(dcFolder)) return result;
             var dcs = _platform.DirectoryGetDirectories(dcFolder);
             foreach (var dir in dcs)
             {
                 var files = _platform.DirectoryGetFiles(Path.Combine(dcFolder, dir));
                 foreach (var file in files)
                 {
-                    // Only .xml files in each pack folder are read.
+                    // Only .xml files in each pack folder are read. Each becomes a configuration
+                    // named after its first product.
                     if (file.EndsWith(".xml"))
                     {
-                        DeviceImage.FromFile(Path.Combine(dcFolder, dir, file));
+                        var image = DeviceImage.FromFile(Path.Combine(dcFolder, dir, file));
+                        result.Add(DeviceConfigurationHeaderDTO.ToDeviceConfiguration(new DeviceConfigurationHeaderDTO { ConfigurationName = image.FirstProduct, Products = image.Products }));
                     }
                 }
             }

@@ -87,6 +87,9 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     [AvaloniaFact]
     public void Devices_TheServersPacksAreListedAndLoadThisDeviceShowsOne()
     {
+        // No pack downloaded yet: no local pack.
+        if (Directory.Exists(Path.Join(platform.Config.UserFolder, "devices"))) Directory.Delete(Path.Join(platform.Config.UserFolder, "devices"), true);
+        Assert.Empty(Await(service.GetLocalDeviceConfigurationListAsync()));
         MainViewModel.RequestView(this, new RequestViewChangeArgs(nameof(DevicePanelViewModel)));
         var list = main.DevicePanelViewModel.DeviceListViewModel;
         TestApp.WaitFor(() => list.Devices.Count == 2);
@@ -98,6 +101,7 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         TestApp.WaitFor(() => main.BindingWorkspace.DeviceOverview.Name == "Example Flight Stick");
         Assert.True(File.Exists(Path.Join(platform.Config.UserFolder, "devices", "example-stick", "example-stick.png")));
         Assert.Equal(3, main.BindingWorkspace.DeviceOverview.DeviceOverviewHotspotViewModels.Count);
+        Assert.Contains(Await(service.GetLocalDeviceConfigurationListAsync()), d => d.ConfigurationName == "Example Flight Stick");
     }
 
     [AvaloniaFact]
@@ -109,6 +113,8 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         panel.TabIndex = 1;
         page.ShowOnlineProfiles();
         List<string> names() => page.OnlineControlProfileListItemViewModels.Select(p => p.ProfileName).ToList();
+        var offUiThread = false;
+        page.OnlineControlProfileListItemViewModels.CollectionChanged += (_, _) => offUiThread |= !Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
         TestApp.WaitFor(() => names().Contains("Flight Basics"));
         Assert.DoesNotContain("Mining Layout", names()); // 4.4.0; the box starts at the Settings version, 4.5.0
         Assert.DoesNotContain("Shared Tweaks", names()); // link only
@@ -136,6 +142,13 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
         window.KeyReleaseQwerty(PhysicalKey.Enter, RawInputModifiers.None);
         TestApp.WaitFor(() => names().SequenceEqual(["Mining Layout"]));
+        // Two searches in quick succession list the result once.
+        page.SearchCommand();
+        page.SearchCommand();
+        var settled = DateTime.Now.AddSeconds(2);
+        TestApp.WaitFor(() => DateTime.Now > settled);
+        Assert.Equal(["Mining Layout"], names());
+        Assert.False(offUiThread);
 
         _server.Stop();
         page.RefreshOnlineProfilesCommand.Execute().Subscribe();

@@ -176,6 +176,23 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         Assert.Null(ScreenAfterStart());
     }
 
+    /// <summary>A desktop lifetime whose members do nothing, so decline() goes on to start the app.</summary>
+    public class LifetimeStandIn : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => null;
+    }
+
+    [Avalonia.Headless.XUnit.AvaloniaFact]
+    public void UpToDate_StartsTheInstalledApp()
+    {
+        Installed("1.10.0");
+        lifetime.SetValue(Avalonia.Application.Current, DispatchProxy.Create<Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime, LifetimeStandIn>());
+        var vm = new MainWindowViewModel();
+        TestApp.WaitFor(() => Started() != null);
+        Assert.Equal("old", Started());
+        Assert.Null(vm.CurrentViewModel);
+    }
+
     [Fact]
     public void NoInstalledVersion_TheAppsDllGivesItAndTheSameVersionIsNotOffered()
     {
@@ -262,5 +279,11 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         var configuration = new Configuration(new RemoteRepository());
         Assert.Equal("", configuration.MutedVersion);
         Assert.Equal(install, configuration.InstallFolder);
+
+        // Written by hand: CRLF endings, a blank line, a value holding '='.
+        File.WriteAllText(confFile, $"MUTEUPDATE=1.10.0\r\n\r\nREPOSITORY={_server.Url}?a=b\r\n");
+        Assert.Equal("1.10.0", reader.GetMutedUpdate());
+        reader.RemoveMutedVersion();
+        Assert.Equal($"MUTEUPDATE=\r\n\r\nREPOSITORY={_server.Url}?a=b\r\n", File.ReadAllText(confFile));
     }
 }
