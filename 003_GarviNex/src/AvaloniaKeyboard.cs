@@ -163,6 +163,7 @@ public class AvaloniaKeyboard : IDevice, IKeyboard
         {
             mainWindow.KeyDown -= onKeyDown;
             mainWindow.KeyUp -= onKeyUp;
+            mainWindow.Activated -= onActivated;
         }
     }
 

@@ -157,8 +157,8 @@ namespace GarviNex.ViewModels
                         version = nextVersion;
                     } else
                     {
+                        _platform.Warn($"Configured to load version {version} of Star Citizen. Using {Config.SCVersions.Last()} instead.");
                         version = Config.SCVersions.Last();
-                        _platform.Warn($"Configured to load version {version} of Star Citizen. Using {version} instead.");
                     }
                 }
                 string filename = $"Assets/{version}/default-export.xml";
@@ -194,11 +194,12 @@ namespace GarviNex.ViewModels
                         // Load previous profile
                         _platform.Status($"Loading profile: {Path.GetFileName(_config.Settings.AutoLoadProfile)}");
 
-                        // Errors thrown inside this dispatched call reach the catch below, which
-                        // then loads the default profile instead.
+                        // LoadProfileXml reports its own errors and returns false; the default
+                        // profile is loaded instead.
                         Dispatcher.UIThread.Invoke(() =>
                         {
-                            LoadProfileXml(_config.Settings.AutoLoadProfile);
+                            if (!LoadProfileXml(_config.Settings.AutoLoadProfile))
+                                Profile.LoadDefault();
                         }, DispatcherPriority.Background);
 
                     }

@@ -222,13 +222,15 @@ namespace GarviNex.ViewModels
 					if (assetStream != null)
 					{
 						byte[] buffer = new byte[4096];
+						char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 						int bytesRead = 0;
-						// The chunks are decoded one by one, so a multi-byte UTF-8 character split
-						// across a 4096-byte boundary would decode wrongly.
+						// One decoder for all chunks keeps a multi-byte UTF-8 character split across a
+						// 4096-byte boundary whole.
+						System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
 						do
 						{
 							bytesRead = assetStream.Read(buffer, 0, buffer.Length);
-							jsonString += System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
+							jsonString += new string(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
 						}
 						while (bytesRead > 0);
 					}
