@@ -40,6 +40,9 @@ public class AvaloniaMouse : IDevice
         {
             mainWindow.PointerPressed += onPointerPressed;
             mainWindow.PointerReleased += onPointerReleased;
+            // A button pressed or released while another is held comes as a pointer move.
+            mainWindow.PointerMoved += onPointerPressed;
+            mainWindow.PointerMoved += onPointerReleased;
         }
     }
 
@@ -50,12 +53,14 @@ public class AvaloniaMouse : IDevice
         {
             mainWindow.PointerPressed -= onPointerPressed;
             mainWindow.PointerReleased -= onPointerReleased;
+            mainWindow.PointerMoved -= onPointerPressed;
+            mainWindow.PointerMoved -= onPointerReleased;
         }
     }
 
     /// <summary>
-    /// When several buttons read as pressed, every one is marked down but only the last one checked
-    /// is reported, so X2 outranks X1, middle, right and left.
+    /// Reports the button whose press raised the event and marks it down; buttons already held
+    /// are not reported again.
     /// </summary>
     private void onPointerPressed(object sender, Avalonia.Input.PointerEventArgs args)
     {
@@ -63,31 +68,31 @@ public class AvaloniaMouse : IDevice
         var pp = args.GetCurrentPoint(mainWindow);
         int button = -1;
 
-        if (pp.Properties.IsLeftButtonPressed)
+        if (pp.Properties.PointerUpdateKind == Avalonia.Input.PointerUpdateKind.LeftButtonPressed)
         {
             button = 0;
             leftDown = true;
         }
 
-        if (pp.Properties.IsRightButtonPressed)
+        if (pp.Properties.PointerUpdateKind == Avalonia.Input.PointerUpdateKind.RightButtonPressed)
         {
             button = 1;
             rightDown = true;
         }
 
-        if (pp.Properties.IsMiddleButtonPressed)
+        if (pp.Properties.PointerUpdateKind == Avalonia.Input.PointerUpdateKind.MiddleButtonPressed)
         {
             button = 2;
             middleDown = true;
         }
 
-        if (pp.Properties.IsXButton1Pressed)
+        if (pp.Properties.PointerUpdateKind == Avalonia.Input.PointerUpdateKind.XButton1Pressed)
         {
             button = 3;
             btn4Down = true;
         }
 
-        if (pp.Properties.IsXButton2Pressed)
+        if (pp.Properties.PointerUpdateKind == Avalonia.Input.PointerUpdateKind.XButton2Pressed)
         {
             button = 4;
             btn5Down = true;
@@ -170,6 +175,8 @@ public class AvaloniaMouse : IDevice
         {
             mainWindow.PointerPressed -= onPointerPressed;
             mainWindow.PointerReleased -= onPointerReleased;
+            mainWindow.PointerMoved -= onPointerPressed;
+            mainWindow.PointerMoved -= onPointerReleased;
         }
     }
 

@@ -35,12 +35,8 @@ namespace GarviNex
 
         public void Execute(Object? sender)
         {
-            // A null argument is ignored, so a binding that passes no parameter never runs the
-            // handler.
-            if (sender != null)
-            {
-                this.handler(sender);
-            }
+            // A binding without a command parameter passes null, which the handler receives too.
+            this.handler(sender);
 
         }
     }

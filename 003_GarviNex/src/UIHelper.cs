@@ -83,8 +83,8 @@ namespace GarviNex
             // Cancelling the picker returns an empty list, so the callback is not called.
             if (files.Count == 1)
             {
-                // AbsolutePath is the URI path, so characters such as spaces stay percent-encoded.
-                fileSelected(files[0].Path.AbsolutePath);
+                // LocalPath is the path on disk, with characters such as spaces no longer percent-encoded.
+                fileSelected(files[0].Path.LocalPath);
             }
         }
 
@@ -110,7 +110,7 @@ namespace GarviNex
 
             if (file != null)
             {
-                fileSelected(file.Path.AbsolutePath);
+                fileSelected(file.Path.LocalPath);
             }
         }
 

@@ -55,7 +55,7 @@ namespace GarviNex
                     return (T)Activator.CreateInstance(typeof(T), new object[] { platform });
                 }
 
-                if ((T?)DataContext == null)
+                if (DataContext is not T)
                 {
                     return (T)Activator.CreateInstance(typeof(T), new object[] { platform });
                 }

@@ -60,21 +60,20 @@ namespace GarviNex.ViewModels
         }
 
         /// <summary>
-        /// Runs the callback before hiding, so a callback that opens another dialog through Show
-        /// has its state overwritten by the lines after it.
+        /// Hides before running the callback, so a callback may open another dialog through Show.
         /// </summary>
         private void Confirm()
         {
-            _onConfirm();
             IsVisible = false;
             _asyncState = AsyncState.Confirmed;
+            _onConfirm();
         }
 
         private void Cancel()
         {
-            _onCancel();
             IsVisible = false;
             _asyncState = AsyncState.Cancelled;
+            _onCancel();
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace GarviNex.ViewModels
     public class DeviceListViewModel : ViewModelBase
     {
         /// <summary>
-        /// The bound collection is changed from a pool thread in Refresh.
+        /// Refresh replaces the bound collection's rows on the UI thread.
         /// </summary>
         public ObservableCollection<DeviceListItem> Devices { get => _devices; set => this.RaiseAndSetIfChanged(ref _devices, value); }
 
@@ -86,14 +86,15 @@ namespace GarviNex.ViewModels
         }
 
         /// <summary>
-        /// Fire-and-forget: the list is cleared and refilled on a pool thread and exceptions are
-        /// not observed by the caller.
+        /// Fire-and-forget: the rows are fetched on a pool thread and exceptions are not observed by
+        /// the caller; the list is cleared and refilled in one UI-thread job, so overlapping
+        /// refreshes do not mix their rows.
         /// </summary>
         public void Refresh()
         {
             Task.Run(async () =>
             {
-                Dispatcher.UIThread.Invoke(() => _devices.Clear());
+                List<DeviceListItem> items = [];
 
                 List<DeviceConfiguration> devices = await LoadOnlineDevices();
                 foreach (DeviceConfiguration device in devices)
@@ -117,8 +118,9 @@ namespace GarviNex.ViewModels
                     };
                     // The filter is matched on exact configuration name and applies to lists
                     // refreshed after it is set.
-                    if (!_filterOnlineDevices.Contains(dli.ConfigurationName)) { Dispatcher.UIThread.Invoke(() => Devices.Add(dli)); }
+                    if (!_filterOnlineDevices.Contains(dli.ConfigurationName)) { items.Add(dli); }
                 }
+                Dispatcher.UIThread.Invoke(() => { _devices.Clear(); items.ForEach(_devices.Add); });
             });
         }
         public void FilterDevices(List<string> filter)

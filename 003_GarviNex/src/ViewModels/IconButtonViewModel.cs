@@ -59,7 +59,7 @@ namespace GarviNex.ViewModels
             get => (o, args) =>
             {
                 // With no command set, a press does nothing.
-                Command?.Execute();
+                Command?.Execute().Subscribe();
             };
         }
     }

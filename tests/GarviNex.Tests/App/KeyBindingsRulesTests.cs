@@ -1,6 +1,9 @@
 using AlvoTro.Keybinding;
 using AlvoTro.SCXML;
+using Avalonia;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using GarviNex.Platform;
 using GarviNex.ViewModels;
 using Xunit;
@@ -50,6 +53,50 @@ public class KeyBindingsRulesTests : IDisposable
                     Profile.Instance.RemoveRebind(map.Name, action.Name, rebind);
                     Assert.Contains(rebind.Input, Module.ProfileManager.GetRebinds(map.Name, action.Name).Select(restored => restored.Input));
                 }
+    }
+
+    [AvaloniaFact]
+    public void AMouseButtonPressedOrReleasedWhileAnotherIsHeldIsTheOneReported()
+    {
+        var window = TestApp.Start();
+        var mouse = new AvaloniaMouse();
+        var events = new List<string>();
+        mouse.InputReceived += (_, args) => events.Add((args.Pressed ? "+" : "-") + args.Button);
+        mouse.Monitor();
+        try
+        {
+            window.MouseDown(new Point(1, 1), MouseButton.Right);
+            window.MouseDown(new Point(1, 1), MouseButton.Left, RawInputModifiers.RightMouseButton);
+            window.MouseUp(new Point(1, 1), MouseButton.Left, RawInputModifiers.RightMouseButton);
+            window.MouseUp(new Point(1, 1), MouseButton.Right);
+        }
+        finally
+        {
+            mouse.Dispose();
+        }
+
+        Assert.Equal(new[] { "+1", "+0", "-0", "-1" }, events);
+    }
+
+    [AvaloniaFact]
+    public void TheFilePickersHandBackThePathOnDisk()
+    {
+        var pickers = typeof(MainViewModel).Assembly.GetType("GarviNex.UIHelper")!;
+        string path = Path.Join(TestApp.Home, "my layouts", "a b.xml");
+        string? opened = null, saved = null;
+        StandIn.Next = path;
+        try
+        {
+            pickers.GetMethod("OpenFileDialog")!.Invoke(null, ["", (System.Action<string>)(chosen => opened = chosen)]);
+            TestApp.WaitFor(() => opened != null);
+        }
+        finally
+        {
+            StandIn.Next = null;
+        }
+        SaveDialog.Answer(path, () => pickers.GetMethod("SaveFileDialog")!.Invoke(null, ["", (System.Action<string>)(chosen => saved = chosen)]));
+
+        Assert.Equal((path, path), (opened, saved));
     }
 
     [AvaloniaFact]

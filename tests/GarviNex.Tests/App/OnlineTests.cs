@@ -90,6 +90,12 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         MainViewModel.RequestView(this, new RequestViewChangeArgs(nameof(DevicePanelViewModel)));
         var list = main.DevicePanelViewModel.DeviceListViewModel;
         TestApp.WaitFor(() => list.Devices.Count == 2);
+        int added = 0;
+        list.Devices.CollectionChanged += (_, change) => added += change.NewItems?.Count ?? 0;
+        list.Refresh(); // shown twice in a row: the two refreshes overlap
+        list.Refresh();
+        TestApp.WaitFor(() => added == 4);
+        Assert.Equal(2, list.Devices.Count);
         var stick = list.Devices.Single(d => d.ConfigurationName == "Example Flight Stick");
         Assert.NotNull(stick.DeviceImage);
 

@@ -2,13 +2,15 @@ using System.Reactive.Linq;
 using AlvoTro.Config;
 using AlvoTro.SCXML;
 using Avalonia.Headless.XUnit;
+using GarviNex.Platform;
 using GarviNex.ViewModels;
+using ReactiveUI;
 using Xunit;
 
 namespace GarviNex.Tests.App;
 
 /// <summary>
-/// The rules the Properties and Settings jobs rest on.
+/// The rules the Properties and Settings jobs and the screens' controls and dialogs rest on.
 /// </summary>
 public class ScreensRulesTests
 {
@@ -63,6 +65,35 @@ public class ScreensRulesTests
         {
             Profile.LoadDefault();
         }
+    }
+
+    [AvaloniaFact]
+    public void ControlsRunTheirCommandsAndViewsReadTheirViewModel()
+    {
+        TestApp.Start();
+        object? parameter = "none";
+        new GarviNex.Command(given => parameter = given).Execute(null); // bound without a command parameter
+        Assert.Null(parameter);
+
+        bool pressed = false;
+        var button = IconButtonViewModel.Create("double-left-icon.png", ReactiveCommand.Create(() => { pressed = true; }), AvaloniaPlatform.Instance);
+        button.PointerPressed(button, null!);
+        Assert.True(pressed);
+
+        Assert.NotNull(new GarviNex.Views.IconButton { DataContext = "not a view model" }.ViewModel);
+    }
+
+    [AvaloniaFact]
+    public void AConfirmCallbackCanOpenTheNextDialog()
+    {
+        var dialog = new ConfirmDialogViewModel(AvaloniaPlatform.Instance);
+        bool undone = false;
+        dialog.Show("Delete the profile?", () => dialog.Show("Deleted. Undo?", () => undone = true));
+        dialog.ConfirmCommand!.Execute().Subscribe();
+        Assert.Equal((true, "Deleted. Undo?"), (dialog.IsVisible, dialog.Message));
+
+        dialog.ConfirmCommand!.Execute().Subscribe();
+        Assert.True(undone && !dialog.IsVisible);
     }
 
     [AvaloniaFact]
