@@ -56,9 +56,10 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         set
         {
             // The device lists are rebuilt even when the same profile is set again, because
-            // InitFromProfile runs after every assignment.
+            // InitFromProfile runs after every assignment of a profile.
             this.RaiseAndSetIfChanged(ref _currentProfile, value);
-            InitFromProfile(_currentProfile);
+            if (_currentProfile != null)
+                InitFromProfile(_currentProfile);
             
             // The default profile gets no clipboard command, so the view has nothing to bind the
             // copy action to.
@@ -396,7 +397,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         }
     }
 
-    public void UploadProfileCommand()
+    public Task UploadProfileCommand()
     {
         _hostedControlProfile.ProfileName = ProfileName;
         _hostedControlProfile.Description = ProfileDescription;
@@ -418,7 +419,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 break;
         }
         
-        _ = Task.Run(async () =>
+        return Task.Run(async () =>
         {
             try
             {
@@ -426,6 +427,12 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 // been written yet are not included.
                 _hostedControlProfile.XML = _platform.FileReadAllText(CurrentProfile.WritePath);
                 var header = await _platform.RepositoryService.UploadControlProfileAsync(_hostedControlProfile);
+                // A refused or failed upload comes back without an id.
+                if (header.HostedControlProfileId == 0)
+                {
+                    NotifyUser.Error("Cannot upload profile", header.Description);
+                    return;
+                }
                 _hostedControlProfile.HostedControlProfileId = header.HostedControlProfileId;
                 // Storing the returned id and saving the profile links the local profile to its
                 // online record, so later uploads and deletes target that record.
@@ -455,9 +462,8 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         
         try
         {
-            // The upload runs in the background without being awaited, so the link request can run
-            // before the upload finishes.
-            UploadProfileCommand();
+            // The link is requested once the upload has given the profile its online id.
+            await UploadProfileCommand();
             var link = await _platform.RepositoryService.GetControlProfileLinkAsync(_hostedControlProfile);
             
             if (link != null)
