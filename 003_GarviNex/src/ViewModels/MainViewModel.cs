@@ -255,9 +255,9 @@ namespace GarviNex.ViewModels
             {
                 UIHelper.OpenFileDialog("Star citizen layout|*.xml", path =>
                 {
-                    // The dialog may hand back a URL-encoded path, e.g. "%20" for a space, so it
-                    // is decoded before use.
-                    path = WebUtility.UrlDecode(path);
+                    // The dialog hands back the escaped URI path, e.g. "%20" for a space, so it is
+                    // unescaped before use; a plus sign stays as it is.
+                    path = Uri.UnescapeDataString(path);
                     bindingWorkspace.LoadProfileXml(path);
                 });
             });
@@ -269,9 +269,8 @@ namespace GarviNex.ViewModels
             {
                 UIHelper.OpenFileDialog("XML Files|*.xml", filename =>
                 {
-                    filename = WebUtility.UrlDecode(filename);
-                    // The decoded path is wrapped as a file URI because LoadDeviceFromFile takes a
-                    // Uri.
+                    // The dialog hands back the escaped URI path, which is wrapped as a file URI as
+                    // it is because LoadDeviceFromFile takes a Uri.
                     MainDevice.LoadDeviceFromFile(new Uri($"file://{filename}"));
                 });
             });
@@ -361,6 +360,9 @@ namespace GarviNex.ViewModels
 
                         if (!string.IsNullOrEmpty(CurrentProfile.ProfileName) && !CurrentProfile.IsDefaultProfile)
                         {
+                            // A named profile gets back the save command a default one dropped.
+                            SaveProfileXmlCommand ??= ReactiveCommand.CreateFromTask(CmdSave);
+                            this.RaisePropertyChanged(nameof(SaveProfileXmlCommand));
                             this.RaisePropertyChanged(nameof(SaveCommandText));
                             this.RaisePropertyChanged(nameof(SaveCommandEnabled));
                         }
@@ -483,9 +485,9 @@ namespace GarviNex.ViewModels
             // check path and select new one if none was loaded
             var name = Path.GetFileName(CurrentProfile.GetWritePath());
 
-            // Builds a file name from the profile name only when no write path exists; with the
-            // dialog cancelled the folder is empty and the file lands in a relative path.
-            if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(CurrentProfile.ProfileName))
+            // Builds a file name from the profile name only when no write path exists and a folder
+            // was chosen; with the dialog cancelled nothing is saved.
+            if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(CurrentProfile.ProfileName) && !string.IsNullOrEmpty(dialogFolder))
             {
                 name = Helper.ProfileNameToFilename(CurrentProfile.ProfileName);
                 CurrentProfile.SetWritePath(Path.Join(dialogFolder, name));
@@ -583,6 +585,15 @@ namespace GarviNex.ViewModels
                         rebind.ActivationMode = bindingControlvm.DoubleTap ? "double_tap" : ""; // hold_press [hold_release] tap double_tap double_tap_release
 
                         action.Rebinds.Add(rebind);
+                    }
+
+                    // A group can hold the actions of several maps with the same title; each
+                    // action is saved under its own map.
+                    if (bindvm.ActionMap != bindGroupName)
+                    {
+                        bindingsGroups.TryAdd(bindvm.ActionMap, new List<AlvoTro.SCXML.Action>());
+                        bindingsGroups[bindvm.ActionMap].Add(action);
+                        continue;
                     }
 
                     actions.Add(action);

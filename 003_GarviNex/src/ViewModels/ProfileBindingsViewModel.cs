@@ -201,6 +201,7 @@ namespace GarviNex.ViewModels
 			set 
 			{
 				this.RaiseAndSetIfChanged(ref _actionGroupView, value);
+				this.RaiseAndSetIfChanged(ref _toggleGridView, value == ActionGroupView.Grid, nameof(ToggleGridView));
 				this.RaisePropertyChanged(nameof(ShowGroupView));
 				this.RaisePropertyChanged(nameof(ShowGridView));
 			}
@@ -228,10 +229,11 @@ namespace GarviNex.ViewModels
 			get => _toggleGridView;
 			set
 			{
-				// Writes the field directly, without the ActionGroupView setter, so the two Show
-				// flags are raised by hand here.
+				// Writes the field directly, without the ActionGroupView setter, so the view and the
+				// two Show flags are raised by hand here.
 				_actionGroupView =  value ? ActionGroupView.Grid : ActionGroupView.Default;
 				this.RaiseAndSetIfChanged(ref _toggleGridView, value);
+				this.RaisePropertyChanged(nameof(ActionGroupView));
 				this.RaisePropertyChanged(nameof(ShowGroupView));
 				this.RaisePropertyChanged(nameof(ShowGridView));
 			}
@@ -565,13 +567,13 @@ namespace GarviNex.ViewModels
 					}
 
 					// Hidden by default; only an overlay result that matches both action and
-					// group, or a matching button binding, makes it visible again.
+					// its action map, or a matching button binding, makes it visible again.
 					actionVM.Visible = false;
 					if (filterData.Type == KeybindSearchType.Unknown || filterData.Type == KeybindSearchType.Action || filterData.Type == KeybindSearchType.Vehicle)
 					{
 						foreach (KeybindSearchAction actionKeybind in filterData.Result)
 						{
-							if (actionKeybind.Action == actionVM.Action && actionKeybind.Group == groupVM.Name)
+							if (actionKeybind.Action == actionVM.Action && actionKeybind.Group == actionVM.ActionMap)
 							{
 								actionVM.Visible = true;
 								count++;
@@ -747,16 +749,16 @@ namespace GarviNex.ViewModels
 
 			foreach (BindingsGroupViewModel groupVM in BindingsGroupViewModels)
 			{
-				// Matches on group name and action name; every matching action in that group is
-				// rebound.
-				if (groupVM.Name != args.GroupName)
+				// Matches on action map and action name; a group may hold the actions of several
+				// maps with the same title, so the map is each action's own.
+				if (!groupVM.ActionMappingViewModels.Any(actionVM => actionVM.ActionMap == args.GroupName))
 				{
 					continue;
 				}
 
 				foreach (ActionMappingViewModel actionMappingVM in groupVM.ActionMappingViewModels)
 				{
-					if (actionMappingVM.Action != args.ActionName)
+					if (actionMappingVM.ActionMap != args.GroupName || actionMappingVM.Action != args.ActionName)
 					{
 						continue;
 					}
