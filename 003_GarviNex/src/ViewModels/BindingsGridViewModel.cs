@@ -110,8 +110,7 @@ namespace GarviNex.ViewModels
 
             /// <summary>
             /// Subscribes to the keybinding module's ProfileRebindComplete, so the module keeps a
-            /// reference to this cell for as long as the subscription lives. Dispose does not
-            /// unsubscribe.
+            /// reference to this cell until Dispose unsubscribes it.
             /// </summary>
             public GridCell(BindingsGridViewModel bindingsGridViewModel, int deviceColumn, string actionMap, string action)
             {
@@ -228,6 +227,11 @@ namespace GarviNex.ViewModels
 
             public void Dispose()
             {
+                if (this.keybindingModule != null)
+                {
+                    this.keybindingModule.ProfileRebindComplete -= profileRebindCompleteEventHandler;
+                }
+                foreach (var rebind in this.Rebinds) rebind.Dispose();
             }
         }
 
@@ -383,14 +387,9 @@ namespace GarviNex.ViewModels
 
             this._devices.Sort(delegate (IDevice a, IDevice b)
             {
-                // This comparer decides only from a's type and never checks b. The resulting order
-                // depends on how List.Sort pairs the elements.
-                if (a.Type == DeviceType.Keyboard) return -1;
-                if (a.Type == DeviceType.Mouse) return -1;
-                if (a.Type == DeviceType.Joystick)
-                    return a.Instance.CompareTo(b.Instance);
-                else
-                    return 1;
+                // Keyboards, then mice, then joysticks, then any other type, each in instance order.
+                int rank(IDevice device) => device.Type switch { DeviceType.Keyboard => 0, DeviceType.Mouse => 1, DeviceType.Joystick => 2, _ => 3 };
+                return rank(a) != rank(b) ? rank(a).CompareTo(rank(b)) : a.Instance.CompareTo(b.Instance);
             });
         }
 
@@ -401,6 +400,7 @@ namespace GarviNex.ViewModels
         private void createGridHeader()
         {
             this.Header.Text = "Action";
+            foreach (GridHeaderColumn column in this.Header.Columns) column.RebindControlViewModel?.Dispose();
             this.Header.Columns.Clear();
             foreach (IDevice device in this._devices)
             {
@@ -454,6 +454,8 @@ namespace GarviNex.ViewModels
                 return;
             }
 
+            // The old cells are disposed, so they no longer handle the module's rebind events.
+            foreach (GridCell cell in this.Groups.SelectMany(group => group.Rows).SelectMany(row => row.Cells)) cell.Dispose();
             this.Groups.Clear();
 
             KeybindingModule? keybindingModule = this._platform.GetModule<KeybindingModule>();

@@ -56,14 +56,18 @@ namespace GarviNex.ViewModels
                 return;
             }
 
-            platform.ModuleReady += (object sender, ModuleReadyEventArgs args) =>
+            // Kept in a field, so Dispose can detach it from the long-lived platform.
+            _moduleReady = (object sender, ModuleReadyEventArgs args) =>
             {
                 if (args.Module is KeybindingModule module)
                 {
                     SetKeybindingModule(module);
                 }
             };
+            platform.ModuleReady += _moduleReady;
         }
+
+        private ModuleReadyEventHandler? _moduleReady;
 
         #region Observables
 
@@ -267,13 +271,17 @@ namespace GarviNex.ViewModels
             }
             this.RaisePropertyChanged(nameof(Text));
             this.RaisePropertyChanged(nameof(Source));
+            this.RaisePropertyChanged(nameof(Color));
             this.RaisePropertyChanged(nameof(DoubleTap));
             this.RaisePropertyChanged(nameof(IsDefault));
 
         }
         public void InitFromBindableAction(BindableAction bindableAction)
         {
-            ActionMap = bindableAction.Name;
+            // The action map is the action's group; an action read from the labels has none set,
+            // so its group is looked up there.
+            ActionMap = bindableAction.BindableGroup?.Name ?? _config?.LocalizationService.BindableGroups.FirstOrDefault(group => group.Actions.Contains(bindableAction))?.Name ?? "";
+            Action = bindableAction.Name;
         }
 
         public static RebindControlViewModel FromActionRebind(Rebind actionRebind, IPlatform platform)
@@ -444,11 +452,12 @@ namespace GarviNex.ViewModels
         }
 
         /// <summary>
-        /// Detaches from module events and drops every Removed handler. The static DoubleTapped
-        /// event is left untouched.
+        /// Detaches from module and platform events and drops every Removed handler. The static
+        /// DoubleTapped event is left untouched.
         /// </summary>
         public void Dispose()
         {
+            _platform.ModuleReady -= _moduleReady;
             if (_keybindingModule != null)
             {
                 _keybindingModule.ProfileRebindComplete -= profileChangedEventHandler;

@@ -20,16 +20,26 @@ public partial class ActionMapping : View<ActionMappingViewModel>
     /// </summary>
     bool _listening = false;
     DeviceInputListener _inputListener = new DeviceInputListener();
+    ActionMappingViewModel? _subscribed;
 
     public ActionMapping()
     {
         InitializeComponent();
-        // Subscribes on every DataContext change and never unsubscribes, so a reused view can run
-        // each handler more than once per rebind.
+        // The handlers move from the previous view model to the new one, so a reused view follows
+        // only the rebinds of the view model it shows.
         DataContextChanged += (_, _) => 
         {
-            ViewModel.RebindStarted += rebindStartedEventHandler;
-            ViewModel.RebindCompleted += rebindCompletedEventHandler;
+            if (_subscribed != null)
+            {
+                _subscribed.RebindStarted -= rebindStartedEventHandler;
+                _subscribed.RebindCompleted -= rebindCompletedEventHandler;
+            }
+            _subscribed = DataContext as ActionMappingViewModel;
+            if (_subscribed != null)
+            {
+                _subscribed.RebindStarted += rebindStartedEventHandler;
+                _subscribed.RebindCompleted += rebindCompletedEventHandler;
+            }
         };
 
     }
