@@ -485,9 +485,9 @@ namespace GarviNex.ViewModels
             // check path and select new one if none was loaded
             var name = Path.GetFileName(CurrentProfile.GetWritePath());
 
-            // Builds a file name from the profile name only when no write path exists and a folder
-            // was chosen; with the dialog cancelled nothing is saved.
-            if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(CurrentProfile.ProfileName) && !string.IsNullOrEmpty(dialogFolder))
+            // Builds a file name from the profile name only when no write path exists; with the
+            // dialog cancelled the folder is empty, and SetWritePath ignores the bare file name.
+            if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(CurrentProfile.ProfileName))
             {
                 name = Helper.ProfileNameToFilename(CurrentProfile.ProfileName);
                 CurrentProfile.SetWritePath(Path.Join(dialogFolder, name));

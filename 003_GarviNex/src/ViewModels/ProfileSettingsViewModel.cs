@@ -55,11 +55,14 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         get => _currentProfile;
         set
         {
+            // Another profile has no online record until its own is loaded, so an upload of it
+            // never replaces the record of the profile shown before.
+            if (value != _currentProfile)
+                _hostedControlProfile.HostedControlProfileId = 0;
             // The device lists are rebuilt even when the same profile is set again, because
-            // InitFromProfile runs after every assignment of a profile.
+            // InitFromProfile runs after every assignment.
             this.RaiseAndSetIfChanged(ref _currentProfile, value);
-            if (_currentProfile != null)
-                InitFromProfile(_currentProfile);
+            InitFromProfile(_currentProfile);
             
             // The default profile gets no clipboard command, so the view has nothing to bind the
             // copy action to.
@@ -358,6 +361,9 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         // numbers each device from deviceCounts.
         ProfileDevicesViewModels.Clear();
         deviceCounts.Clear();
+        // No profile leaves the device rows empty.
+        if (profile == null)
+            return;
         
         ProfileName = profile.ProfileName;
         

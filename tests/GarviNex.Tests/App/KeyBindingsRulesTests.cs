@@ -75,4 +75,20 @@ public class KeyBindingsRulesTests : IDisposable
         Assert.False(main.CurrentProfile.HasWritePath());
         Assert.False(File.Exists("new profile.xml"));
     }
+
+    [AvaloniaFact]
+    public void AChipTakesMapAndActionFromABindableActionAndShowsTheColourOfANewDevice()
+    {
+        KeyBindingsTests.Open("chip", """<actionmap name="spaceship_general"><action name="v_exit"><rebind input="kb1_u"/></action><action name="v_flightready"><rebind input="kb1_u"/></action></actionmap>""");
+        var chip = new RebindControlViewModel(AvaloniaPlatform.Instance);
+        chip.InitFromBindableAction(AvaloniaPlatform.Instance.Config.LocalizationService.GetBindableActionFromName("v_flightready", "spaceship_general"));
+        chip.InitFromActionRebind(Rebind.Construct("kb1_u"));
+        Assert.Equal(("spaceship_general", "v_flightready", true), (chip.ActionMap, chip.Action, chip.HasCollision));
+
+        var changed = new List<string?>();
+        chip.PropertyChanged += (_, args) => changed.Add(args.PropertyName);
+        chip.ActionRebind = Rebind.Construct("kb2_u");
+        Assert.Contains(nameof(chip.Color), changed);
+        chip.Dispose();
+    }
 }

@@ -11,6 +11,8 @@ using Avalonia;
 using Avalonia.VisualTree;
 using Avalonia.Platform.Storage;
 using System.Reflection;
+using System.Xml.Linq;
+using GarviNex.Platform;
 using Xunit;
 
 namespace GarviNex.Tests.App;
@@ -145,6 +147,39 @@ public class KeyBindingsTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void TheGridListsKeyboardMouseThenSticksAndCellsOfAnOldGridNoLongerFollowBindings()
+    {
+        Open("grid", """
+            <options type="joystick" instance="2" Product="Other Stick  {11111111-0000-0000-0000-504944564944}"/>
+            <options type="joystick" instance="1" Product="T.16000M  {B10A044F-0000-0000-0000-504944564944}"/>
+            <options type="keyboard" instance="1" Product="Keyboard  {615F819D-B299-49C8-B7F0-AC4630B72763}"/>
+            <options type="mouse" instance="1" Product="Mouse  {615F819D-B299-49C8-B7F0-AC4630B72764}"/>
+            """);
+        var grid = Bindings.BindingsGridViewModel;
+        Assert.Equal(new[] { "Keyboard 1", "Mouse 1", "Joystick 1", "Joystick 2" }, grid.Header.Columns.Select(column => column.RebindControlViewModel!.Text));
+
+        BindingsGridViewModel.GridCell Exit() => grid.Groups.SelectMany(group => group.Rows).First(row => row.ActionName == "Exit Seat").Cells[0];
+        var old = Exit();
+        Bindings.CmdOnlyBound.Execute().Subscribe();
+        Profile.Instance.SetRebind("spaceship_general", "v_exit", Rebind.Construct("kb1_u"));
+        Assert.Equal(("Y", "u"), (old.Text, Exit().Text));
+    }
+
+    [AvaloniaFact]
+    public void AnActionViewGivenAnotherActionShowsOnlyThatActionListening()
+    {
+        Open("view", "");
+        var view = new ActionMapping { DataContext = Action("v_exit") };
+        view.DataContext = Action("v_flightready");
+        var border = view.FindControl<Border>("MappingBorder")!;
+        var listening = new List<bool>();
+        foreach (var action in new[] { "v_exit", "v_flightready" })
+            BindWith(() => { var bind = Action(action).Bind(); listening.Add(border.Classes.Contains("listening")); return bind; }, () => Press(PhysicalKey.Escape));
+        view.DataContext = null;
+        Assert.Equal(new[] { false, true }, listening);
+    }
+
+    [AvaloniaFact]
     public void BindTakesAKeyAModifierCombinationOrAMouseButtonAndEscapeCancels()
     {
         Open("bind", "");
@@ -271,6 +306,31 @@ public class KeyBindingsTests : IDisposable
         Search("quantum");
         Press(PhysicalKey.Enter);
         Assert.Equal(new[] { "v_toggle_quantum_mode" }, VisibleActions());
+    }
+
+    [AvaloniaFact]
+    public void AnActionOfTwoMapsWithOneTitleIsFoundAndSavedUnderItsOwnMap()
+    {
+        var groups = AvaloniaPlatform.Instance.Config.LocalizationService.BindableGroups;
+        var movement = groups.Single(group => group.Name == "spaceship_movement");
+        string title = movement.Title;
+        movement.Title = groups.Single(group => group.Name == "spaceship_general").Title;
+        try
+        {
+            string path = Open("merged", """<actionmap name="spaceship_movement"><action name="v_strafe_up"><rebind input="kb1_u"/></action></actionmap>""");
+            Search("strafe up");
+            Press(PhysicalKey.Enter);
+            Assert.Equal(new[] { "v_strafe_up" }, VisibleActions());
+
+            Main.SaveProfileXmlCommand.Execute().Subscribe();
+            TestApp.WaitFor(() => File.ReadAllText(path).Contains("spaceship_general"));
+            Assert.Equal("spaceship_movement", XDocument.Load(path).Descendants("action")
+                .Single(action => action.Attribute("name")!.Value == "v_strafe_up").Parent!.Attribute("name")!.Value);
+        }
+        finally
+        {
+            movement.Title = title;
+        }
     }
 
     [AvaloniaFact]

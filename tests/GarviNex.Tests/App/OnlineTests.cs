@@ -209,6 +209,28 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     }
 
     [AvaloniaFact]
+    public void Share_UploadsAProfileNotYetOnlineOffersItsLinkAndReportsARefusedUpload()
+    {
+        var settings = main.BindingWorkspace.ProfilePanel.ProfileSettings;
+        Published("Share Seed"); // the server knows this client's author
+        main.BindingWorkspace.LoadProfileXml(WriteLayout("share.xml"));
+        (settings.ProfileDescription, settings.StarCitizenVersion) = ("shared by a test", "4.5.0");
+
+        settings.ShareProfileCommand();
+        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Successfully shared profile"));
+        var shared = Await(service.GetHostedControlProfileDetailsAsync(main.CurrentProfile.QUAREBEXId))!;
+        Assert.Equal("shared by a test", shared.Description);
+        Assert.Contains(_notes, n => n.LinkText == "Open " + Await(service.GetControlProfileLinkAsync(shared)));
+
+        _server.Stop();
+        settings.ShareProfileCommand();
+        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Cannot upload profile"));
+        _server.Start();
+        Assert.Single(_notes, n => n.Message == "Profile was uploaded");
+        Assert.Equal(shared.HostedControlProfileId, main.CurrentProfile.QUAREBEXId);
+    }
+
+    [AvaloniaFact]
     public void AuthorName_FromTheSettingsIsWhatUploadsCarry()
     {
         main.MainSettingsViewModel.SaveUsername("Renamed Pilot");

@@ -46,6 +46,21 @@ public class ScreensRulesTests
     }
 
     [AvaloniaFact]
+    public void NoProfileLeavesTheDeviceListEmpty()
+    {
+        var settings = LoadTwoSticks();
+        try
+        {
+            settings.CurrentProfile = null!;
+            Assert.Empty(settings.ProfileDevicesViewModels);
+        }
+        finally
+        {
+            Profile.LoadDefault();
+        }
+    }
+
+    [AvaloniaFact]
     public void ADeviceAddedTwiceOrAlreadyInTheProfileIsListedOnce()
     {
         var settings = LoadTwoSticks();
