@@ -211,8 +211,12 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     [AvaloniaFact]
     public void Share_UploadsAProfileNotYetOnlineOffersItsLinkAndReportsARefusedUpload()
     {
+        // Shown before on the Info page: another profile online, whose record stays as it is.
         var settings = main.BindingWorkspace.ProfilePanel.ProfileSettings;
-        Published("Share Seed"); // the server knows this client's author
+        var seed = Published("Share Seed");
+        main.BindingWorkspace.LoadProfileXml(WriteLayout("seed.xml", seed));
+        settings.ShowInfoPage();
+        TestApp.WaitFor(() => settings.ProfileName == "Share Seed");
         main.BindingWorkspace.LoadProfileXml(WriteLayout("share.xml"));
         (settings.ProfileDescription, settings.StarCitizenVersion) = ("shared by a test", "4.5.0");
 
@@ -221,6 +225,8 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
         var shared = Await(service.GetHostedControlProfileDetailsAsync(main.CurrentProfile.QUAREBEXId))!;
         Assert.Equal("shared by a test", shared.Description);
         Assert.Contains(_notes, n => n.LinkText == "Open " + Await(service.GetControlProfileLinkAsync(shared)));
+        var before = Await(service.GetHostedControlProfileDetailsAsync(seed))!;
+        Assert.Equal(("Share Seed", "uploaded by a test"), (before.ProfileName, before.Description));
 
         _server.Stop();
         settings.ShareProfileCommand();
