@@ -651,6 +651,8 @@ namespace GarviNex.ViewModels
 
 		private void updateLegend()
 		{
+			// The old chips let go of the keybinding module, as the grid's do when it is rebuilt.
+			foreach (RebindControlViewModel item in legend) item.Dispose();
 			legend.Clear();
 
 			List<RebindControlViewModel> keyboards = new List<RebindControlViewModel>();
