@@ -55,6 +55,10 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         get => _currentProfile;
         set
         {
+            // Another profile has no online record until its own is loaded, so an upload of it
+            // never replaces the record of the profile shown before.
+            if (value != _currentProfile)
+                _hostedControlProfile.HostedControlProfileId = 0;
             // The device lists are rebuilt even when the same profile is set again, because
             // InitFromProfile runs after every assignment.
             this.RaiseAndSetIfChanged(ref _currentProfile, value);
@@ -357,6 +361,9 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         // numbers each device from deviceCounts.
         ProfileDevicesViewModels.Clear();
         deviceCounts.Clear();
+        // No profile leaves the device rows empty.
+        if (profile == null)
+            return;
         
         ProfileName = profile.ProfileName;
         
@@ -396,7 +403,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         }
     }
 
-    public void UploadProfileCommand()
+    public Task UploadProfileCommand()
     {
         _hostedControlProfile.ProfileName = ProfileName;
         _hostedControlProfile.Description = ProfileDescription;
@@ -418,7 +425,7 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 break;
         }
         
-        _ = Task.Run(async () =>
+        return Task.Run(async () =>
         {
             try
             {
@@ -426,6 +433,12 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                 // been written yet are not included.
                 _hostedControlProfile.XML = _platform.FileReadAllText(CurrentProfile.WritePath);
                 var header = await _platform.RepositoryService.UploadControlProfileAsync(_hostedControlProfile);
+                // A refused or failed upload comes back without an id.
+                if (header.HostedControlProfileId == 0)
+                {
+                    NotifyUser.Error("Cannot upload profile", header.Description);
+                    return;
+                }
                 _hostedControlProfile.HostedControlProfileId = header.HostedControlProfileId;
                 // Storing the returned id and saving the profile links the local profile to its
                 // online record, so later uploads and deletes target that record.
@@ -455,9 +468,8 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         
         try
         {
-            // The upload runs in the background without being awaited, so the link request can run
-            // before the upload finishes.
-            UploadProfileCommand();
+            // The link is requested once the upload has given the profile its online id.
+            await UploadProfileCommand();
             var link = await _platform.RepositoryService.GetControlProfileLinkAsync(_hostedControlProfile);
             
             if (link != null)

@@ -234,6 +234,34 @@ public class OnlineTests : IClassFixture<OnlineServer>, IDisposable
     }
 
     [AvaloniaFact]
+    public void Share_UploadsAProfileNotYetOnlineOffersItsLinkAndReportsARefusedUpload()
+    {
+        // Shown before on the Info page: another profile online, whose record stays as it is.
+        var settings = main.BindingWorkspace.ProfilePanel.ProfileSettings;
+        var seed = Published("Share Seed");
+        main.BindingWorkspace.LoadProfileXml(WriteLayout("seed.xml", seed));
+        settings.ShowInfoPage();
+        TestApp.WaitFor(() => settings.ProfileName == "Share Seed");
+        main.BindingWorkspace.LoadProfileXml(WriteLayout("share.xml"));
+        (settings.ProfileDescription, settings.StarCitizenVersion) = ("shared by a test", "4.5.0");
+
+        settings.ShareProfileCommand();
+        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Successfully shared profile"));
+        var shared = Await(service.GetHostedControlProfileDetailsAsync(main.CurrentProfile.QUAREBEXId))!;
+        Assert.Equal("shared by a test", shared.Description);
+        Assert.Contains(_notes, n => n.LinkText == "Open " + Await(service.GetControlProfileLinkAsync(shared)));
+        var before = Await(service.GetHostedControlProfileDetailsAsync(seed))!;
+        Assert.Equal(("Share Seed", "uploaded by a test"), (before.ProfileName, before.Description));
+
+        _server.Stop();
+        settings.ShareProfileCommand();
+        TestApp.WaitFor(() => _notes.Any(n => n.Message == "Cannot upload profile"));
+        _server.Start();
+        Assert.Single(_notes, n => n.Message == "Profile was uploaded");
+        Assert.Equal(shared.HostedControlProfileId, main.CurrentProfile.QUAREBEXId);
+    }
+
+    [AvaloniaFact]
     public void AuthorName_FromTheSettingsIsWhatUploadsCarry()
     {
         main.MainSettingsViewModel.SaveUsername("Renamed Pilot");
