@@ -255,9 +255,7 @@ namespace GarviNex.ViewModels
             {
                 UIHelper.OpenFileDialog("Star citizen layout|*.xml", path =>
                 {
-                    // The dialog hands back the escaped URI path, e.g. "%20" for a space, so it is
-                    // unescaped before use; a plus sign stays as it is.
-                    path = Uri.UnescapeDataString(path);
+                    // The dialog hands back the path on disk, so it is used as it is.
                     bindingWorkspace.LoadProfileXml(path);
                 });
             });
@@ -269,9 +267,9 @@ namespace GarviNex.ViewModels
             {
                 UIHelper.OpenFileDialog("XML Files|*.xml", filename =>
                 {
-                    // The dialog hands back the escaped URI path, which is wrapped as a file URI as
-                    // it is because LoadDeviceFromFile takes a Uri.
-                    MainDevice.LoadDeviceFromFile(new Uri($"file://{filename}"));
+                    // The path on disk is wrapped as a file URI because LoadDeviceFromFile takes a
+                    // Uri.
+                    MainDevice.LoadDeviceFromFile(new Uri(filename));
                 });
             });
 
