@@ -32,7 +32,7 @@ public class Configuration
             return;
         foreach (var line in _repository.FileReadAllText(path).Split('\n'))
         {
-            var kvp = line.Split('=');
+            var kvp = line.Split('=', 2);
             if (kvp.Length < 2)
                 continue;
             var value = kvp[1].Trim();

@@ -285,5 +285,6 @@ public class LauncherTests : IClassFixture<UpdateServer>, IDisposable
         Assert.Equal("1.10.0", reader.GetMutedUpdate());
         reader.RemoveMutedVersion();
         Assert.Equal($"MUTEUPDATE=\r\n\r\nREPOSITORY={_server.Url}?a=b\r\n", File.ReadAllText(confFile));
+        Assert.Equal($"{_server.Url}?a=b", new Configuration(new RemoteRepository()).Repository);
     }
 }

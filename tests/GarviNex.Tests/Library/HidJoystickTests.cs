@@ -86,5 +86,6 @@ public class HidJoystickTests
         foreach (string type in new[] { "DxGamepad", "DxJoystick" })
             ((IDevice)Activator.CreateInstance(typeof(IDevice).Assembly.GetType("AlvoTro.Device.Windows." + type)!, new SharpDX.DirectInput.DirectInput(), Guid.NewGuid())!).Cancel();
         new DummyDevice().Cancel();
+        new HidJoystick("Test stick", "0001", "0002", "/dev/input/js9").Cancel();
     }
 }

@@ -50,7 +50,8 @@ namespace AlvoTro.Device.Linux
         public void Cancel()
         {
             source.Cancel();
-            thread.Join();
+            // A device never monitored holds a thread that was never started.
+            if (thread.IsAlive) thread.Join();
         }
 
         /// <summary>
