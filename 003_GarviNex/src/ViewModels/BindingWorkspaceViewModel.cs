@@ -77,6 +77,8 @@ namespace GarviNex.ViewModels
 
         public BindingWorkspaceViewModel (IPlatform platform) : base(platform, NAVIGATION_NAME)
         {
+            // The None placeholder has no platform, so it builds no panels and subscribes to nothing.
+            if (platform == null) return;
             profilePanelViewModel   = new ProfilePanelViewModel(platform);
             deviceOverviewViewModel = new DeviceOverviewViewModel(platform);
 
@@ -226,7 +228,8 @@ namespace GarviNex.ViewModels
         }
 
         /// <summary>
-        /// Placeholder instance built with a null platform; the base constructor receives null.
+        /// Placeholder instance built with a null platform; the base constructor receives null, and
+        /// it holds no panels.
         /// </summary>
         public static readonly BindingWorkspaceViewModel None = new BindingWorkspaceViewModel(null!);
 

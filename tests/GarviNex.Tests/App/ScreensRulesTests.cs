@@ -96,6 +96,7 @@ public class ScreensRulesTests
         Assert.True(pressed);
 
         Assert.NotNull(new GarviNex.Views.IconButton { DataContext = "not a view model" }.ViewModel);
+        Assert.NotNull(BindingWorkspaceViewModel.None); // the placeholder is built without a platform
     }
 
     [AvaloniaFact]
