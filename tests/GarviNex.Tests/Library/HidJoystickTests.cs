@@ -17,6 +17,7 @@ public class HidJoystickTests
         File.WriteAllBytes(file, [
             .. Record(0, 0x81, 0),      // initial state of button 0: released
             .. Record(-32767, 0x02, 0), // axis 0 pushed
+            .. Record(0, 0x02, 1),      // axis 1 centred
             .. Record(1, 0x01, 3)       // button 3 pressed
         ]);
         var manager = new DeviceManager();
@@ -26,13 +27,15 @@ public class HidJoystickTests
         manager.DeviceInputReceived += (_, args) => { lock (received) received.Add(args); };
 
         joystick.Monitor();
-        SpinWait.SpinUntil(() => { lock (received) return received.Count == 3; }, 5000);
+        SpinWait.SpinUntil(() => { lock (received) return received.Count == 4; }, 5000);
         joystick.Cancel();
         File.Delete(file);
 
-        Assert.Equal(3, received.Count);
+        Assert.Equal(4, received.Count);
         Assert.Equal(DeviceInputAxis.X, received[1].Axis);
-        var press = received[2];
+        // A pushed axis counts as moved, a centred one does not.
+        Assert.Equal((DeviceInputAxis.X, DeviceInputAxis.Unknown), (DeviceInput.FromDeviceInputEventArgs(received[1])!.Axis, DeviceInput.FromDeviceInputEventArgs(received[2])!.Axis));
+        var press = received[3];
         Assert.Equal((DeviceInputEventType.Button, 3, true), (press.Type, press.Button, press.Pressed));
         Assert.Equal("js1_button4", DeviceInput.FromDeviceInputEventArgs(press)!.Setting);
     }

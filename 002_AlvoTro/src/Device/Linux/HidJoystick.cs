@@ -55,7 +55,9 @@ namespace AlvoTro.Device.Linux
                     // Gamepad axis numbers start with X at 0, DeviceInputAxis with Unknown at 0
                     // and X at 1.
                     DeviceInputAxis axis = (DeviceInputAxis)(e.Axis + 1);
-                    InputReceived?.Invoke(this, DeviceInputEventArgs.CreateAxis(axis, e.Value, this));
+                    // The device reports -32767..32767 with 0 at the centre; readers take the value
+                    // as unsigned with the centre at 32768, so it is shifted by half the range.
+                    InputReceived?.Invoke(this, DeviceInputEventArgs.CreateAxis(axis, unchecked((short)(e.Value + 32768)), this));
                 };
 
                 // Cancellation is noticed within about 50 ms, after which the using block closes
