@@ -192,10 +192,10 @@ public class KeybindProcess
 		}
 
 		// Only presses or moved axes after the 50 ms settle are captured, so releases never become
-		// bindings.
+		// bindings; an axis counts as moved once it is outside the detection band.
 		if (_listenStart < timeNow)
 		{
-			if (args.Pressed || args.Axis != DeviceInputAxis.Unknown)
+			if (args.Pressed || (DeviceInput.FromDeviceInputEventArgs(args)?.Axis ?? DeviceInputAxis.Unknown) != DeviceInputAxis.Unknown)
 			{
 				_deviceInputEventArgs = args;
 				await Cancel();

@@ -223,6 +223,15 @@ public class KeyBindingsTests : IDisposable
             Assert.Equal(new[] { "kb1_n" }, Chips("v_toggle_landing_system"));
             BindWith(Action("v_toggle_landing_system").Bind, () => ((StandIn)(object)stick).Press(3));
             Assert.Equal(new[] { button, "kb1_n" }, Chips("v_toggle_landing_system"));
+            // An axis reported at its centre is not taken; the one pushed after it is.
+            BindWith(Action("v_yaw").Bind, () =>
+            {
+                ((StandIn)(object)stick).Move(DeviceInputAxis.Z, 32768);
+                var settled = DateTime.Now.AddMilliseconds(300);
+                TestApp.WaitFor(() => DateTime.Now > settled);
+                ((StandIn)(object)stick).Move(DeviceInputAxis.Y, 0);
+            });
+            Assert.Contains($"js{stick.Instance}_y", Chips("v_yaw"));
 
             Main.SaveProfileXmlCommand.Execute().Subscribe();
             TestApp.WaitFor(() => File.ReadAllText(path).Contains(button));

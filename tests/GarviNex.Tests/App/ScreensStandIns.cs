@@ -51,6 +51,8 @@ public class StandIn : DispatchProxy
 
     /// <summary>Presses the joystick's button <paramref name="button"/> (counted from 0).</summary>
     public void Press(int button) => input?.Invoke(this, DeviceInputEventArgs.CreateButton(button, true, (IDevice)(object)this));
+    /// <summary>Moves the joystick's <paramref name="axis"/> to <paramref name="value"/> (unsigned, centre 32768).</summary>
+    public void Move(DeviceInputAxis axis, ushort value) => input?.Invoke(this, DeviceInputEventArgs.CreateAxis(axis, unchecked((short)value), (IDevice)(object)this));
 
     protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
     {
