@@ -751,15 +751,10 @@ namespace GarviNex.ViewModels
 
 			foreach (BindingsGroupViewModel groupVM in BindingsGroupViewModels)
 			{
-				// Matches on action map and action name; a group may hold the actions of several
-				// maps with the same title, so the map is each action's own.
-				if (!groupVM.ActionMappingViewModels.Any(actionVM => actionVM.ActionMap == args.GroupName))
-				{
-					continue;
-				}
-
 				foreach (ActionMappingViewModel actionMappingVM in groupVM.ActionMappingViewModels)
 				{
+					// Matches on action map and action name; a group may hold the actions of several
+					// maps with the same title, so the map is each action's own.
 					if (actionMappingVM.ActionMap != args.GroupName || actionMappingVM.Action != args.ActionName)
 					{
 						continue;
