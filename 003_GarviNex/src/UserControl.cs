@@ -79,7 +79,7 @@ namespace GarviNex
                 var result = FindControlByName<Tnode>(name, child);
                 if (result != null)
                 {
-                    return result as Tnode;
+                    return result;
                 }
             }
             return null;

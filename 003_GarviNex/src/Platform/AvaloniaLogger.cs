@@ -30,7 +30,7 @@ public class AvaloniaLogger : ILogger {
         // One microsecond is TicksPerMillisecond / 1000 = 10 ticks.
         long micros = ts.Ticks / (TimeSpan.TicksPerMillisecond / 1000);
         // Example: 3725.5 seconds is 3,725,500,000 micros, giving 0001:02:05.500000.
-        long nh = Math.Min((long) (micros / 3600000000L), (long) (9999)); // Rather than including any more
+        long nh = Math.Min(micros / 3600000000L, 9999); // Rather than including any more
         // digits, stop rolling over at 9999 hours.
         micros -= nh * 3600000000L;
         int nm = (int) (micros / 60000000L);

@@ -111,7 +111,7 @@ namespace GarviNex.ViewModels
             }
             else
             {
-                DeviceDetector.RemoveInputHandler((DeviceInputEvent)inputRecieved);
+                DeviceDetector.RemoveInputHandler(inputRecieved);
                 DeviceInputListener.UnknownInputReceived -= unknownInputReceived;
             }
         }

@@ -49,10 +49,9 @@ namespace GarviNex.ViewModels
             devicehs.Name = hotspot.Button;
 
             devicehs.Margin = new Thickness(hotspot.X * imageRatio - (devicehs.Radius / 2), hotspot.Y * imageRatio - (devicehs.Radius / 2), 0, 0);
-            // Top and Left keep the unscaled image coordinates truncated to integers, unlike
-            // Margin.
-            devicehs.Top = (int)hotspot.Y;
-            devicehs.Left = (int)hotspot.X;
+            // Top and Left keep the unscaled image coordinates, unlike Margin.
+            devicehs.Top = hotspot.Y;
+            devicehs.Left = hotspot.X;
             devicehs.Ratio = imageRatio;
             return devicehs;
         }

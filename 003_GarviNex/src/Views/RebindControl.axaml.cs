@@ -70,7 +70,7 @@ namespace GarviNex.Views
             {
                 // Detach on exit so Space no longer removes this binding once the pointer leaves.
                 HotspotPointer.Hide();
-                ((InputElement)MainWindow.GetMainWindow()).KeyUp -= this.onKeyUp;
+                MainWindow.GetMainWindow().KeyUp -= this.onKeyUp;
             }
 
             // Only gamepad bindings get a pointer. The Space handler is attached to the main
@@ -80,7 +80,7 @@ namespace GarviNex.Views
             {
                 if (!string.IsNullOrEmpty(ButtonName))
                     HotspotPointer.PointFromHotspot(this.ButtonName, this);
-                ((InputElement)MainWindow.GetMainWindow()).KeyUp += this.onKeyUp;
+                MainWindow.GetMainWindow().KeyUp += this.onKeyUp;
             }
         }
 
@@ -102,7 +102,7 @@ namespace GarviNex.Views
             {
                 ViewModel?.Remove();
                 // A removed binding leaves the screen without a PointerExited.
-                ((InputElement)MainWindow.GetMainWindow()).KeyUp -= this.onKeyUp;
+                MainWindow.GetMainWindow().KeyUp -= this.onKeyUp;
             }
         }
     }

@@ -70,8 +70,8 @@ namespace GarviNex.Repository.ViewModels
                 DateTime updatedDate = DateTime.MinValue;
                 // MinValue marks a profile that was never updated, so the created date is shown
                 // instead.
-                if ((ControlProfile as ControlProfileBase).UpdateDate != DateTime.MinValue)
-                    updatedDate = (ControlProfile as ControlProfileBase).UpdateDate;
+                if (ControlProfile.UpdateDate != DateTime.MinValue)
+                    updatedDate = ControlProfile.UpdateDate;
                 else
                     updatedDate = ControlProfile.CreatedDate;
                 return updatedDate.ToString();
@@ -84,8 +84,8 @@ namespace GarviNex.Repository.ViewModels
                 int durationCount = 0;
                 string durationMeasure = "";
                 // A profile never updated counts from its created date, as in UpdateDate.
-                var durationSpan = DateTime.Now - ((ControlProfile as ControlProfileBase).UpdateDate != DateTime.MinValue
-                    ? (ControlProfile as ControlProfileBase).UpdateDate : ControlProfile.CreatedDate);
+                var durationSpan = DateTime.Now - (ControlProfile.UpdateDate != DateTime.MinValue
+                    ? ControlProfile.UpdateDate : ControlProfile.CreatedDate);
 
                 // Months count as 30 days and years as 365, so 45 days shows "1 month ago" and 10
                 // days shows "1 week ago".
