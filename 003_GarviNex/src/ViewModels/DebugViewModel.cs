@@ -106,12 +106,12 @@ namespace GarviNex.ViewModels
         {
             if (isListening)
             {
-                DeviceDetector.AddInputHandler(new DeviceInputEvent(inputRecieved));
+                DeviceDetector.AddInputHandler(new DeviceInputEvent(inputReceived));
                 DeviceInputListener.UnknownInputReceived += unknownInputReceived;
             }
             else
             {
-                DeviceDetector.RemoveInputHandler(inputRecieved);
+                DeviceDetector.RemoveInputHandler(inputReceived);
                 DeviceInputListener.UnknownInputReceived -= unknownInputReceived;
             }
         }
@@ -131,7 +131,7 @@ namespace GarviNex.ViewModels
         /// <summary>
         /// Only button, axis and direction events are logged; any other type is dropped.
         /// </summary>
-        private void inputRecieved(object? sender, DeviceInputEventArgs eventArgs)
+        private void inputReceived(object? sender, DeviceInputEventArgs eventArgs)
         {
             var deviceName = eventArgs.Source?.Name;
             string deviceType = eventArgs.Source?.Type.ToString() ?? "Unknown";

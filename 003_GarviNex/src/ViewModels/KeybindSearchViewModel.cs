@@ -476,15 +476,15 @@ namespace GarviNex.ViewModels
 				return;
 			}
 
-			var keybindOpverlayViewModel = new KeybindOverlayViewModel(_platform);
-			MainViewModel.Instance?.ShowOverlay(keybindOpverlayViewModel);
+			var keybindOverlayViewModel = new KeybindOverlayViewModel(_platform);
+			MainViewModel.Instance?.ShowOverlay(keybindOverlayViewModel);
 			// Escape is disabled while the device is listening, so the capture overlay cannot be
 			// dismissed mid-bind.
-			keybindOpverlayViewModel.CloseOnEscape = false;
+			keybindOverlayViewModel.CloseOnEscape = false;
 
 			_platform.Debug($"Listening for input on {bindableAction.Title}");
 			KeybindProcessResult result = await keybindProcess.BindActionAsync(bindableAction, cancellationTokenSource);
-			keybindOpverlayViewModel.CloseOnEscape = true;
+			keybindOverlayViewModel.CloseOnEscape = true;
 			MainViewModel.Instance?.ExitOverlay(false);
 			_platform.Debug("Process stopped");
 			// Listeners are notified whether the bind succeeded or not. The profile is only

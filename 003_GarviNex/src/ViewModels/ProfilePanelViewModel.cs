@@ -97,9 +97,9 @@ namespace GarviNex.ViewModels
 
                 // Only the bindings and settings tabs get a profile file name crumb ahead of the
                 // tab crumb, when the profile has a file.
-                bool isInitalTab = _navTabs[_tabIndex] == profileSettingsViewModel || _navTabs[_tabIndex] == profileBindingsViewModel ? true : false;
+                bool isInitialTab = _navTabs[_tabIndex] == profileSettingsViewModel || _navTabs[_tabIndex] == profileBindingsViewModel ? true : false;
 
-                if (MainViewModel.Instance?.CurrentProfile != null && MainViewModel.Instance.CurrentProfile.HasWritePath() && isInitalTab) 
+                if (MainViewModel.Instance?.CurrentProfile != null && MainViewModel.Instance.CurrentProfile.HasWritePath() && isInitialTab) 
                 { 
                 
                     // The crumb shows just the file name of WritePath; clicking it returns to tab
