@@ -101,9 +101,9 @@ namespace GarviNex.ViewModels
                 {
                     // Load
                     string version = _config.Settings.StarCitizenVersion;
-                    using (Stream imageContent = UIHelper.GetStream($"Assets/{version}/default-export.xml") )
+                    using (Stream defaultExport = UIHelper.GetStream($"Assets/{version}/default-export.xml") )
                     {
-                        Profile.ReadDefault(imageContent);
+                        Profile.ReadDefault(defaultExport);
                         Profile.LoadDefault();
                         NotifyUser.Success("Switched version and loaded default profile");
                     } 

@@ -60,7 +60,7 @@ namespace GarviNex.ViewModels
         /// </summary>
         public class GridCell : ReactiveObject, IDisposable
         {
-            private BindingsGridViewModel _bindingsGroupViewModel;
+            private BindingsGridViewModel _bindingsGridViewModel;
             public string ActionMap { get; set; } = "";
             public string Action { get; set; } = "";
             /// <summary>
@@ -114,8 +114,8 @@ namespace GarviNex.ViewModels
             /// </summary>
             public GridCell(BindingsGridViewModel bindingsGridViewModel, int deviceColumn, string actionMap, string action)
             {
-                this._bindingsGroupViewModel = bindingsGridViewModel;
-                this.keybindingModule = this._bindingsGroupViewModel._platform.GetModule<KeybindingModule>();
+                this._bindingsGridViewModel = bindingsGridViewModel;
+                this.keybindingModule = this._bindingsGridViewModel._platform.GetModule<KeybindingModule>();
                 this.DeviceColumn = deviceColumn;
                 this.ActionMap = actionMap;
                 this.Action = action;
@@ -157,7 +157,7 @@ namespace GarviNex.ViewModels
 
             public async Task Bind()
             {
-                await _bindingsGroupViewModel.Bind(this);
+                await _bindingsGridViewModel.Bind(this);
             }
 
             /// <summary>
@@ -167,7 +167,7 @@ namespace GarviNex.ViewModels
             /// </summary>
             private void profileRebindCompleteEventHandler(object sender, ProfileRebindEventArgs args)
             {
-                if (args.ActionMap == this.ActionMap && args.Action == this.Action && DeviceColumn == _bindingsGroupViewModel.GetColumnIndex(args.Rebind))
+                if (args.ActionMap == this.ActionMap && args.Action == this.Action && DeviceColumn == _bindingsGridViewModel.GetColumnIndex(args.Rebind))
                 {
                     if (args.Removed)
                     {
@@ -209,7 +209,7 @@ namespace GarviNex.ViewModels
                 // replacement.
                 if (!done)
                 {
-                    RebindControlViewModel? rebind = RebindControlViewModel.Construct(this.ActionMap, this.Action, newRebind, _bindingsGroupViewModel._platform);
+                    RebindControlViewModel? rebind = RebindControlViewModel.Construct(this.ActionMap, this.Action, newRebind, _bindingsGridViewModel._platform);
                     if (rebind != null)
                     {
                         rebind.IsNew = !rebind.IsDefault;
@@ -434,14 +434,14 @@ namespace GarviNex.ViewModels
         /// </summary>
         public int GetColumnIndex(Rebind rebind)
         {
-            int tmp = 0;
+            int index = 0;
             foreach (IDevice device in this._devices)
             {
                 if (device.Type == KeybindingConsts.ConvertInterfaceType(rebind.Type) && device.Instance == rebind.Instance)
                 {
-                    return tmp;
+                    return index;
                 }
-                tmp++;
+                index++;
             }
             return -1;
         }

@@ -252,8 +252,8 @@ namespace GarviNex.ViewModels
 
             // Each joystick overwrites the picture set by the one before, so the last matching
             // joystick wins; other device types are skipped.
-            var j = Profile.Instance?.GetEligibleDevices();
-            foreach (DeviceInstance device in j)
+            var eligibleDevices = Profile.Instance?.GetEligibleDevices();
+            foreach (DeviceInstance device in eligibleDevices)
             {
                 if (device.Type == "joystick")
                 {

@@ -286,14 +286,14 @@ public class MainSettingsViewModel : NavigationViewModelBase
     {
         _launcherConfiguration.RemoveMutedVersion();
         // current executable of GarviNex
-        var curentFolder = System.Diagnostics.Process.GetCurrentProcess()?.MainModule?.FileName;
-        if (curentFolder == null)
+        var executablePath = System.Diagnostics.Process.GetCurrentProcess()?.MainModule?.FileName;
+        if (executablePath == null)
         {
             NotifyUser.Error("Please close the application and start it again.");
             return;
         }
         // The launcher has no .exe ending outside Windows.
-        var launcherPath = Path.Join(Path.GetDirectoryName(curentFolder) ?? "", OperatingSystem.IsWindows() ? "GarviNex Launcher.exe" : "GarviNex Launcher");
+        var launcherPath = Path.Join(Path.GetDirectoryName(executablePath) ?? "", OperatingSystem.IsWindows() ? "GarviNex Launcher.exe" : "GarviNex Launcher");
 #if DEBUG
         if (OperatingSystem.IsWindows())
             launcherPath = @"c:\Program Files\GarviNex\GarviNex Launcher.exe";

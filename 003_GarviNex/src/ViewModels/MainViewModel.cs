@@ -545,7 +545,7 @@ namespace GarviNex.ViewModels
         private void saveProfileXml()
         {
             _platform.Debug("Save profile xml", LogType.UIOperations, LogLevel.Debug);
-            var profileSettin = bindingWorkspace.ProfilePanel.ProfileSettings;
+            var profileSettings = bindingWorkspace.ProfilePanel.ProfileSettings;
             var profileBindings = bindingWorkspace.ProfilePanel.ProfileBindings;
 
             if (!CurrentProfile.HasWritePath())
@@ -554,10 +554,10 @@ namespace GarviNex.ViewModels
                 throw new Exception("Missing write path for profile");
             }
 
-            var profileName = profileSettin.ProfileName;
+            var profileName = profileSettings.ProfileName;
             var deviceInstances = new List<DeviceInstance>();
 
-            foreach(var dev in profileSettin.ProfileDevicesViewModels)
+            foreach(var dev in profileSettings.ProfileDevicesViewModels)
             {
                 deviceInstances.Add(dev.DeviceInstance);
             }

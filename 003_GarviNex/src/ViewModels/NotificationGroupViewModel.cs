@@ -15,7 +15,7 @@ namespace GarviNex.ViewModels
     public class NotificationGroupViewModel : ViewModelBase
     {
 
-        private Thread removedTimedout;
+        private Thread removeTimedOutThread;
         private CancellationTokenSource source = new CancellationTokenSource();
 
         public ObservableCollection<NotificationBarViewModel> Notifications { get; set; } = new ObservableCollection<NotificationBarViewModel>();
@@ -27,10 +27,10 @@ namespace GarviNex.ViewModels
             // This subscription is never removed, so the notifier keeps this instance alive for as
             // long as the notifier lives.
             NotifyUser.Instance.OnNotification += onMessage;
-            removedTimedout = new Thread(new ParameterizedThreadStart(removeTimedOut));
+            removeTimedOutThread = new Thread(new ParameterizedThreadStart(removeTimedOut));
             // The token is boxed as object because ParameterizedThreadStart takes an object, and
             // removeTimedOut unboxes it.
-            removedTimedout.Start(source.Token);
+            removeTimedOutThread.Start(source.Token);
         }
 
         #region Event Handlers

@@ -313,7 +313,7 @@ namespace GarviNex.ViewModels
 
 			// Subscribes to a static event, so this instance stays reachable through
 			// DeviceDetector for as long as it stays subscribed.
-			DeviceDetector.DeviceChanged += sh;
+			DeviceDetector.DeviceChanged += onDeviceChanged;
 		}
 
 		public void InitFromProfile(Profile profile)
@@ -774,7 +774,7 @@ namespace GarviNex.ViewModels
 		/// Runs on device change: it rebuilds DeviceInstances from detected devices without mice
 		/// and refreshes the legend.
 		/// </summary>
-		private void sh(object? sender, DeviceChangedEventArgs args)
+		private void onDeviceChanged(object? sender, DeviceChangedEventArgs args)
 		{
 			DeviceInstances.Clear();
 
