@@ -74,16 +74,16 @@ namespace GarviNex.ViewModels
         {
             Stream assetSource = UIHelper.GetStream(source);
             this.deviceImage = DeviceImage.FromStream(assetSource, source);
-            this.SetfromDeviceImage(deviceImage);
+            this.SetFromDeviceImage(deviceImage);
         }
 
         public void LoadFromFilename(Uri filename)
         {
             this.deviceImage = DeviceImage.FromFile(filename.LocalPath);
-            this.SetfromDeviceImage(deviceImage);
+            this.SetFromDeviceImage(deviceImage);
         }
 
-        public void SetfromDeviceImage(DeviceImage deviceImage)
+        public void SetFromDeviceImage(DeviceImage deviceImage)
         {
             // A null image leaves the previous name, picture and hotspots unchanged, so nothing is
             // cleared when no matching configuration exists.
@@ -258,7 +258,7 @@ namespace GarviNex.ViewModels
                 if (device.Type == "joystick")
                 {
                     DeviceImage? deviceImage = CheckDeviceConfigurationsForName(device.Product);
-                    this.SetfromDeviceImage(deviceImage);
+                    this.SetFromDeviceImage(deviceImage);
                     // A matching picture opens the overview panel, as a device file opened does.
                     if (deviceImage != null && MainViewModel.Instance != null) MainViewModel.Instance.BindingWorkspace.ShowDeviceOverview = true;
                 }
