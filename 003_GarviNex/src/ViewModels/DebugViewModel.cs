@@ -133,7 +133,6 @@ namespace GarviNex.ViewModels
         /// </summary>
         private void inputReceived(object? sender, DeviceInputEventArgs eventArgs)
         {
-            var deviceName = eventArgs.Source?.Name;
             string deviceType = eventArgs.Source?.Type.ToString() ?? "Unknown";
             var button = "?";
             if (eventArgs.Type == DeviceInputEventType.Button)

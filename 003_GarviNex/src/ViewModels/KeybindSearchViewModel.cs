@@ -413,7 +413,6 @@ namespace GarviNex.ViewModels
 			_searchInput = keybindSearchButton.Name;
 			_selectedType = KeybindSearchType.Button;
 			_selectedButton = keybindSearchButton;
-			_selectedButton = keybindSearchButton;
 			ApplyAndClose();
 		}
 

@@ -45,8 +45,6 @@ public class MainSettingsViewModel : NavigationViewModelBase
         set
         {
             // update version
-            var handler = MainSettingsUpdated;
-
             if (_config.Settings.StarCitizenVersion != value)
             {
                 _config.Settings.StarCitizenVersion = value;

@@ -4,7 +4,6 @@ using AlvoTro.Keybinding;
 using AlvoTro.Platform;
 using AlvoTro.SCXML;
 using AlvoTro.Utility;
-using AlvoTro.Utility;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
