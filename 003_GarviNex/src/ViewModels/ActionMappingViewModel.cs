@@ -53,10 +53,10 @@ namespace GarviNex.ViewModels
         }
 
         // Now we're getting the raw sc button mapping
-        private string vpcbutton = "";
+        private string scButton = "";
         public string SCButton {
-            get => vpcbutton;
-            set => this.RaiseAndSetIfChanged(ref vpcbutton, value);
+            get => scButton;
+            set => this.RaiseAndSetIfChanged(ref scButton, value);
         }
 
         private ISolidColorBrush borderBrush = Brushes.Transparent;

@@ -493,10 +493,10 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
         {
             if (CurrentProfile.QUAREBEXId > 0)
             {
-                var d = await _platform.RepositoryService.GetHostedControlProfileDetailsAsync(CurrentProfile.QUAREBEXId);
-                if (d != null)
+                var details = await _platform.RepositoryService.GetHostedControlProfileDetailsAsync(CurrentProfile.QUAREBEXId);
+                if (details != null)
                 {
-                    _hostedControlProfile = d;
+                    _hostedControlProfile = details;
 
                     // Any visibility other than Private, Unlisted or Public leaves the selection
                     // unchanged.
@@ -517,8 +517,8 @@ public class ProfileSettingsViewModel : NavigationViewModelBase
                     this.RaisePropertyChanged("ProfileDescription");
                     this.RaisePropertyChanged("ProfileRevision");
                     this.RaisePropertyChanged("IsOnlineDeletable");
-                    StarCitizenVersion = d.SCVersion;
-                    ProfileLink = await _platform.RepositoryService.GetControlProfileLinkAsync(d);
+                    StarCitizenVersion = details.SCVersion;
+                    ProfileLink = await _platform.RepositoryService.GetControlProfileLinkAsync(details);
                 }
             }
         }
