@@ -106,12 +106,12 @@ namespace GarviNex.ViewModels
         {
             if (isListening)
             {
-                DeviceDetector.AddInputHandler(new DeviceInputEvent(inputRecieved));
+                DeviceDetector.AddInputHandler(new DeviceInputEvent(inputReceived));
                 DeviceInputListener.UnknownInputReceived += unknownInputReceived;
             }
             else
             {
-                DeviceDetector.RemoveInputHandler((DeviceInputEvent)inputRecieved);
+                DeviceDetector.RemoveInputHandler(inputReceived);
                 DeviceInputListener.UnknownInputReceived -= unknownInputReceived;
             }
         }
@@ -131,9 +131,8 @@ namespace GarviNex.ViewModels
         /// <summary>
         /// Only button, axis and direction events are logged; any other type is dropped.
         /// </summary>
-        private void inputRecieved(object? sender, DeviceInputEventArgs eventArgs)
+        private void inputReceived(object? sender, DeviceInputEventArgs eventArgs)
         {
-            var deviceName = eventArgs.Source?.Name;
             string deviceType = eventArgs.Source?.Type.ToString() ?? "Unknown";
             var button = "?";
             if (eventArgs.Type == DeviceInputEventType.Button)

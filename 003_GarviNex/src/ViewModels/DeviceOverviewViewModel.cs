@@ -74,16 +74,16 @@ namespace GarviNex.ViewModels
         {
             Stream assetSource = UIHelper.GetStream(source);
             this.deviceImage = DeviceImage.FromStream(assetSource, source);
-            this.SetfromDeviceImage(deviceImage);
+            this.SetFromDeviceImage(deviceImage);
         }
 
         public void LoadFromFilename(Uri filename)
         {
             this.deviceImage = DeviceImage.FromFile(filename.LocalPath);
-            this.SetfromDeviceImage(deviceImage);
+            this.SetFromDeviceImage(deviceImage);
         }
 
-        public void SetfromDeviceImage(DeviceImage deviceImage)
+        public void SetFromDeviceImage(DeviceImage deviceImage)
         {
             // A null image leaves the previous name, picture and hotspots unchanged, so nothing is
             // cleared when no matching configuration exists.
@@ -252,13 +252,13 @@ namespace GarviNex.ViewModels
 
             // Each joystick overwrites the picture set by the one before, so the last matching
             // joystick wins; other device types are skipped.
-            var j = Profile.Instance?.GetEligibleDevices();
-            foreach (DeviceInstance device in j)
+            var eligibleDevices = Profile.Instance?.GetEligibleDevices();
+            foreach (DeviceInstance device in eligibleDevices)
             {
                 if (device.Type == "joystick")
                 {
                     DeviceImage? deviceImage = CheckDeviceConfigurationsForName(device.Product);
-                    this.SetfromDeviceImage(deviceImage);
+                    this.SetFromDeviceImage(deviceImage);
                     // A matching picture opens the overview panel, as a device file opened does.
                     if (deviceImage != null && MainViewModel.Instance != null) MainViewModel.Instance.BindingWorkspace.ShowDeviceOverview = true;
                 }
