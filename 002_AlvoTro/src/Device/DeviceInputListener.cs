@@ -54,13 +54,13 @@ public class DeviceInputListener
         DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(5000);
         bool exceeded = false;
         _deviceInput = null;
-        DeviceDetector.AddInputHandler(inputHandler2);
+        DeviceDetector.AddInputHandler(listenAsyncInputHandler);
         while (!exceeded && _deviceInput == null && !_cancellationTokenSource.IsCancellationRequested)
         {
             await Task.Delay(50);
             exceeded = timeout < DateTime.Now;
         }
-        DeviceDetector.RemoveInputHandler(inputHandler2);
+        DeviceDetector.RemoveInputHandler(listenAsyncInputHandler);
         // Either we need to exit now:
         if (exceeded)
         {
@@ -70,7 +70,7 @@ public class DeviceInputListener
         return _deviceInput;
     }
 
-    private void inputHandler2(object? sender, DeviceInputEventArgs args)
+    private void listenAsyncInputHandler(object? sender, DeviceInputEventArgs args)
     {
         lock (_lock)
         {

@@ -44,7 +44,7 @@ public class DeviceManager
             throw new DeviceInstanceRegisterException($"Cannot add device. Duplicate instance: {device.Instance}");
         }
 
-        device.InputReceived += inputReceivedReceivedEventHandler;
+        device.InputReceived += inputReceivedEventHandler;
 
         bool added = _registeredDevices.Add(device);
         if (added) DeviceRegistered?.Invoke(this, device);
@@ -83,7 +83,7 @@ public class DeviceManager
 
     public bool UnregisterDevice(IDevice device)
     {
-        device.InputReceived -= inputReceivedReceivedEventHandler;
+        device.InputReceived -= inputReceivedEventHandler;
         bool removed = _registeredDevices.Remove(device);
         if (removed) DeviceUnregistered?.Invoke(this, device);
         return removed;
@@ -96,7 +96,7 @@ public class DeviceManager
     public event OnDeviceChanged? DeviceUnregistered;
     public event DeviceInputEvent? DeviceInputReceived;
 
-    private void inputReceivedReceivedEventHandler(object? sender, DeviceInputEventArgs args)
+    private void inputReceivedEventHandler(object? sender, DeviceInputEventArgs args)
     {
         DeviceInputReceived?.Invoke(sender, args);
     }

@@ -20,7 +20,7 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
     /// Starts with an empty handler, so InputReceived is never null unless it is set to null.
     /// </summary>
     public event DeviceInputEvent? InputReceived = (_, _) => { };
-    private List<PreprogrammedDummyInput> PreprogrammedInputEventArgs = new();
+    private List<PreprogrammedDummyInput> preprogrammedInputs = new();
 
     public DummyDevice()
     {
@@ -112,7 +112,7 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
     /// </summary>
     private void handlePreprogrammedInputs()
     {
-        foreach (var kvp in PreprogrammedInputEventArgs)
+        foreach (var kvp in preprogrammedInputs)
         {
             if (InputReceived != null)
             {
@@ -124,7 +124,7 @@ public class DummyDevice : IDevice, IDisposable, IEquatable<IDevice>
 
     public void AddPreprogrammedInputEventArgs(DeviceInputEventArgs args, int delay = 10)
     {
-        PreprogrammedInputEventArgs.Add(new PreprogrammedDummyInput
+        preprogrammedInputs.Add(new PreprogrammedDummyInput
         {
             Args = args,
             Delay = delay
