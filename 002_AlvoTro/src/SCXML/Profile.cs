@@ -1398,13 +1398,13 @@ namespace AlvoTro.SCXML
 
                 var mapNode = doc.CreateElement("actionmap");
 
-                var actionName1 = mapNode != null ? mapNode.OwnerDocument.CreateAttribute("name") : null;
+                var mapNameAttribute = mapNode != null ? mapNode.OwnerDocument.CreateAttribute("name") : null;
 
-                if (actionName1 != null)
+                if (mapNameAttribute != null)
                 {
-                    actionName1.InnerText = map.Name;
+                    mapNameAttribute.InnerText = map.Name;
                     if (mapNode != null)
-                        mapNode.Attributes.Append(actionName1);
+                        mapNode.Attributes.Append(mapNameAttribute);
                 }
 
 
@@ -1413,10 +1413,10 @@ namespace AlvoTro.SCXML
 
                     XmlElement actionNode = doc.CreateElement("action");
 
-                    XmlAttribute actionName2 = doc.CreateAttribute("name");
-                    actionName2.InnerText = action.Name;
+                    XmlAttribute actionNameAttribute = doc.CreateAttribute("name");
+                    actionNameAttribute.InnerText = action.Name;
 
-                    actionNode.Attributes.Append(actionName2);
+                    actionNode.Attributes.Append(actionNameAttribute);
 
                     foreach (Rebind rebind in action.Rebinds)
                     {
