@@ -1,3 +1,4 @@
+using AlvoTro.Keybinding;
 using System.Threading;
 
 namespace AlvoTro.Device;
@@ -51,7 +52,7 @@ public class DeviceInputListener
 
         _cancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
         // The same 5000 ms deadline as the timeout thread.
-        DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(5000);
+        DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(KeybindingConsts.TIMEOUT_MSEC);
         bool exceeded = false;
         _deviceInput = null;
         DeviceDetector.AddInputHandler(listenAsyncInputHandler);
@@ -124,7 +125,7 @@ public class DeviceInputListener
         while (!token.IsCancellationRequested)
         {
             deltadt = DateTime.Now - dt1;
-            if (deltadt.TotalMilliseconds > 5000)
+            if (deltadt.TotalMilliseconds > KeybindingConsts.TIMEOUT_MSEC)
             {
                 CancelListen();
                 return;

@@ -77,7 +77,7 @@ public class KeybindProcess
 		// The deadline is 5050 ms after the start and input is accepted from 50 ms on. Events in
 		// the first 50 ms are ignored by the handler.
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
-		_listenStart = listenStart + TimeSpan.FromMilliseconds(50);
+		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
 
 		int timeLeft = TimeLeft;
 
@@ -117,7 +117,7 @@ public class KeybindProcess
 
 		var listenStart = DateTime.Now;
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
-		_listenStart = listenStart + TimeSpan.FromMilliseconds(50);
+		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
 
 		int timeLeft = TimeLeft;
 
