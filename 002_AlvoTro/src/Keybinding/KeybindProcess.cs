@@ -79,8 +79,6 @@ public class KeybindProcess
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
 		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
 
-		int timeLeft = TimeLeft;
-
 		// Polls every 50 ms. It stops on the deadline, on a captured input, or when the caller's
 		// token source is cancelled.
 		while (Active && _deviceInputEventArgs == null && !_cancellationTokenSource.IsCancellationRequested)
@@ -118,8 +116,6 @@ public class KeybindProcess
 		var listenStart = DateTime.Now;
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
 		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
-
-		int timeLeft = TimeLeft;
 
 		while (Active && _deviceInputEventArgs == null && !_cancellationTokenSource.IsCancellationRequested)
 		{
