@@ -1,3 +1,4 @@
+using AlvoTro.Keybinding;
 using System.Threading;
 
 namespace AlvoTro.Device;
@@ -51,16 +52,16 @@ public class DeviceInputListener
 
         _cancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
         // The same 5000 ms deadline as the timeout thread.
-        DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(5000);
+        DateTime timeout = DateTime.Now + TimeSpan.FromMilliseconds(KeybindingConsts.TIMEOUT_MSEC);
         bool exceeded = false;
         _deviceInput = null;
-        DeviceDetector.AddInputHandler(inputHandler2);
+        DeviceDetector.AddInputHandler(listenAsyncInputHandler);
         while (!exceeded && _deviceInput == null && !_cancellationTokenSource.IsCancellationRequested)
         {
             await Task.Delay(50);
             exceeded = timeout < DateTime.Now;
         }
-        DeviceDetector.RemoveInputHandler(inputHandler2);
+        DeviceDetector.RemoveInputHandler(listenAsyncInputHandler);
         // Either we need to exit now:
         if (exceeded)
         {
@@ -70,7 +71,7 @@ public class DeviceInputListener
         return _deviceInput;
     }
 
-    private void inputHandler2(object? sender, DeviceInputEventArgs args)
+    private void listenAsyncInputHandler(object? sender, DeviceInputEventArgs args)
     {
         lock (_lock)
         {
@@ -124,7 +125,7 @@ public class DeviceInputListener
         while (!token.IsCancellationRequested)
         {
             deltadt = DateTime.Now - dt1;
-            if (deltadt.TotalMilliseconds > 5000)
+            if (deltadt.TotalMilliseconds > KeybindingConsts.TIMEOUT_MSEC)
             {
                 CancelListen();
                 return;

@@ -77,9 +77,7 @@ public class KeybindProcess
 		// The deadline is 5050 ms after the start and input is accepted from 50 ms on. Events in
 		// the first 50 ms are ignored by the handler.
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
-		_listenStart = listenStart + TimeSpan.FromMilliseconds(50);
-
-		int timeLeft = TimeLeft;
+		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
 
 		// Polls every 50 ms. It stops on the deadline, on a captured input, or when the caller's
 		// token source is cancelled.
@@ -117,9 +115,7 @@ public class KeybindProcess
 
 		var listenStart = DateTime.Now;
 		_timeout = listenStart + TimeSpan.FromMilliseconds(5050);
-		_listenStart = listenStart + TimeSpan.FromMilliseconds(50);
-
-		int timeLeft = TimeLeft;
+		_listenStart = listenStart + TimeSpan.FromMilliseconds(KeybindingConsts.KEYBIND_LISTENING_DELAY_MSEC);
 
 		while (Active && _deviceInputEventArgs == null && !_cancellationTokenSource.IsCancellationRequested)
 		{
