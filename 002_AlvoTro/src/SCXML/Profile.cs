@@ -1305,10 +1305,9 @@ namespace AlvoTro.SCXML
             }
 
             
-            XmlNode header2 = doc.SelectSingleNode("/ActionMaps");
             foreach (KeyValuePair<string, List<Action>> kvp in groups)
             {
-                var mapNode = header2 != null ? header2.OwnerDocument?.CreateElement("actionmap") : null;
+                var mapNode = header != null ? header.OwnerDocument?.CreateElement("actionmap") : null;
                 var aNameNode = mapNode != null ? mapNode.OwnerDocument.CreateAttribute("name") : null;
                 
                 if (mapNode != null && aNameNode != null)
@@ -1356,9 +1355,9 @@ namespace AlvoTro.SCXML
 
 
 
-                    if (header2 != null)
+                    if (header != null)
                     {
-                        header2.AppendChild(mapNode);
+                        header.AppendChild(mapNode);
                     }
                 }
             }

@@ -26,7 +26,7 @@ namespace AlvoTro.Utility
                     return null;
                 }
 
-                var List = new List<string>();
+                var parts = new List<string>();
 
                 // Group 3 is empty when the third part is absent, so the loop stops after two
                 // parts.
@@ -45,10 +45,10 @@ namespace AlvoTro.Utility
                     {
                         part = "0";
                     }
-                    List.Add(part);
+                    parts.Add(part);
                 }
 
-                var version = string.Join(".", List);
+                var version = string.Join(".", parts);
 
                 Version? parsedVersion = null;
 
