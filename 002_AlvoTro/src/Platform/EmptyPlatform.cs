@@ -52,8 +52,8 @@ namespace AlvoTro.Platform
         public bool FileExists(string filename) => File.Exists(filename);
         public void FileDelete(string filename) => File.Delete(filename);
         public void FileMove(string from, string to) => File.Move(from, to);
-        public Stream FileOpenWrite(string filname) => File.OpenWrite(filname);
-        public Stream FileOpenRead(string filname) => File.OpenRead(filname);
+        public Stream FileOpenWrite(string filename) => File.OpenWrite(filename);
+        public Stream FileOpenRead(string filename) => File.OpenRead(filename);
         public string FileReadAllText(string filename) => File.ReadAllText(filename);
         public void FileWriteAllText(string filename, string contents) => File.WriteAllText(filename, contents);
         public DateTime FileGetLastWriteTime(string filename) => File.GetLastWriteTime(filename);

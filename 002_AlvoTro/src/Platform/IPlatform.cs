@@ -65,8 +65,8 @@ namespace AlvoTro.Platform
         bool FileExists(string filename);
         void FileDelete(string filename);
         void FileMove(string from, string to);
-        Stream FileOpenWrite(string filname);
-        Stream FileOpenRead(string filname);
+        Stream FileOpenWrite(string filename);
+        Stream FileOpenRead(string filename);
         string FileReadAllText(string filename);
         void FileWriteAllText(string filename, string contents);
         DateTime FileGetLastWriteTime(string filename);
